@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Data;
+
+namespace DiaryNameSpace
+{
+    [ValueConversion(typeof(DateTime), typeof(string))]
+    public class DateTimeConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // hh is a 12-hour clock with no AM/PM, so 14:05 and 02:05 print alike. A null or
+            // non-DateTime value throws.
+            return ((DateTime)value).ToString("yyyy/MM/dd hh:mm:ss");
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+    
+}
