@@ -134,6 +134,11 @@ namespace LanriRo
             inkBmp = bmpTempList[pressure][0];
         }
 
+        public override uint[,] GenInk(int pressure, double x, double y)
+        {
+            return GenInk(pressure);
+        }
+
         /// <summary>
         /// 生成墨模型
         /// </summary>

@@ -137,6 +137,11 @@ namespace LanriRo
             }
         }
 
+        public override uint[,] GenInk(int pressure, double x, double y)
+        {
+            return GenInk(pressure);
+        }
+
         public override uint[,] GenInk(int pressure)
         {
             // The matrix holds numbers, not colours: maxPressure - pressure in the core,
