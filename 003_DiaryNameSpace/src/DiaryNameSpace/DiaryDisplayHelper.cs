@@ -205,7 +205,7 @@ namespace DiaryNameSpace
                 default:
                     break;
             }
-            if (diary.authority == Diary.Authority.Public)
+            if (diary.authority == Diary.Authority.PUBLIC_DIALY)
                 info.Authority = "公开";
             else
                 info.Authority = "私有";

@@ -29,7 +29,7 @@ namespace DiaryNameSpace
         }
         /// <summary>
         /// These static fields are shared by every DtCanvas and written from
-        /// DtDynamicRenderer.OnDraw.
+        /// MilkDynamicRenderer.OnDraw.
         /// </summary>
         public static bool isDrawing = false;
         /// <summary>
@@ -560,11 +560,24 @@ namespace DiaryNameSpace
     /// A dynamic renderer that stamps pressure-sized pen bitmaps along the stylus path, both on
     /// screen and into the current layer's bytes.
     /// </summary>
-    class DtDynamicRenderer : System.Windows.Input.StylusPlugIns.DynamicRenderer
+    class MilkDynamicRenderer : System.Windows.Input.StylusPlugIns.DynamicRenderer
     {
         public bool PaintEnable = true;
+        /// <summary>
+        /// The erase mask of the stroke in progress. An eraser's dabs are gathered into
+        /// ImageDrawingVisual through ImageDrawingContext with renderImageBrush; ProcessPenUp
+        /// closes and renders it into EraseResult and clears the layer by its alpha.
+        /// </summary>
+        public static System.Windows.Media.Brush renderImageBrush;
+        public static System.Windows.Media.DrawingContext ImageDrawingContext;
+        public static System.Windows.Media.DrawingVisual ImageDrawingVisual;
+        public static byte[] EraseResult;
+        /// <summary>
+        /// Frozen so the render thread may use it; null while a pigment pen draws.
+        /// </summary>
+        private System.Windows.Media.Brush eraseBrush;
 
-        public DtDynamicRenderer()
+        public MilkDynamicRenderer()
             : base()
         {
 
@@ -611,6 +624,46 @@ namespace DiaryNameSpace
                 }
             }
         }
+        /// <summary>
+        /// The visual lives on the UI thread, where ProcessPenUp closes and renders it, and the
+        /// renderer may run on its own thread, so the mask is made and drawn there, in order,
+        /// through the dispatcher. The brush is white at the eraser's strength; only its alpha
+        /// counts in the mask, and the soft eraser's fades to the rim.
+        /// </summary>
+        private void StartEraseMask()
+        {
+            eraseBrush = null;
+            if (DtCanvas.currPen.GetBlendType() == LanriRo.BlendType.Pigment)
+                return;
+            Color c = Color.FromArgb((byte)(DtCanvas.currPen.GetLastConc() * 255 / 100), 255, 255, 255);
+            Brush brush = DtCanvas.currPen.GetBlendType() == LanriRo.BlendType.SoftErase
+                ? (Brush)new RadialGradientBrush(c, Color.FromArgb(0, 255, 255, 255)) : new SolidColorBrush(c);
+            brush.Freeze();
+            eraseBrush = brush;
+            Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
+            {
+                ImageDrawingVisual = new DrawingVisual();
+                ImageDrawingContext = ImageDrawingVisual.RenderOpen();
+                renderImageBrush = brush;
+            }));
+        }
+
+        /// <summary>
+        /// Draws an eraser's dab on screen and into the mask. Dabs arriving after ProcessPenUp
+        /// has taken the mask are dropped.
+        /// </summary>
+        private void GatherErase(DrawingContext dc, Rect dab)
+        {
+            if (eraseBrush == null)
+                return;
+            dc.DrawEllipse(eraseBrush, null, new Point(dab.X + dab.Width / 2, dab.Y + dab.Height / 2), dab.Width / 2, dab.Height / 2);
+            Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
+            {
+                if (ImageDrawingContext != null)
+                    ImageDrawingContext.DrawEllipse(renderImageBrush, null, new Point(dab.X + dab.Width / 2, dab.Y + dab.Height / 2), dab.Width / 2, dab.Height / 2);
+            }));
+        }
+
         protected override void OnDraw(System.Windows.Media.DrawingContext dc, StylusPointCollection ps, System.Windows.Media.Geometry geo, System.Windows.Media.Brush b)
         {
             // While painting is disabled a tool owns the input, and nothing is drawn here.
@@ -661,7 +714,9 @@ namespace DiaryNameSpace
                     // is static and carries over between strokes.
                     if (dist > 0.5)
                     {
-                        WriteableBitmap bmp = DtCanvas.currPen.GetBmp(allPres[i]);
+                        uint[,] ink;
+                        WriteableBitmap bmp;
+                        DtCanvas.currPen.GetInk(allPres[i], allpt[i].X, allpt[i].Y, out ink, out bmp);
                         startPt.X = (int)(allpt[i].X) - bmp.PixelWidth / 2;
                         startPt.Y = (int)(allpt[i].Y) - bmp.PixelWidth / 2;
                         endPt.X = startPt.X + bmp.PixelWidth;
@@ -671,8 +726,9 @@ namespace DiaryNameSpace
                         // layer bitmap. The pen bitmap is treated as square, its width used for
                         // both sides.
                         dc.DrawImage(bmp, new System.Windows.Rect(startPt, endPt));
+                        this.GatherErase(dc, new System.Windows.Rect(startPt, endPt));
 
-                        this.DrawByte(allpt[i], PainterCanvas.currWidth, PainterCanvas.currHeight, PainterCanvas.currWidth * 4, PainterCanvas.currLayerData, DtCanvas.currPen.GetInk(allPres[i]));
+                        this.DrawByte(allpt[i], PainterCanvas.currWidth, PainterCanvas.currHeight, PainterCanvas.currWidth * 4, PainterCanvas.currLayerData, ink);
 
                         DtCanvas.lastDrawPt = allpt[i];
                         DtCanvas.lastDrawPres = allPres[i];
@@ -693,6 +749,8 @@ namespace DiaryNameSpace
                 // Set on the static field directly, so the setter's pen-up handling does not run
                 // on pen-down.
                 DtCanvas.isDrawing = true;
+                // An eraser starts a new mask for this stroke.
+                this.StartEraseMask();
                 #region Good stroke
                 List<Point> allpt = new List<Point>();
                 List<int> allPres = new List<int>();
@@ -729,14 +787,17 @@ namespace DiaryNameSpace
                     dist = PaintTools.GraphicUtils.CalcDist(DtCanvas.lastDrawPt, allpt[i]);
                     if (dist > 0.5)
                     {
-                        WriteableBitmap bmp = DtCanvas.currPen.GetBmp(allPres[i]);
+                        uint[,] ink;
+                        WriteableBitmap bmp;
+                        DtCanvas.currPen.GetInk(allPres[i], allpt[i].X, allpt[i].Y, out ink, out bmp);
                         startPt.X = (int)(allpt[i].X) - bmp.PixelWidth / 2;
                         startPt.Y = (int)(allpt[i].Y) - bmp.PixelWidth / 2;
                         endPt.X = startPt.X + bmp.PixelWidth;
                         endPt.Y = startPt.Y + bmp.PixelWidth;
                         dc.DrawImage(bmp, new System.Windows.Rect(startPt, endPt));
+                        this.GatherErase(dc, new System.Windows.Rect(startPt, endPt));
                
-                        this.DrawByte(allpt[i], PainterCanvas.currWidth, PainterCanvas.currHeight, PainterCanvas.currWidth * 4, PainterCanvas.currLayerData, DtCanvas.currPen.GetInk(allPres[i]));
+                        this.DrawByte(allpt[i], PainterCanvas.currWidth, PainterCanvas.currHeight, PainterCanvas.currWidth * 4, PainterCanvas.currLayerData, ink);
                         DtCanvas.lastDrawPt = allpt[i];
                         DtCanvas.lastDrawPres = allPres[i];
                     }

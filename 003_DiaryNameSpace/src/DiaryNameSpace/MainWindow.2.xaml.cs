@@ -245,7 +245,7 @@ namespace DiaryNameSpace
                                     System.Windows.MessageBox.Show(this, "您无权查看该日记", "提示");
                                     return;
                                 }
-                                if (dia.authority == Diary.Authority.Private && user.UsrName.Equals(dia.userName) == false)
+                                if (dia.authority == Diary.Authority.PRIVATE_DIALY && user.UsrName.Equals(dia.userName) == false)
                                 {
                                     System.Windows.MessageBox.Show(this, "您无权查看该日记", "提示");
                                     return;

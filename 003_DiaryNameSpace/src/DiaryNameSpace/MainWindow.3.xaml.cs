@@ -4,23 +4,18 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using DiaryNameSpace.ViewControl;
+using static DiaryNameSpace.ViewControl;
 using System.Drawing.Imaging;
 using System.Drawing;
 using System.Windows.Ink;
-using ExportAviPlugin;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Media;
-using LightZ.Tools;
-using PCLV.Guitar;
 using DShowNET;
-using RecordAudio = DSoundRecord.AudioRecorder;
 using System.Reflection;
 using ZendeRex;
 using Management;
-using AppHelper;
 
 namespace DiaryNameSpace
 {

@@ -26,9 +26,7 @@ using System.Collections;
 
 using FileCompress;
 
-using Manage;
 using Management;
-using FileDataManage;
 
 namespace DiaryNameSpace
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Threading;
-using DiaryClass;
 using DShowNET;
 using Microsoft.DirectX.DirectSound;
 using ZendeRex;
@@ -435,12 +434,12 @@ namespace DiaryNameSpace
 
         private void OnDiaryChangedInRecord()
         {
-            if (this.GobalVariable.EditingDiary != null)
+            if (GobalVariable.EditingDiary != null)
             {
-                FrameListViewInRecord.SetDilay(this.GobalVariable.EditingDiary);
+                FrameListViewInRecord.SetDilay(GobalVariable.EditingDiary);
 
                 FrameListViewInRecord.InvalidatePreview();
-                this.playerForRecord.SetSource(this.GobalVariable.EditingDiary);
+                this.playerForRecord.SetSource(GobalVariable.EditingDiary);
             }
         }
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using DSoundRecord;
 using Management;
 using Microsoft.DirectX.DirectSound;
-using DiaryRecorder;
 using Button = System.Windows.Controls.Button;
 using Point = System.Windows.Point;
 
@@ -17,20 +16,7 @@ namespace DiaryNameSpace
 {
     public partial class MainWindow
     {
-        /// <summary>
-        /// This sample rate is the basis for playback frequency scaling and for the padding size of
-        /// new sound files.
-        /// </summary>
-        private const int recordFrequency = 11025;
-
         #region 控件相关
-        private bool IsPlayWholeBeginning = false;
-
-        private DSoundRecord.SoundPlayer FgAudioPlayer;
-        private DSoundRecord.SoundPlayer BgAudioPlayer;
-        private string strAbsBgWavFile;
-        private string strAbsFgWavFile;
-
         private void btnPlayWhole_Click(object sender, RoutedEventArgs e)
         {
              
@@ -554,8 +540,6 @@ namespace DiaryNameSpace
             updateSpeedBtnWithoutIncrement(PlayEditingSpeedBtn);
         }
 
-        private int lastIndex;
-
         //确保2大于1，最大值及最小值的控制在XAML中已完成。
         private void PlayNumericUpDown1_ValueChanged(object sender, RoutedPropertyChangedEventArgs<decimal> e)
         {
@@ -574,9 +558,6 @@ namespace DiaryNameSpace
         #endregion
 
         #region 声明变量
-        ZendeRex.CSilderPlayer playerForRecord; 
-        int indexOfFramelist;
-        SliderPlayerRelationShip PlayerRelationShip;
 
         #endregion
     }

@@ -48,7 +48,7 @@ namespace DiaryNameSpace
             {
                 this.DialyNameBox.Text = GobalVariable.InformationEditDiary.displayName;
                 // Index 0 is Public and 1 is Private, following the order of the list built above.
-                if (GobalVariable.InformationEditDiary.authority == Diary.Authority.Public)//权限
+                if (GobalVariable.InformationEditDiary.authority == Diary.Authority.PUBLIC_DIALY)//权限
                 {
                     this.AuthorityBox.SelectedIndex = 0;
                 }
@@ -91,13 +91,13 @@ namespace DiaryNameSpace
             // Any index but 0 means Private.
             if (this.AuthorityBox.SelectedIndex == 0)
             {
-                GobalVariable.InformationEditDiary.authority = Diary.Authority.Public;
-                dialy_new.authority = Diary.Authority.Public;
+                GobalVariable.InformationEditDiary.authority = Diary.Authority.PUBLIC_DIALY;
+                dialy_new.authority = Diary.Authority.PUBLIC_DIALY;
             }
             else
             {
-                GobalVariable.InformationEditDiary.authority = Diary.Authority.Private;
-                dialy_new.authority = Diary.Authority.Private;
+                GobalVariable.InformationEditDiary.authority = Diary.Authority.PRIVATE_DIALY;
+                dialy_new.authority = Diary.Authority.PRIVATE_DIALY;
             }//判断权限
             // GetClassInt maps the name back to the index read through Diary.Classes.
             GobalVariable.InformationEditDiary.type = Diary.GetClassInt((string)this.DiaryTypeBox.SelectedItem);

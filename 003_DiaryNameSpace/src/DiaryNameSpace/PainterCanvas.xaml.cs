@@ -1,7 +1,4 @@
-using Management.Diary;
-using Management.PanelShortCut.DrawingTools;
-using Management.StatusManagement.UndoRedo;
-using Management.User.XMLHelper;
+using static Management.Diary;
 using PaintTools;
 using System;
 using System.IO.Compression;

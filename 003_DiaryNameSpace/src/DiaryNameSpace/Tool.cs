@@ -7,7 +7,6 @@ using IDataObject = System.Windows.IDataObject;
 using DataFormats = System.Windows.DataFormats;
 using Point = System.Windows.Point;
 using Microsoft.Win32;
-using ugeefun;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.Imaging;

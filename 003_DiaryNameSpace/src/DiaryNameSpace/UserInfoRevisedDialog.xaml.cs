@@ -77,7 +77,7 @@ namespace DiaryNameSpace
             sexList.Add("女");
             SexComBox.ItemsSource = sexList;
             //设置combobox显示对应的数据
-            if (usr.Sex == User.SEX.male) SexComBox.SelectedIndex = 0;
+            if (usr.Sex == User.SEX.Male) SexComBox.SelectedIndex = 0;
             else SexComBox.SelectedIndex = 1;
 
             //年份：当前年份前50年~去年
@@ -123,11 +123,11 @@ namespace DiaryNameSpace
                 usr.Birthday = new DateTime((int)YearTextBox.SelectedItem, (int)MonthTextBox.SelectedItem, (int)DayTextBox.SelectedItem);
                 if (currSelectedItem.Equals("男"))
                 {
-                    usr.Sex = User.SEX.male;
+                    usr.Sex = User.SEX.Male;
                 }
                 else
                 {
-                    usr.Sex = User.SEX.female;
+                    usr.Sex = User.SEX.Female;
                 }
 
                 UsersManager.GetInstance().SaveUserData();

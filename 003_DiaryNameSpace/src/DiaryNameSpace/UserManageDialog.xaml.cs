@@ -167,7 +167,7 @@ namespace DiaryNameSpace
                     MessageBox.Show(this, "密码不一致");
                     return;
                 }
-                (listBoxUser.SelectedItem as User).Sex = sex.Equals("男") ? User.SEX.Man : User.SEX.Woman;
+                (listBoxUser.SelectedItem as User).Sex = sex.Equals("男") ? User.SEX.Male : User.SEX.Female;
                 (listBoxUser.SelectedItem as User).Birthday = birthday;
                 (listBoxUser.SelectedItem as User).PassWord = password;
                 // The edits are written onto the selected User before saving.
