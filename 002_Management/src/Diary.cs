@@ -1103,14 +1103,14 @@ namespace Management
                     if (System.IO.File.Exists(dir))
                     {
                         FileInfo f = new FileInfo(dir);
-                        // Only the first character of the name is parsed. For example, "12.p" is
-                        // read as page 1, so it is kept only when 1 is in the order.
+                        // The page number is the whole number before the first '_' or '.', as in
+                        // "12.p", "12_lay0.p" and "12.pre".
                         if (f.Name.EndsWith(".p") || f.Name.EndsWith("lay1.p") || f.Name.EndsWith("lay0.p") || f.Name.EndsWith(".pre"))
                         {
-                            string[] strs = f.Name.Split('.');
+                            string[] strs = f.Name.Split('_', '.');
                             try
                             {
-                                int id = Int32.Parse(strs[0][0].ToString());
+                                int id = Int32.Parse(strs[0]);
                                 if (!FrameList.Contains(id))
                                 {
                                     System.IO.File.Delete(dir);

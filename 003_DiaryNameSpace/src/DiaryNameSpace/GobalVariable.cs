@@ -61,6 +61,10 @@ namespace DiaryNameSpace
                     }
                 }
                 editingDiary = value;
+                if (editingDiary != null)
+                {
+                    editingDiary.GetactualFrameListState();
+                }
                 if (editingDiary != null && owner != null)
                 {
                     undoredo = new Undoredo(20, owner.BtnBack, owner.BtnForward);

@@ -475,15 +475,15 @@ namespace DiaryNameSpace
             {
 //注意设置的初始顺序
 //播放条初始化
+                PlayNumericUpDown1.Minimum = 0;
+                PlayNumericUpDown1.Maximum = GobalVariable.EditingDiary.Length;
+                PlayNumericUpDown2.Maximum = GobalVariable.EditingDiary.Length;
+                PlayNumericUpDown2.Minimum = 0;
                 myPlayProgressBar.ExMaximum = GobalVariable.EditingDiary.Length;
                 myPlayProgressBar.ExMinimum = 0;
                 myPlayProgressBar.Maximum = GobalVariable.EditingDiary.Length;
                 myPlayProgressBar.Minimum = 0;
                 myPlayProgressBar.Value = 0;
-                PlayNumericUpDown1.Minimum = 0;
-                PlayNumericUpDown1.Maximum = GobalVariable.EditingDiary.Length;
-                PlayNumericUpDown2.Maximum = GobalVariable.EditingDiary.Length;
-                PlayNumericUpDown2.Minimum = 0;
                 myPlayProgressBar.IsEnabled = false;
 //显示帧数
                 tbCurrentFrame.Text = 0.ToString();
@@ -494,6 +494,10 @@ namespace DiaryNameSpace
 
 //注意设置的初始顺序
 //播放条初始化
+                PlayNumericUpDown1.Minimum = 1;
+                PlayNumericUpDown1.Maximum = GobalVariable.EditingDiary.Length;
+                PlayNumericUpDown2.Maximum = GobalVariable.EditingDiary.Length;
+                PlayNumericUpDown2.Minimum = 1;
                 myPlayProgressBar.ExMaximum = GobalVariable.EditingDiary.Length;
                 // Non-empty diaries use a 1-based range 1..Length, matching the displayed frame
                 // numbers.
@@ -501,10 +505,6 @@ namespace DiaryNameSpace
                 myPlayProgressBar.Maximum = GobalVariable.EditingDiary.Length;
                 myPlayProgressBar.Minimum = 1;
                 myPlayProgressBar.Value = 1;
-                PlayNumericUpDown1.Minimum = 1;
-                PlayNumericUpDown1.Maximum = GobalVariable.EditingDiary.Length;
-                PlayNumericUpDown2.Maximum = GobalVariable.EditingDiary.Length;
-                PlayNumericUpDown2.Minimum = 1;
                 myPlayProgressBar.IsEnabled = true;
                 // With nothing selected the first frame is chosen, so the counter never shows 0
                 // for a non-empty diary.
