@@ -7,8 +7,8 @@ namespace DiaryNameSpace
     /// </summary>
     public static class DiaryCommands
     {
-        public static readonly RoutedUICommand FlipX = new RoutedUICommand("水平翻转", "FlipX", typeof(DiaryCommands));
-        public static readonly RoutedUICommand FlipY = new RoutedUICommand("垂直翻转", "FlipY", typeof(DiaryCommands));
+        public static readonly RoutedUICommand FlipX = new RoutedUICommand("垂直翻转", "FlipX", typeof(DiaryCommands));
+        public static readonly RoutedUICommand FlipY = new RoutedUICommand("水平翻转", "FlipY", typeof(DiaryCommands));
         public static readonly RoutedUICommand SettingOK = new RoutedUICommand("确定", "SettingOK", typeof(DiaryCommands));
         public static readonly RoutedUICommand SettingCancel = new RoutedUICommand("取消", "SettingCancel", typeof(DiaryCommands));
         public static readonly RoutedUICommand Copy = new RoutedUICommand("复制", "Copy", typeof(DiaryCommands));

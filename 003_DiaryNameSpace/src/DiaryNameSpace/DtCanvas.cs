@@ -727,6 +727,7 @@ namespace DiaryNameSpace
                         // both sides.
                         dc.DrawImage(bmp, new System.Windows.Rect(startPt, endPt));
                         this.GatherErase(dc, new System.Windows.Rect(startPt, endPt));
+                        DtCanvas.dirtyRect.Union(new System.Windows.Rect(startPt, endPt));
 
                         this.DrawByte(allpt[i], PainterCanvas.currWidth, PainterCanvas.currHeight, PainterCanvas.currWidth * 4, PainterCanvas.currLayerData, ink);
 
@@ -749,6 +750,9 @@ namespace DiaryNameSpace
                 // Set on the static field directly, so the setter's pen-up handling does not run
                 // on pen-down.
                 DtCanvas.isDrawing = true;
+                // The stroke's region starts at its first point and grows by each dab's rectangle;
+                // pen-up records it in the undo history.
+                DtCanvas.dirtyRect = new System.Windows.Rect(ps[0].ToPoint(), new Size());
                 // An eraser starts a new mask for this stroke.
                 this.StartEraseMask();
                 #region Good stroke
@@ -796,6 +800,7 @@ namespace DiaryNameSpace
                         endPt.Y = startPt.Y + bmp.PixelWidth;
                         dc.DrawImage(bmp, new System.Windows.Rect(startPt, endPt));
                         this.GatherErase(dc, new System.Windows.Rect(startPt, endPt));
+                        DtCanvas.dirtyRect.Union(new System.Windows.Rect(startPt, endPt));
                
                         this.DrawByte(allpt[i], PainterCanvas.currWidth, PainterCanvas.currHeight, PainterCanvas.currWidth * 4, PainterCanvas.currLayerData, ink);
                         DtCanvas.lastDrawPt = allpt[i];
