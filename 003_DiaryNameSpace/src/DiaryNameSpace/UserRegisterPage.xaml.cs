@@ -127,7 +127,7 @@ namespace DiaryNameSpace {
 
                 // Only code 0 opens login with the new name. Codes other than 0, 4 and 5 return
                 // with no message and keep this window open.
-                switch (userManageer.RegisterNewUser(userName, password, Management.User.SEX.Male, dayOfBirth, "D:")) {
+                switch (userManageer.RegisterNewUser(userName, password, "女".Equals(sex) ? Management.User.SEX.Female : Management.User.SEX.Male, dayOfBirth, "D:")) {
                     case 5:
                         MessageBox.Show("密码太短了");
                         return;
