@@ -55,6 +55,11 @@ namespace Microsoft.DirectX.DirectSound
         public BufferDescriptionFlags Flags { get; set; }
     }
 
+    public class BufferStatus
+    {
+        public bool Playing { get; internal set; }
+    }
+
     public class SecondaryBuffer
     {
         public SecondaryBuffer(string fileName, BufferDescription desc, Device parent)
@@ -66,6 +71,12 @@ namespace Microsoft.DirectX.DirectSound
         }
 
         public int Frequency { get; set; }
+
+        // Nothing is played, so the buffer is never heard playing.
+        public BufferStatus Status
+        {
+            get { return new BufferStatus(); }
+        }
 
         public void SetCurrentPosition(int newPosition)
         {

@@ -56,7 +56,7 @@ namespace UninStall
             string s = dir + @"tmp";
             if (Directory.Exists(s))
             {
-                // Only plain files are deleted here; subfolders inside tmp are left in place.
+                // Only plain files are deleted here; subfolders inside tmp go with the folder below.
                 foreach (string d in Directory.GetFileSystemEntries(s))
                 {
                     if (File.Exists(d))
@@ -65,8 +65,8 @@ namespace UninStall
 
                     }
                 }
-                // Directory.Delete without the recursive flag needs the folder to be empty.
-                Directory.Delete(s);
+                // The recursive flag also removes the subfolders the loop leaves.
+                Directory.Delete(s, true);
             }
         }
 

@@ -90,6 +90,8 @@ public class ConsoleProgramTests
         Directory.CreateDirectory(dir + "tmp");
         File.WriteAllText(dir + "tmp/a.pre", "x");
         File.WriteAllText(dir + "tmp/b.jpg", "y");
+        Directory.CreateDirectory(dir + "tmp/sub");
+        File.WriteAllText(dir + "tmp/sub/c.jpg", "z");
 
         RunMono(dir + "UninStall.exe");
 

@@ -41,11 +41,15 @@ namespace DSoundRecord
         /// </summary>
         public void RenderTimeDomain(ref System.Windows.Controls.Image image)
         {
+            System.Drawing.Graphics ag = null;
+            System.Drawing.Pen p = null;
             try
             {
+                if (_canvasTimeDomain != null)
+                    _canvasTimeDomain.Dispose();
                 _canvasTimeDomain = new Bitmap((int)(image.Width), (int)(image.Height));
-                System.Drawing.Graphics ag = System.Drawing.Graphics.FromImage(_canvasTimeDomain);
-                System.Drawing.Pen p = new System.Drawing.Pen(System.Drawing.Color.Black);//画笔
+                ag = System.Drawing.Graphics.FromImage(_canvasTimeDomain);
+                p = new System.Drawing.Pen(System.Drawing.Color.Black);//画笔
 
                 int toox = _canvasTimeDomain.Width;
                 int tooy = _canvasTimeDomain.Height;
@@ -99,11 +103,17 @@ namespace DSoundRecord
                 bitmapSource.Freeze();//不再监听
 
                 image.Source = bitmapSource;//绘制新Bitmap
-                ag.Dispose();
             }
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show(e.ToString());
+            }
+            finally
+            {
+                if (p != null)
+                    p.Dispose();
+                if (ag != null)
+                    ag.Dispose();
             }
         }
 

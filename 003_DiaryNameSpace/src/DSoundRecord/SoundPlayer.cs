@@ -97,9 +97,10 @@ namespace DSoundRecord
             Filename = temfileName;
             try
             {
-                // A new buffer is loaded only when nothing is playing or paused. Otherwise false
-                // is returned.
-                if ((State == PlayerStates.NULL) || (State == PlayerStates.Stopped))
+                // A new buffer is loaded only when nothing is playing or paused; a buffer that
+                // played to its end counts as stopped. Otherwise false is returned.
+                if ((State == PlayerStates.NULL) || (State == PlayerStates.Stopped) ||
+                    (State == PlayerStates.Playing && !sound.Status.Playing))
                 {
                     sound = new SecondaryBuffer(Filename, d, dSound);
                     return true;

@@ -87,6 +87,11 @@ namespace ZendeRex
         public bool IsCircle;
         private DateTime beginTime;
         private int beginIndex;
+        /// <summary>
+        /// The thread of the latest start. An older thread still sleeping after Stop exits
+        /// without touching the state of the new playback.
+        /// </summary>
+        private Thread playThread;
 
 
         #region 构造函数
@@ -133,7 +138,7 @@ namespace ZendeRex
             IsPlayParameterPlayer = false;
             // The flag stays false on every early return, so a rejected rate or a null image
             // leaves the player unable to start.
-            if (FramePerSecond < 0 || FramePerSecond > 50)
+            if (FramePerSecond <= 0 || FramePerSecond > 50)
             {
                 return false;
             }
@@ -207,6 +212,7 @@ namespace ZendeRex
                     Thread thread_updater = new Thread(new ThreadStart(NotifyThread));
                     // This is a foreground thread, so the process stays alive until its loop ends.
                     thread_updater.Priority = ThreadPriority.Highest;
+                    playThread = thread_updater;
                     thread_updater.Start();
                     break;
                 case PLAYING:
@@ -257,6 +263,7 @@ namespace ZendeRex
                     State = PLAYING;
                     CurrentIndex = index;
                     Thread thread_updater = new Thread(new ThreadStart(NotifyThread));
+                    playThread = thread_updater;
                     thread_updater.Start();
                     break;
                 case PLAYING:
@@ -417,14 +424,16 @@ namespace ZendeRex
         private void NotifyThread()
         {
             // These anchors pace frames after the first ten, as measured from the start of this
-            // thread.
+            // thread or the end of the last pause.
             beginTime = DateTime.Now;
             beginIndex = CurrentIndex;
-            while (State != STOP && CurrentIndex < EndIndex)
+            while (State != STOP && CurrentIndex < EndIndex && playThread == Thread.CurrentThread)
             {
                 while (State == PAUSE)
                 {
                     Thread.Sleep(PauseInterval);
+                    beginTime = DateTime.Now;
+                    beginIndex = CurrentIndex;
                 };
                 try
                 {
@@ -497,6 +506,10 @@ namespace ZendeRex
                 {
                     Thread.Sleep(PlayInterval);
                 }
+            }
+            if (playThread != Thread.CurrentThread)
+            {
+                return;
             }
             //结束时过程
             CurrentIndex = 0;
