@@ -240,7 +240,7 @@ namespace DiaryNameSpace
             if (args.Key == Key.Prior)
             {
                 this.FlipPage(false); 
-                args.Handled = false;
+                args.Handled = true;
                 return;
             }
         }

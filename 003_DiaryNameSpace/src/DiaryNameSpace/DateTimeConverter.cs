@@ -8,9 +8,9 @@ namespace DiaryNameSpace
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // hh is a 12-hour clock with no AM/PM, so 14:05 and 02:05 print alike. A null or
-            // non-DateTime value throws.
-            return ((DateTime)value).ToString("yyyy/MM/dd hh:mm:ss");
+            // HH is the 24-hour clock, so 14:05 and 02:05 print apart. A null or non-DateTime
+            // value throws.
+            return ((DateTime)value).ToString("yyyy/MM/dd HH:mm:ss");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

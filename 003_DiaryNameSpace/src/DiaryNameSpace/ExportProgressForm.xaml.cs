@@ -176,6 +176,13 @@ namespace DiaryNameSpace
 
         private void CancelBtnClick(object sender, RoutedEventArgs e)
         {
+            // While the worker still loads the frames it has no CFileManage to flag, so the export
+            // ends here the way a cancelled one reports it.
+            if (m_FileMng == null)
+            {
+                updateProgress(0, 2);
+                return;
+            }
             m_FileMng.Cancel(true);
         }
     }

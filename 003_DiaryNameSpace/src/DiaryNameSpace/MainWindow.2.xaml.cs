@@ -147,7 +147,7 @@ namespace DiaryNameSpace
         private void OnFileOpenBtnClick()
         {
             // Capture is released before the dialog opens; the drawing state kept here is restored
-            // at the end of the method.
+            // on every path that leaves the method.
             bool save_bDraw = this.paintCtrlReleaseMouseCapture();
        
 
@@ -196,6 +196,8 @@ namespace DiaryNameSpace
                     catch (Exception)
                     {
                         MessageBox.Show("该文件已损坏");
+                        paintCtrl.RenderCanvas.IsNoCapture = false;
+                        this.paintCtrl.RenderCanvas.SetDrawingState(save_bDraw);
                         return;
                     }
                     if (dia.IsInitialize)
@@ -208,6 +210,8 @@ namespace DiaryNameSpace
                     else
                     {
                         MessageBox.Show("该文件已损坏");
+                        paintCtrl.RenderCanvas.IsNoCapture = false;
+                        this.paintCtrl.RenderCanvas.SetDrawingState(save_bDraw);
                         return;
                     }
                     
@@ -243,11 +247,15 @@ namespace DiaryNameSpace
                                 if (user.UsrName.Equals("DRATELIX_Guest_User_Countant"))
                                 {
                                     System.Windows.MessageBox.Show(this, "您无权查看该日记", "提示");
+                                    paintCtrl.RenderCanvas.IsNoCapture = false;
+                                    this.paintCtrl.RenderCanvas.SetDrawingState(save_bDraw);
                                     return;
                                 }
                                 if (dia.authority == Diary.Authority.PRIVATE_DIALY && user.UsrName.Equals(dia.userName) == false)
                                 {
                                     System.Windows.MessageBox.Show(this, "您无权查看该日记", "提示");
+                                    paintCtrl.RenderCanvas.IsNoCapture = false;
+                                    this.paintCtrl.RenderCanvas.SetDrawingState(save_bDraw);
                                     return;
                                 }
                             }
@@ -261,6 +269,8 @@ namespace DiaryNameSpace
                     else
                     {
                         MessageBox.Show("该文件已损坏");
+                        paintCtrl.RenderCanvas.IsNoCapture = false;
+                        this.paintCtrl.RenderCanvas.SetDrawingState(save_bDraw);
                         return;
                     }
                     
@@ -509,7 +519,7 @@ namespace DiaryNameSpace
             sf.ScaleX = width / bitmap.Width;
             sf.ScaleY = height / bitmap.Height;
             TransformedBitmap tb = new TransformedBitmap((BitmapSource)bitmap, sf);
-            dc.DrawImage((tb), new Rect(0, 0, (int)bitmap.Width, (int)bitmap.Height));
+            dc.DrawImage((tb), new Rect(0, 0, width, height));
             // The context must be closed before the visual is rendered or printed.
             dc.Close();
             return drawingVisual;  

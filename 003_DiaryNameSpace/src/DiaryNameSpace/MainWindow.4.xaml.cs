@@ -955,7 +955,7 @@ namespace DiaryNameSpace
             GobalVariable.EditingDiary.PasteOneFrame(indx);
             // The paste is recorded for undo at the same index it was pasted at.
             GobalVariable.undoredo.SaveNewPasteHistory(GobalVariable.EditingDiary, indx);
-            FrameListView.FrameList.SelectedIndex = indx;
+            FrameListViewInRecord.FrameList.SelectedIndex = indx;
             UpdateProgressBarAndCurFrame();
         }
         private void UpdateMode(Diary diary)

@@ -207,7 +207,7 @@ namespace DiaryNameSpace
                 //当只有背景文件时
                 try
                 {
-                    File.Copy(strAbsBgWavFile, strAbsMergedWavFile);
+                    File.Copy(strAbsBgWavFile, strAbsMergedWavFile, true);
                 }
                 catch (Exception)
                 {
@@ -221,7 +221,7 @@ namespace DiaryNameSpace
                 //当只有前景文件时
                 try
                 {
-                    File.Copy(strAbsFgWavFile, strAbsMergedWavFile);
+                    File.Copy(strAbsFgWavFile, strAbsMergedWavFile, true);
                 }
                 catch (Exception)
                 {
@@ -532,9 +532,9 @@ namespace DiaryNameSpace
 
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
-            // An empty diary unchecks the button and returns before the toggle flag flips. A null
-            // diary passes this check.
-            if (GobalVariable.EditingDiary != null && GobalVariable.EditingDiary.Length == 0)
+            // A missing or empty diary unchecks the button and returns before the toggle flag
+            // flips.
+            if (GobalVariable.EditingDiary == null || GobalVariable.EditingDiary.Length == 0)
             {
                 btnPlay.IsChecked = false;
                 return;
@@ -628,7 +628,7 @@ namespace DiaryNameSpace
         {
             try
             {
-                if (GobalVariable.EditingDiary != null && GobalVariable.EditingDiary.Length == 0)
+                if (GobalVariable.EditingDiary == null || GobalVariable.EditingDiary.Length == 0)
                 {
                     btnFgRec.IsChecked = false;
                     return;
@@ -757,7 +757,7 @@ namespace DiaryNameSpace
         {
             try
             {
-                if (GobalVariable.EditingDiary != null && GobalVariable.EditingDiary.Length == 0)
+                if (GobalVariable.EditingDiary == null || GobalVariable.EditingDiary.Length == 0)
                 {
                     btnBgRec.IsChecked = false;
                     return;

@@ -20,9 +20,9 @@ namespace DiaryNameSpace
         private void btnPlayWhole_Click(object sender, RoutedEventArgs e)
         {
              
-            // A null diary falls through. Only a non-null empty diary is rejected, and the toggle
-            // is unchecked so it does not stay pressed.
-            if (GobalVariable.EditingDiary != null) if (GobalVariable.EditingDiary.Length == 0)
+            // A missing or empty diary is rejected, and the toggle is unchecked so it does not
+            // stay pressed.
+            if (GobalVariable.EditingDiary == null || GobalVariable.EditingDiary.Length == 0)
                 {
                     btnPlayWhole.IsChecked = false;
                     return; //异常处理
@@ -152,7 +152,7 @@ namespace DiaryNameSpace
                 FileStream fsSecondFile = new FileStream(strSecondAbsolutePath, FileMode.Open);
                 BinaryReader brSecondFile = new BinaryReader(fsSecondFile);
 
-                FileStream fsFinalFile = new FileStream(strFinalFileAbsolutePath, FileMode.OpenOrCreate);
+                FileStream fsFinalFile = new FileStream(strFinalFileAbsolutePath, FileMode.Create);
                 BinaryWriter bwFinalFile = new BinaryWriter(fsFinalFile);
 
                 bool bFirstBiger = false;

@@ -987,8 +987,6 @@ namespace DiaryNameSpace
                 System.Drawing.Bitmap img = new System.Drawing.Bitmap(w, h, -stride,
                     System.Drawing.Imaging.PixelFormat.Format24bppRgb, (IntPtr)scan0);
 
-                handle.Free();
-
                 // Dropping the buffer makes the next GrabOnce allocate a fresh one sized from the
                 // current video header.
                 savedArray = null;
@@ -997,6 +995,8 @@ namespace DiaryNameSpace
                 // GetHbitmap copies the pixels into a GDI bitmap. DeleteObject frees that GDI
                 // handle once WPF has made its own BitmapSource from it.
                 IntPtr ip = img.GetHbitmap();
+                // The array stays pinned until GetHbitmap has copied the pixels img points at.
+                handle.Free();
                 src = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                       ip, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 

@@ -295,10 +295,9 @@ namespace DiaryNameSpace
         {
             PlayProgressBar pb = (PlayProgressBar)element;
             decimal max = (decimal)value;
-            // Visibility is decided from the stored ExMaximum, which during this coercion still
-            // holds the value from before it; updateMoveUnit sets visibility again from the
-            // current limits.
-            if (pb.ExMaximum == pb.ExMinimum)
+            // Visibility is decided from the incoming value, since the stored ExMaximum still
+            // holds the value from before it; the thumbs hide when the outer range is empty.
+            if (max <= pb.ExMinimum)
             {
                 pb.Thumb1.Visibility = Visibility.Hidden;
                 pb.Thumb2.Visibility = Visibility.Hidden;
@@ -894,7 +893,7 @@ namespace DiaryNameSpace
                 {
                     this.Minimum += dealValue;
                 }
-                else if (mydirection == Direction.Down && this.Minimum > 0)
+                else if (mydirection == Direction.Down && this.Minimum > this.ExMinimum)
                 {
                     this.Minimum -= dealValue;
                 }

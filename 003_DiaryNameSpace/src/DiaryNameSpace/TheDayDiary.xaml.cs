@@ -60,8 +60,11 @@ namespace DiaryNameSpace
                         if (GobalVariable.EditingDiary.equals(our_Diary))
                         {
                             this.Close();
-                            (this.Owner as MainWindow).theTabControl.SelectedIndex = 3;
-                            (this.Owner as MainWindow).OnDiaryChanged();
+                            if (this.Owner != null)
+                            {
+                                (this.Owner as MainWindow).theTabControl.SelectedIndex = 3;
+                                (this.Owner as MainWindow).OnDiaryChanged();
+                            }
                             return;
                         }
                         else

@@ -45,6 +45,8 @@ namespace DiaryNameSpace
                     DayTextBox.Items.RemoveAt(DayTextBox.Items.Count - 1);
                 }
             }
+            // A selected day that was removed gives way to the month's last day.
+            if (DayTextBox.SelectedItem == null) DayTextBox.SelectedIndex = DayTextBox.Items.Count - 1;
         }
 
 
@@ -65,6 +67,8 @@ namespace DiaryNameSpace
                     DayTextBox.Items.RemoveAt(DayTextBox.Items.Count - 1);
                 }
             }
+            // A selected day that was removed gives way to the month's last day.
+            if (DayTextBox.SelectedItem == null) DayTextBox.SelectedIndex = DayTextBox.Items.Count - 1;
         }
 
 
@@ -104,6 +108,9 @@ namespace DiaryNameSpace
             //根据具体设定的时间，设置组合框中显示的时间
             YearTextBox.SelectedItem = usr.BirthdayYear;
             MonthTextBox.SelectedItem = usr.BirthdayMonth;
+            // The handlers are still not attached, so the day list is rebuilt here for the stored
+            // year and month.
+            MonthTextBox_SelectionChanged(null, null);
             DayTextBox.SelectedItem = usr.BirthdayDay;
         }
 

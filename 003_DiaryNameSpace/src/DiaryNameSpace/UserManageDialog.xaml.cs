@@ -66,6 +66,8 @@ namespace DiaryNameSpace
                     DayTextBox.Items.RemoveAt(DayTextBox.Items.Count - 1);
                 }
             }
+            // A selected day that was removed gives way to the month's last day.
+            if (DayTextBox.SelectedItem == null) DayTextBox.SelectedIndex = DayTextBox.Items.Count - 1;
         }
 
         private void YearTextBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -85,6 +87,8 @@ namespace DiaryNameSpace
                     DayTextBox.Items.RemoveAt(DayTextBox.Items.Count - 1);
                 }
             }
+            // A selected day that was removed gives way to the month's last day.
+            if (DayTextBox.SelectedItem == null) DayTextBox.SelectedIndex = DayTextBox.Items.Count - 1;
         }
         /// <summary>
         /// 初始化控件内容

@@ -10,9 +10,9 @@ using FileCompress;
 namespace FileManage
 {
     /// <summary>
-    /// After the work, onExportProgress gets (1, 2) on completion or (0, 2) on cancellation; during
-    /// the work it gets (total, current). CancelFlag is never reset here, so it stays set for later
-    /// exports until Cancel(false).
+    /// After the work, onExportProgress gets (1, 2) on completion or (0, 2) on cancellation or a
+    /// failed ExportToGuee; during the work it gets (total, current). CancelFlag is never reset
+    /// here, so it stays set for later exports until Cancel(false).
     /// </summary>
     public class CFileManage
     {
@@ -66,8 +66,8 @@ namespace FileManage
         }
 
         /// <summary>
-        /// Zip progress is forwarded as it arrives. A failure is shown in a message box, and the
-        /// completion report is still sent afterwards.
+        /// Zip progress is forwarded as it arrives. A failure is shown in a message box and then
+        /// reported like a cancellation, (0, 2).
         /// </summary>
         public void ExportToGuee(string fromPath, string toPath)
         {
@@ -86,6 +86,11 @@ namespace FileManage
             catch (Exception exp)
             {
                 System.Windows.MessageBox.Show(exp.Message.Trim());
+                if (onExportProgress != null)
+                {
+                    onExportProgress(0, 2);
+                }
+                return;
             }
             if (onExportProgress != null)
             {
