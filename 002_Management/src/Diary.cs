@@ -653,6 +653,10 @@ namespace Management
 			if (cutFrameBorad.frameIdx == -1)
 			{
 				// a frame copy from other;
+				if (position < 0)
+				{
+					position = FrameList.Count;
+				}
 				int newIndex = GetUnUsedIndex();
 				OneFrame newFrame = cutFrameBorad.CloneFrame(newIndex);
 				FrameList.Insert(position, newIndex);
@@ -671,6 +675,10 @@ namespace Management
 			{ 
 				OneFrame frame = this.cutFrameBorad;
 				this.cutFrameBorad = null;
+				if (this.RubbishBin.Contains(frame.frameIdx))
+				{
+					this.RubbishBin.Remove(frame.frameIdx);
+				}
 				if (position >= 0)
 				{
 					this.actualFrameList.Insert(position, frame);
@@ -723,8 +731,8 @@ namespace Management
         }
 
         /// <summary>
-        /// A deleted page also goes to the clipboard and can be pasted back. Its index is
-        /// nevertheless placed in RubbishBin, and a paste does not take it out again.
+        /// A deleted page also goes to the clipboard and can be pasted back. Its index is placed in
+        /// RubbishBin, and a paste takes it out again.
         /// </summary>
         public void RemoveFrameAt(int position)
         {
@@ -967,7 +975,7 @@ namespace Management
             }
             for (int layerIndex = 0; layerIndex < layCount; layerIndex++)
             {
-                String layername = this.directory + "\\" + index + ".lay" + layerIndex;
+                String layername = this.directory + "\\" + index + "_l" + layerIndex;
                 file = new FileInfo(layername);
                 if (file.Exists)
                 {
@@ -1333,8 +1341,9 @@ namespace Management
             private bool isClear = true;
 
 			/// <summary>
-			/// Setting true writes the pixels to temporary files and frees them. Setting false
-			/// reads them back. Setting the current value again does nothing.
+			/// Setting true writes the pixels to temporary files and frees them; if the write fails,
+			/// they stay in memory. Setting false reads them back. Setting the current value again
+			/// does nothing.
 			/// </summary>
 			public bool IsClear
 			{
@@ -1346,7 +1355,10 @@ namespace Management
 						{
 							return;
 						}
-						this.Save2FileAndClearCache();
+						if (!this.Save2FileAndClearCache())
+						{
+							return;
+						}
 						this.isClear = value; 
 					}
 					else
@@ -1652,7 +1664,7 @@ namespace Management
 			/// If the pixels were already flushed to temporary files, those are copied over the
 			/// real files. If they are still in memory, they are encoded straight into the real
 			/// files. Either way, the temporary files are deleted afterwards and the page ends
-			/// clean.
+			/// clean, unless encoding fails.
 			/// </summary>
 			public void SaveFrame()
 			{
@@ -1724,9 +1736,8 @@ namespace Management
 						}
 						catch
 						{
-							this.paintLayerBmp1 = null;
-							this.paintLayerBmp2 = null;
-							this.isClear = true;
+							// A failed write keeps the pixels, the temporary files and the dirty mark.
+							return;
 						}
 					}
 				}
@@ -1771,8 +1782,8 @@ namespace Management
 
 
 			/// <summary>
-			/// The page is loaded if it was cleared, and stays loaded afterwards. The second layer
-			/// is blended over the first, without a white backing.
+			/// The page is loaded if it was cleared, and stays loaded afterwards. The first layer
+			/// is blended over the second, without a white backing.
 			/// </summary>
 			public bool ExportJPGFile(string filename)
 			{
@@ -1783,7 +1794,7 @@ namespace Management
 				try
 				{
 					byte[] outF = new byte[paintLayerBmp1.Length];
-					BlendBitmaps(paintLayerBmp1, paintLayerBmp2, outF, width, height);
+					BlendBitmaps(paintLayerBmp2, paintLayerBmp1, outF, width, height);
 					WriteableBitmap writeBmp = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
 					writeBmp.WritePixels(new Int32Rect(0, 0, width, height), outF, width * 4, 0);
 					writeBmp.Freeze();
@@ -1806,14 +1817,17 @@ namespace Management
 
 			
 			/// <summary>
-			/// Frees pixel memory after writing. A failed write is ignored and the pixels are
-			/// dropped anyway.
+			/// Frees pixel memory after writing. After a failed write the pixels stay in memory
+			/// and false is returned.
 			/// </summary>
 			private bool Save2FileAndClearCache()
             {
                 if (!isClear)
                 {
-                    this.Save2File();
+                    if (!this.Save2File())
+                    {
+                        return false;
+                    }
                     this.paintLayerBmp1 = null;
                     this.paintLayerBmp2 = null;
                     this.isClear = true;
@@ -1906,7 +1920,7 @@ namespace Management
 						writeBmp.CopyPixels(new Int32Rect(0, 0, width, height), bmp2, width * 4, 0);
 						fStre.Close();
 
-						Diary.OneFrame.BlendBitmaps(bmp1, bmp2, tob, width, height);
+						Diary.OneFrame.BlendBitmaps(bmp2, bmp1, tob, width, height);
 						bmp1 = null;
 						bmp2 = null;
 						writeBmp = null;
@@ -2044,7 +2058,7 @@ namespace Management
                 else
                 {
                     byte[] bmp1 = new byte[this.width * 4 * this.height];
-                    BlendBitmaps(this.paintLayerBmp1, this.paintLayerBmp2, bmp1, this.width, this.height);
+                    BlendBitmaps(this.paintLayerBmp2, this.paintLayerBmp1, bmp1, this.width, this.height);
                     BitmapSource bmp = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
                     ((WriteableBitmap)bmp).WritePixels(new Int32Rect(0, 0, width, height), bmp1, width * 4, 0);
                     bmp.Freeze();

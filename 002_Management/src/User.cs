@@ -95,10 +95,11 @@ namespace Management
         {
             UserDialysManager dialyManager = UserDialysManager.GetInstance();
             int count = 0;
-            string tmp = this.workspace + DialyName;
+            // directory takes the place of workspace, so it too must end with a path separator.
+            string tmp = directory + DialyName;
             while (Directory.Exists(tmp))
             {
-                tmp = this.workspace + DialyName + count.ToString();
+                tmp = directory + DialyName + count.ToString();
                 count++;
             }
             Diary diary = new Diary(usrName,passWord,tmp,DialyName,authority,asFrontPage,height,width);

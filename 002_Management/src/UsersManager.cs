@@ -142,6 +142,7 @@ namespace Management
             {
                 usrList = new List<User>();
             }
+            StreamReader m_streamReader = null;
             try
             {
                 FileInfo fInfo = new FileInfo(File_Directory + file_name);
@@ -155,7 +156,7 @@ namespace Management
 
                 //打开文件读
                 FileStream inputSteam = fInfo.OpenRead();
-                StreamReader m_streamReader = new StreamReader(inputSteam);
+                m_streamReader = new StreamReader(inputSteam);
                 //读出所有内容
                 String Content_Get = "";
                 String Content_Tmp;
@@ -175,14 +176,15 @@ namespace Management
                 catch (Exception e)
                 {
                     m_streamReader.Close();
-                    return SUCCESS;
+                    return INIT_ERROR_USRDATA_FILE_NOT_FOUND;
                 }
 
                 String[] eachUsrLines = Content_Get.Split("\n".ToCharArray());
                 defaultWorkSpace = eachUsrLines[0].ToString();
                 foreach (String eachUsr in eachUsrLines)
                 {
-                    String[] eachArgs = eachUsr.Split(" ".ToCharArray());
+                    //字段以制表符分隔，旧文件以空格分隔
+                    String[] eachArgs = eachUsr.Split((eachUsr.Contains("\t") ? "\t" : " ").ToCharArray());
                     if (eachArgs.Length == 5)
                     {
                         User usr = new User();
@@ -196,7 +198,10 @@ namespace Management
                         {
                             usr.Sex = User.SEX.Female;
                         }
-                        usr.Birthday = DateTime.Parse(eachArgs[3]);
+                        //按其他区域格式保存的生日读不出时记为0001-1-1，不丢弃其后的用户
+                        DateTime birthday;
+                        DateTime.TryParse(eachArgs[3], out birthday);
+                        usr.Birthday = birthday;
                         usr.workspace = eachArgs[4];
                         usrList.Add(usr);
                     }
@@ -222,7 +227,10 @@ namespace Management
             }
             catch (Exception e)
             {
-                
+                if (m_streamReader != null)
+                {
+                    m_streamReader.Close();
+                }
             }
             return SUCCESS;
         }
@@ -253,11 +261,11 @@ namespace Management
             {
                 if (usr.Sex == User.SEX.Male)
                 {
-                    Content_ToSave += usr.UsrName + " " + usr.PassWord + " male " + usr.Birthday.ToShortDateString() + " " + usr.workspace + "\n";
+                    Content_ToSave += usr.UsrName + "\t" + usr.PassWord + "\tmale\t" + usr.Birthday.ToShortDateString() + "\t" + usr.workspace + "\n";
                 }
                 else
                 {
-                    Content_ToSave += usr.UsrName + " " + usr.PassWord + " female " + usr.Birthday.ToShortDateString() + " " + usr.workspace + "\n";
+                    Content_ToSave += usr.UsrName + "\t" + usr.PassWord + "\tfemale\t" + usr.Birthday.ToShortDateString() + "\t" + usr.workspace + "\n";
                 }
             }
 
@@ -563,7 +571,7 @@ namespace Management
             {
                 foreach (User user in usrList)
                 {
-                    user.workspace = oldWorkSpace;
+                    user.workspace = oldWorkSpace + "\\" + workspaceFolder + "\\" + user.UsrName + "\\";
                     List<Diary> dia = user.getDialys();
                     foreach (Diary d in dia)
                     {
@@ -572,6 +580,8 @@ namespace Management
                 }
                 defaultWorkSpace = oldWorkSpace;
                 SaveUserData();
+                //改回旧工作空间后，旧工作空间不能删除
+                return;
             }
             //删除旧工作空间
             DeleteFolder(oldWorkSpace + "\\" + workspaceFolder);

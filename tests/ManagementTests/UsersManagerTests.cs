@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Management;
@@ -60,5 +61,35 @@ public class UsersManagerTests
         Assert.Equal(User.SEX.Female, manager.GetCurrentUser().Sex);
         Assert.Equal(new DateTime(1999, 5, 6), manager.GetCurrentUser().Birthday);
         Assert.Contains("Admin", manager.GetAllUsers());
+    }
+
+    [Fact]
+    public void PasswordWithSpaceSurvivesRestart()
+    {
+        FreshStart();
+        // A file written before this version: one account a line, fields separated by spaces.
+        File.WriteAllText(UserData, JhEncrypt.Encrypt("D:\ndave pass123 male 5/6/1999 D:\\DratelixWorkSpace\\dave\\\n"));
+        Restart().RegisterNewUser("erin", "my secret", User.SEX.Female, new DateTime(2000, 1, 2));
+
+        UsersManager manager = Restart();
+        Assert.Equal(UsersManager.SUCCESS, manager.UserLogin("dave", "pass123"));
+        Assert.Equal(UsersManager.SUCCESS, manager.UserLogin("erin", "my secret"));
+    }
+
+    [Fact]
+    public void BirthdayFromOtherRegionalFormatKeepsLaterUsers()
+    {
+        FreshStart();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+        UsersManager manager = Restart();
+        manager.RegisterNewUser("dave", "pass123", User.SEX.Male, new DateTime(1999, 5, 13));
+        manager.RegisterNewUser("erin", "pass456", User.SEX.Female, new DateTime(2000, 1, 2));
+
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        manager = Restart();
+        CultureInfo.CurrentCulture = culture;
+        Assert.Contains("dave", manager.GetAllUsers());
+        Assert.Equal(UsersManager.SUCCESS, manager.UserLogin("erin", "pass456"));
     }
 }
