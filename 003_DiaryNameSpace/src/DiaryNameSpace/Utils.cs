@@ -160,8 +160,8 @@ namespace DiaryNameSpace
         //双三插值
         private static void Zoom_cubic_interp(ref uint[,] dem_in, out uint[,] dem_out, float scaleX, float scaleY)
         {
-            // Unlike the bilinear path, each pixel here is interpolated as one whole uint value
-            // rather than byte by byte.
+            // As in the bilinear path, each byte of a pixel is interpolated on its own (see
+            // cubic_interp), so no channel carries into the next.
             int m = dem_in.GetLength(0); //行数
             int n = dem_in.GetLength(1); //列数
             int h = (int)(m * scaleY);
@@ -196,28 +196,28 @@ namespace DiaryNameSpace
                     {
                         // Neighbours outside the source read as 0, so results near the border are
                         // pulled toward 0 rather than clamped to the edge.
-                        array_x[0] = (ix < 1 || iy < 1) ? 0 : (float)dem_in[ix - 1, iy - 1];
-                        array_x[1] = (ix < 1) ? 0 : (float)dem_in[ix - 1, iy];
-                        array_x[2] = (ix < 1 || iy > n - 2) ? 0 : (float)dem_in[ix - 1, iy + 1];
-                        array_x[3] = (ix < 1 || iy > n - 3) ? 0 : (float)dem_in[ix - 1, iy + 2];
+                        array_x[0] = (ix < 1 || iy < 1) ? 0 : (double)dem_in[ix - 1, iy - 1];
+                        array_x[1] = (ix < 1) ? 0 : (double)dem_in[ix - 1, iy];
+                        array_x[2] = (ix < 1 || iy > n - 2) ? 0 : (double)dem_in[ix - 1, iy + 1];
+                        array_x[3] = (ix < 1 || iy > n - 3) ? 0 : (double)dem_in[ix - 1, iy + 2];
                         bb[0] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
 
-                        array_x[0] = (iy < 1) ? 0 : (float)dem_in[ix, iy - 1];
+                        array_x[0] = (iy < 1) ? 0 : (double)dem_in[ix, iy - 1];
                         array_x[1] = dem_in[ix, iy];
-                        array_x[2] = (iy > n - 2) ? 0 : (float)dem_in[ix, iy + 1];
-                        array_x[3] = (iy > n - 3) ? 0 : (float)dem_in[ix, iy + 2];
+                        array_x[2] = (iy > n - 2) ? 0 : (double)dem_in[ix, iy + 1];
+                        array_x[3] = (iy > n - 3) ? 0 : (double)dem_in[ix, iy + 2];
                         bb[1] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
 
-                        array_x[0] = (ix > m - 2 || iy < 1) ? 0 : (float)dem_in[ix + 1, iy - 1];
-                        array_x[1] = (ix > m - 2) ? 0 : (float)dem_in[ix + 1, iy];
-                        array_x[2] = (ix > m - 2 || iy > n - 2) ? 0 : (float)dem_in[ix + 1, iy + 1];
-                        array_x[3] = (ix > m - 2 || iy > n - 3) ? 0 : (float)dem_in[ix + 1, iy + 2];
+                        array_x[0] = (ix > m - 2 || iy < 1) ? 0 : (double)dem_in[ix + 1, iy - 1];
+                        array_x[1] = (ix > m - 2) ? 0 : (double)dem_in[ix + 1, iy];
+                        array_x[2] = (ix > m - 2 || iy > n - 2) ? 0 : (double)dem_in[ix + 1, iy + 1];
+                        array_x[3] = (ix > m - 2 || iy > n - 3) ? 0 : (double)dem_in[ix + 1, iy + 2];
                         bb[2] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
 
-                        array_x[0] = (ix > m - 3 || iy < 1) ? 0 : (float)dem_in[ix + 2, iy - 1];
-                        array_x[1] = (ix > m - 3) ? 0 : (float)dem_in[ix + 2, iy];
-                        array_x[2] = (ix > m - 3 || iy > n - 2) ? 0 : (float)dem_in[ix + 2, iy + 1];
-                        array_x[3] = (ix > m - 3 || iy > n - 3) ? 0 : (float)dem_in[ix + 2, iy + 2];
+                        array_x[0] = (ix > m - 3 || iy < 1) ? 0 : (double)dem_in[ix + 2, iy - 1];
+                        array_x[1] = (ix > m - 3) ? 0 : (double)dem_in[ix + 2, iy];
+                        array_x[2] = (ix > m - 3 || iy > n - 2) ? 0 : (double)dem_in[ix + 2, iy + 1];
+                        array_x[3] = (ix > m - 3 || iy > n - 3) ? 0 : (double)dem_in[ix + 2, iy + 2];
                         bb[3] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
                         // Four cubic passes along each row use dx, then one pass across those
                         // results uses dd.
@@ -232,12 +232,20 @@ namespace DiaryNameSpace
 
         /// <summary>
         /// The weights go to d0..d3 at distances 1+x, x, 1-x and 2-x. At x = 0 they are 0, 1, 0, 0,
-        /// so d1 comes back exactly. The negative outer weights can push the result below the
-        /// smallest sample, and the int cast then truncates toward zero.
+        /// so d1 comes back exactly. d0..d3 are packed pixels, and each of their four bytes is
+        /// interpolated on its own. The negative outer weights can push a byte below the smallest
+        /// sample or above the largest, so it is clamped to 0..255 and then truncated.
         /// </summary>
-        private static int cubic_interp(float x, double d0, double d1, double d2, double d3)
+        private static uint cubic_interp(float x, double d0, double d1, double d2, double d3)
         {
-            return (int)(weight(1 + x) * d0 + weight(x) * d1 + weight(1 - x) * d2 + weight(2 - x) * d3);
+            uint result = 0;
+            for (int shift = 0; shift < 32; shift += 8)
+            {
+                double v = weight(1 + x) * (((uint)d0 >> shift) & 0xFF) + weight(x) * (((uint)d1 >> shift) & 0xFF)
+                    + weight(1 - x) * (((uint)d2 >> shift) & 0xFF) + weight(2 - x) * (((uint)d3 >> shift) & 0xFF);
+                result |= (uint)Math.Min(Math.Max(v, 0), 255) << shift;
+            }
+            return result;
         }
 
         /// <summary>
@@ -563,8 +571,8 @@ namespace DiaryNameSpace
                 }//for
                 pNew[k] = p[0];
             }//for
-            BezierFit(p, pressure, n, ref ptCurve, ref curvePres);
             BezierFit(pNew, pressure, n, ref ptCurve, ref curvePres);
+            BezierFit(p, pressure, n, ref ptCurve, ref curvePres);
         }//function
 
         /// <summary>
@@ -618,7 +626,7 @@ namespace DiaryNameSpace
                     B[I] = X[I] - X[I - 1];
                     C[I] = (Y[I] - Y[I - 1]) / B[I];//计算C
                 }
-                for (I = 1; I < N; I++)//计算A
+                for (I = 1; I < N - 1; I++)//计算A
                 {
                     A[I] = B[I] + B[I + 1];
                     G[I] = 6 * (C[I + 1] - C[I]) / A[I];
@@ -631,6 +639,8 @@ namespace DiaryNameSpace
                 }
                 B[0] = 2;
                 B[N - 1] = 2;
+                G[0] = 0;
+                G[N - 1] = 0;
                 // With MD 3 the end rows get -1 off-diagonals, which ties each end's second
                 // derivative to its neighbour's. Any other MD keeps the end rows as set above.
                 if (MD == 3)//使起点和终点为连续光滑
@@ -677,13 +687,13 @@ namespace DiaryNameSpace
             int J, K, I, LOGI;
             int n = pList.Count;
 
-            B = new List<double>(n);
-            C = new List<double>(n);
-            X = new List<double>(n);
-            YI = new List<double>(n);//计算连续点时对应Y值
-            A = new List<double>(n);
-            G = new List<double>(n);
-            L = new List<double>(n);
+            B = new List<double>(new double[n]);
+            C = new List<double>(new double[n]);
+            X = new List<double>(new double[n]);
+            YI = new List<double>(new double[n]);//计算连续点时对应Y值
+            A = new List<double>(new double[n]);
+            G = new List<double>(new double[n]);
+            L = new List<double>(new double[n]);
             for (I = 0; I < n; I++)//pList
             {
                 X[I] = pList[I].X;
@@ -693,7 +703,7 @@ namespace DiaryNameSpace
             if (Continue == 0)//Continue是连续点标志
             {
                 L[0] = 0;
-                for (I = 0; I < n; I++)
+                for (I = 0; I < n - 1; I++)
                 {
                     // Knots are cumulative chord length. The 1E-9 keeps them strictly increasing
                     // when two input points coincide, so no interval width Hi is zero.
@@ -702,7 +712,7 @@ namespace DiaryNameSpace
 
                 LOGI = 0;
                 Y = 0;
-                for (I = 0; I < n; I++)
+                for (I = 0; I < (n - 1) * (SM + 1) + 1; I++)
                 {
                     J = (int)I / (SM + 1);
                     K = (int)I % (SM + 1);
@@ -720,7 +730,7 @@ namespace DiaryNameSpace
                 // the Y values in the first pass.
                 LOGI = 0;
                 Y = 0;
-                for (I = 0; I < n; I++)
+                for (I = 0; I < (n - 1) * (SM + 1) + 1; I++)
                 {
                     J = I / (SM + 1);
                     K = I % (SM + 1);
@@ -756,7 +766,7 @@ namespace DiaryNameSpace
             Point[] p, pnew;
             int[] pNew;
             double dis = 2.0f;
-            bool isFirst = true;
+            bool isFirst = false;
             // Segments are kept on a stack together with their pressures. A segment emits only its
             // first point once its ends are under 2 units apart on both axes. Output is capped at
             // 200 points.

@@ -100,7 +100,7 @@ namespace LanriRo
             {
                 for (int co = 0; co < commonSize; co++)
                 {
-                    int pBackBuffer = (int)bmp.BackBuffer;   // 后台颜色缓冲区指针
+                    byte* pBackBuffer = (byte*)bmp.BackBuffer;   // 后台颜色缓冲区指针
                     pBackBuffer += ro * stride;             // 从后台颜色缓冲区起始地址到生成的彩色线条起始行的偏移量
                     pBackBuffer += co * 4;                  //每个像素占4个byte，偏移量还需乘4
                     *(int*)pBackBuffer = (int)singleBmp[ro, co];
@@ -243,7 +243,7 @@ namespace LanriRo
                 int ya = (int)(GraphicUtils.NormalRandMT(mid, inkRadii/4));
                 if (xa <= actualPenSize - 1 && xa >= 0 && ya <= actualPenSize - 1 && ya >= 0)
                 {
-                    
+                    color = ink[ya, xa];
                     unsafe
                     {
                         byte* r = (byte*)(&color);

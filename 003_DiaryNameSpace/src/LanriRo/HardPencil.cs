@@ -105,7 +105,7 @@ namespace LanriRo
             {
                 for (int j = 0; j < len; ++j)
                 {
-                    int pBackBuffer = (int)inkBmp.BackBuffer;
+                    byte* pBackBuffer = (byte*)inkBmp.BackBuffer;
                     pBackBuffer += i * inkStride;
                     pBackBuffer += j * 4;
                     *((int*)pBackBuffer) = (int)(inkMat[i, j]);

@@ -109,7 +109,7 @@ namespace LanriRo
             {
                 for (int co = 0; co < commonSize; co++)
                 {
-                    int pBackBuffer = (int)bmp.BackBuffer;   // 后台颜色缓冲区指针
+                    byte* pBackBuffer = (byte*)bmp.BackBuffer;   // 后台颜色缓冲区指针
                     pBackBuffer += ro * stride;             // 从后台颜色缓冲区起始地址到生成的彩色线条起始行的偏移量
                     pBackBuffer += co * 4;                  //每个像素占4个byte，偏移量还需乘4
                     *(int*)pBackBuffer = (int)singleBmp[ro, co];
@@ -186,7 +186,8 @@ namespace LanriRo
         public override uint[,] GenInk(int pressure, double x, double y)
         {
             // Per-pixel grain: each pixel inside the circle gets the pen colour, with alpha scaled
-            // by pressure, by a normal random factor near 0.8, and on the rim by the fade ratio.
+            // by pressure, by a normal random factor near 0.8 clamped to [0, 1], and on the rim by
+            // the fade ratio.
             // Pixels outside stay 0.
             pressure = Math.Min(Math.Max(pressure, minPresBound), maxPresBound);     // 将压感值按照压感区间进行调整
             double coe = (double)pressure / maxPressure;        // 按照线性关系设定压力-颜色的关系
@@ -221,7 +222,7 @@ namespace LanriRo
                     // Squared distances avoid Sqrt, so the fade ratio falls with the square of the
                     // distance, not linearly.
                     realPenRadii = inkRadiiSq - (Math.Pow(i - ceny, 2) + Math.Pow(j - cenx, 2));           // 与圆心的距离，大于0表示点落在圆心内部，负值反之
-                    double rand = GraphicUtils.NormalRandMT(.8, .15);
+                    double rand = Math.Min(Math.Max(GraphicUtils.NormalRandMT(.8, .15), 0), 1);
                     if (realPenRadii > smootSizeSq)
                     {
                         ink[i, j] = pc | ((uint)(penColor.A * rand * alpha) << 24);

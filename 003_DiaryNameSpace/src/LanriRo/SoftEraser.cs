@@ -103,7 +103,7 @@ namespace LanriRo
             {
                 for (int co = 0; co < commonSize; co++)
                 {
-                    int pBackBuffer = (int)bmp.BackBuffer;   // 后台颜色缓冲区指针
+                    byte* pBackBuffer = (byte*)bmp.BackBuffer;   // 后台颜色缓冲区指针
                     pBackBuffer += ro * stride;             // 从后台颜色缓冲区起始地址到生成的彩色线条起始行的偏移量
                     pBackBuffer += co * 4;                  //每个像素占4个byte，偏移量还需乘4
                     *(int*)pBackBuffer = (int)singleBmp[ro, co];
@@ -168,7 +168,7 @@ namespace LanriRo
                 for (int j = 0; j < halfSize; j++)
                 {
                     distToCenter = inkRadii - Math.Sqrt(Math.Pow((i - mid), 2) + Math.Pow((j - mid), 2));           // 与圆心的距离，大于0表示点落在圆心内部，负值反之
-                    if (distToCenter > smoothSize)
+                    if (distToCenter >= smoothSize)
                     {
                         ink[i, j] = (uint)(maxPressure - pressure);
                     }

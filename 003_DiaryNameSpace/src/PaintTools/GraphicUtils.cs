@@ -601,13 +601,13 @@ namespace PaintTools
         }
 
         /// <summary>
-        /// Loops over Width and Height, which match the pixel counts only at 96 DPI. Each pixel is
-        /// written as one packed int, which lands in memory as B, G, R, A.
+        /// Loops over PixelWidth and PixelHeight, so the whole buffer is filled at any DPI. Each
+        /// pixel is written as one packed int, which lands in memory as B, G, R, A.
         /// </summary>
         public static void Clear(ref WriteableBitmap bitmap,Color color)
         {
-            int wid = (int)bitmap.Width;
-            int hei = (int)bitmap.Height;
+            int wid = bitmap.PixelWidth;
+            int hei = bitmap.PixelHeight;
             unsafe
             {
                 bitmap.Lock();
@@ -882,7 +882,8 @@ namespace PaintTools
             int w = bitmap.PixelWidth;
             double gray, e;
             int Stride = bitmap.BackBufferStride;
-            int Offset, pBackBuffer;
+            int Offset;
+            IntPtr pBackBuffer;
             byte r_m, g_m, b_m, r_w, g_w, b_w;
             if (color.R == 255 && color.G == 255 && color.B == 255)
             {
@@ -920,7 +921,7 @@ namespace PaintTools
                 {
                     for (int j = 0; j < bitmap.PixelWidth; j++)
                     {
-                        pBackBuffer = (int)bitmap.BackBuffer;
+                        pBackBuffer = bitmap.BackBuffer;
                         Offset = i * Stride + j * 4;
                         pPixel = (byte*)(pBackBuffer + Offset);
                         // Integer division: the channel average is truncated before diffusion.
@@ -941,7 +942,7 @@ namespace PaintTools
                 {
                     for (int j = 0; j < bitmap.PixelWidth; j++)
                     {
-                        pBackBuffer = (int)bufBitmap.BackBuffer;
+                        pBackBuffer = bufBitmap.BackBuffer;
                         // Offsets use the source stride, so bufBitmap must share its width and
                         // format.
                         Offset = i * Stride + j * 4;
