@@ -383,8 +383,7 @@ namespace DiaryNameSpace
             // This is static, so it refers to the ImageStroke of the most recently initialized
             // instance.
             StrokeDemoImage = ImageStroke;
-            // Setting IsChecked from code raises no Click, so IsPresureFeel stays false until the
-            // box is clicked.
+            // Setting IsChecked from code raises no Click; IsPresureFeel starts true to match the box.
             CheckBoxPressure.IsChecked = true;
         }
         /// <summary>
@@ -429,7 +428,7 @@ namespace DiaryNameSpace
                 selectedFontSize = value;
                 if (SelectedFontChanged != null)
                 {
-                    SelectedFontChanged(this, new MyEventArgs(this, "SelectedFontFamily", SelectedFontSize));
+                    SelectedFontChanged(this, new MyEventArgs(this, "SelectedFontSize", SelectedFontSize));
                 }
             }
         }
@@ -551,7 +550,7 @@ namespace DiaryNameSpace
                 SliderStrokeThiness.Value = value;
             }
         }
-        System.Nullable<bool> isPresureFeel = false;
+        System.Nullable<bool> isPresureFeel = true;
         /// <summary>
         /// 是否允许压感
         /// </summary>

@@ -673,11 +673,6 @@ namespace DiaryNameSpace
             if (DtCanvas.currPen == null)
             {
                 DtCanvas.currPen = LanriRo.PenFactory.CreatePen("BrushPen", System.Windows.Media.Color.FromArgb(255, 0, 0, 0), 20, 0.25, 0, 1023, 1023);
-                System.IO.FileStream file = new System.IO.FileStream("F:\\test.png", System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
-                PngBitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(DtCanvas.currPen.GetBmp(1023)));
-                encoder.Save(file);
-                file.Close();
             }
 
             Point startPt = new Point();
@@ -698,7 +693,8 @@ namespace DiaryNameSpace
                 for (int i = 0; i < ps.Count - 1; i++)
                 {
                     allpt.AddRange(PaintTools.GraphicUtils.BresenhamLine(ps[i].ToPoint(), ps[i + 1].ToPoint()));
-                    int ptCnt = allpt.Count;
+                    // Only this segment's points: allPres still ends where the previous segment did.
+                    int ptCnt = allpt.Count - allPres.Count;
                     currPressure = (int)Math.Round(ps[i].PressureFactor * 1023);
                     int nextPressure = (int)Math.Round(ps[i + 1].PressureFactor * 1023);
                     int[] pressures = PaintTools.GraphicUtils.FitPressure(currPressure, nextPressure, ptCnt);
@@ -765,7 +761,8 @@ namespace DiaryNameSpace
                 for (int i = 0; i < ps.Count - 1; i++)
                 {
                     allpt.AddRange(PaintTools.GraphicUtils.BresenhamLine(ps[i].ToPoint(), ps[i + 1].ToPoint()));
-                    int ptCnt = allpt.Count;
+                    // Only this segment's points: allPres still ends where the previous segment did.
+                    int ptCnt = allpt.Count - allPres.Count;
                     currPressure = (int)Math.Round(ps[i].PressureFactor * 1023);
                     int nextPressure = (int)Math.Round(ps[i + 1].PressureFactor * 1023);
                     int[] pressures = PaintTools.GraphicUtils.FitPressure(currPressure,nextPressure,ptCnt);

@@ -232,9 +232,8 @@ namespace DiaryNameSpace
                 // once. Repeats redo the same work and do not change the result.
                 mark[(int)pt.Y * PainterCanvas.currWidth + (int)pt.X] = 1;
                 FillXY((int)pt.X, (int)pt.Y, FillMark);
-                // With "> 0", column 0 and row 0 never join the region, though FillXY can still
-                // put them in the ring.
-                if (pt.X - 1 > 0 && mark[(int)pt.Y * PainterCanvas.currWidth + (int)pt.X - 1] == 0 && IsNear(PainterCanvas.currLayerData[(int)pt.Y * PainterCanvas.currWidth * 4 + ((int)pt.X - 1) * 4], PainterCanvas.currLayerData[(int)pt.Y * PainterCanvas.currWidth * 4 + ((int)pt.X - 1) * 4 + 1]
+                // With ">= 0", column 0 and row 0 join the region like any other pixel.
+                if (pt.X - 1 >= 0 && mark[(int)pt.Y * PainterCanvas.currWidth + (int)pt.X - 1] == 0 && IsNear(PainterCanvas.currLayerData[(int)pt.Y * PainterCanvas.currWidth * 4 + ((int)pt.X - 1) * 4], PainterCanvas.currLayerData[(int)pt.Y * PainterCanvas.currWidth * 4 + ((int)pt.X - 1) * 4 + 1]
                     , PainterCanvas.currLayerData[(int)pt.Y * PainterCanvas.currWidth * 4 + ((int)pt.X - 1) * 4 + 2], PainterCanvas.currLayerData[(int)pt.Y * PainterCanvas.currWidth * 4 + ((int)pt.X - 1) * 4 + 3]
                     , b, g, r, a))
                 {
@@ -246,7 +245,7 @@ namespace DiaryNameSpace
                 {
                     stack.Push(new Point(pt.X + 1, pt.Y));
                 }
-                if (pt.Y - 1 > 0 && mark[((int)pt.Y - 1) * PainterCanvas.currWidth + (int)pt.X] == 0 && IsNear(PainterCanvas.currLayerData[((int)pt.Y - 1) * PainterCanvas.currWidth * 4 + ((int)pt.X) * 4], PainterCanvas.currLayerData[((int)pt.Y - 1) * PainterCanvas.currWidth * 4 + ((int)pt.X) * 4 + 1]
+                if (pt.Y - 1 >= 0 && mark[((int)pt.Y - 1) * PainterCanvas.currWidth + (int)pt.X] == 0 && IsNear(PainterCanvas.currLayerData[((int)pt.Y - 1) * PainterCanvas.currWidth * 4 + ((int)pt.X) * 4], PainterCanvas.currLayerData[((int)pt.Y - 1) * PainterCanvas.currWidth * 4 + ((int)pt.X) * 4 + 1]
                     , PainterCanvas.currLayerData[((int)pt.Y - 1) * PainterCanvas.currWidth * 4 + ((int)pt.X) * 4 + 2], PainterCanvas.currLayerData[((int)pt.Y - 1) * PainterCanvas.currWidth * 4 + ((int)pt.X) * 4 + 3]
                     , b, g, r, a))
                 {

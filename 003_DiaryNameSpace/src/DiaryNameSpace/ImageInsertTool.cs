@@ -41,8 +41,8 @@ namespace DiaryNameSpace
         StylusPointCollection spc = new StylusPointCollection();
         ImageInsertStroke lastStroke;
         /// <summary>
-        /// False until a load succeeds, and false again after Clear. While false, every pointer
-        /// handler returns true at once.
+        /// False until a load succeeds, and false again after Clear or CancelInsert. While false,
+        /// every pointer handler returns true at once.
         /// </summary>
         private bool isImageOk;
         private int SelectIndex; //插入图片时记下来的图片下标
@@ -84,14 +84,14 @@ namespace DiaryNameSpace
         }
 
         /// <summary>
-        /// Gives the first size of a loaded image, placed at the origin. An image smaller than the
-        /// canvas both ways keeps its size. Other images are scaled to the canvas with the
+        /// Gives the first size of a loaded image, placed at the origin. An image no larger than
+        /// the canvas either way keeps its size. Other images are scaled to the canvas with the
         /// width/height ratio kept. On 800 x 600, a 2000 x 1000 image has ratiox 2.5 &gt; ratioy
         /// 1.67, so it becomes 800 x 400.
         /// </summary>
         private Rect GetOrignalRect(double width, double height)
         {
-            if (width < PainterCanvas.currWidth && height < PainterCanvas.currHeight)
+            if (width <= PainterCanvas.currWidth && height <= PainterCanvas.currHeight)
             {
                 return new Rect(0, 0, width, height);
             }
@@ -453,10 +453,11 @@ namespace DiaryNameSpace
                 int CutWidth = (XCoord + (int)MoveRect2.Width + 2) > PainterCanvas.currWidth ? PainterCanvas.currWidth - XCoord : (int)MoveRect2.Width + 2;
                 int CutHeight = (YCoord + (int)MoveRect2.Height + 2) > PainterCanvas.currHeight ? PainterCanvas.currHeight - YCoord : (int)MoveRect2.Height + 2;
 
-                // A negative size means the rectangle starts past the right or bottom edge, and
-                // then nothing is recorded.
+                // A negative size means the rectangle starts past the right or bottom edge. Then
+                // nothing was blended or is recorded, and the image is dropped as on a cancel.
                 if (CutWidth < 0 || CutHeight < 0)
                 {
+                    CancelInsert();
                     return;
                 }
 
@@ -504,6 +505,7 @@ namespace DiaryNameSpace
             topmost.Strokes.Clear();
             lastStroke = null;
             inputImage = null;
+            isImageOk = false;
         }
 
         /// <summary>

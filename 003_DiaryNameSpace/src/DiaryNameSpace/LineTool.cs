@@ -182,6 +182,12 @@ namespace DiaryNameSpace
         //鼠标第二次点击，进行绘图
         private bool OnNextDown(Point pt)
         {
+            // As with the first click and the preview, a click outside the canvas is ignored and
+            // the line stays pending.
+            if (!(pt.X > 0 && pt.Y > 0 && pt.X < PainterCanvas.currWidth && pt.Y < PainterCanvas.currHeight))
+            {
+                return false;
+            }
             // Reset first, so the next down starts a new line whatever happens below.
             this.state = State.First;
 
@@ -212,16 +218,17 @@ namespace DiaryNameSpace
                 direction = true;
             }
 
-            // Width and height are unchanged, so the rectangle moves up and left by one pixel
-            // rather than growing.
-            if (destRect.X > 0)
-            {
-                destRect.X = destRect.X - 1;
-            }
-            if (destRect.Y > 0)
-            {
-                destRect.Y = destRect.Y - 1;
-            }
+            // The rectangle grows by the pen width on every side, clipped to the canvas, so a
+            // thick line is not cut off at its bounding box. The line's box then starts offX, offY
+            // into the rectangle and spans lineW, lineH.
+            int lineW = destRect.Width - 1;
+            int lineH = destRect.Height - 1;
+            int offX = Math.Min(destRect.X, this.penWidth);
+            int offY = Math.Min(destRect.Y, this.penWidth);
+            destRect.X = destRect.X - offX;
+            destRect.Y = destRect.Y - offY;
+            destRect.Width = Math.Min(destRect.Width + offX + this.penWidth, PainterCanvas.currWidth - destRect.X);
+            destRect.Height = Math.Min(destRect.Height + offY + this.penWidth, PainterCanvas.currHeight - destRect.Y);
 
             //绘图对象
             DrawingVisual dv = new DrawingVisual();
@@ -249,12 +256,13 @@ namespace DiaryNameSpace
             //确定起点
             if (direction == false)
             {
-                // In local coordinates the endpoints are pixel indices 0 and Width-1 / Height-1.
-                dc.DrawLine(pen, new Point(0, 0), new Point(destRect.Width - 1, destRect.Height - 1));
+                // In local coordinates the endpoints are the centres of the clicked pixels, which
+                // lie offX, offY into the rectangle.
+                dc.DrawLine(pen, new Point(offX + 0.5, offY + 0.5), new Point(offX + lineW + 0.5, offY + lineH + 0.5));
             }
             else
             {
-                dc.DrawLine(pen, new Point(destRect.Width - 1, 0), new Point(0, destRect.Height - 1));
+                dc.DrawLine(pen, new Point(offX + lineW + 0.5, offY + 0.5), new Point(offX + 0.5, offY + lineH + 0.5));
             }
             //关闭上下文，并应用对该视觉效果进行的所有更改
             dc.Close();

@@ -270,6 +270,8 @@ namespace DiaryNameSpace
         public override void SelectAll()
         {
             Clear();
+            // Corners of an earlier outline are dropped first.
+            ps.Clear();
             // The rectangle is closed by repeating the first corner, the same shape
             // OnSelectOtherDown builds when the user clicks the first point again.
             ps.Add(new Point(0.0, 0.0));
@@ -377,7 +379,7 @@ namespace DiaryNameSpace
                 if (IsCross(pt))
                     return;
                 if (lastStroke != null)
-                    canvas.Strokes.Remove(lastStroke);
+                    MostUp.Strokes.Remove(lastStroke);
                 ps.Add(pt);
                 StylusPointCollection stylusPointCollection = new StylusPointCollection();
                 foreach (Point p in ps)

@@ -26,6 +26,8 @@ namespace DiaryNameSpace
         public VritualLineDynamicRenderer()
         {
             pen = new Pen(Brushes.Black, 1);
+            // Frozen, because OnDraw uses it on the dynamic rendering thread.
+            pen.Freeze();
         }
         protected override void OnDraw(DrawingContext dc, StylusPointCollection ps, Geometry geo, Brush b)
         {
