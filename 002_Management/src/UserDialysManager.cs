@@ -71,7 +71,7 @@ namespace Management
         }
 
         //保存日记列表
-        private void SaveDialyData()
+        internal void SaveDialyData()
         {
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("DialyData");

@@ -561,11 +561,13 @@ namespace Management
                     List<Diary> dia = user.getDialys();
                     foreach (Diary d in dia)
                     {
-                        d.ReplaceDirectory(dstWorkSpace + "\\" + workspaceFolder + "\\" + user.UsrName + "\\");
+                        //日记文件夹名不变，工作空间外的日记不动
+                        d.ReplaceDirectory(d.directory.Replace(oldWorkSpace + "\\" + workspaceFolder, dstWorkSpace + "\\" + workspaceFolder));
                     }
                 }
                 defaultWorkSpace = dstWorkSpace;
                 SaveUserData();
+                UserDialysManager.GetInstance().SaveDialyData();
             }
             catch (Exception e)
             {
@@ -575,11 +577,12 @@ namespace Management
                     List<Diary> dia = user.getDialys();
                     foreach (Diary d in dia)
                     {
-                        d.ReplaceDirectory(oldWorkSpace + "\\" + workspaceFolder + "\\" + user.UsrName + "\\");
+                        d.ReplaceDirectory(d.directory.Replace(dstWorkSpace + "\\" + workspaceFolder, oldWorkSpace + "\\" + workspaceFolder));
                     }
                 }
                 defaultWorkSpace = oldWorkSpace;
                 SaveUserData();
+                UserDialysManager.GetInstance().SaveDialyData();
                 //改回旧工作空间后，旧工作空间不能删除
                 return;
             }

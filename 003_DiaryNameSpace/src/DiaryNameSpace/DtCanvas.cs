@@ -673,6 +673,18 @@ namespace DiaryNameSpace
             if (DtCanvas.currPen == null)
             {
                 DtCanvas.currPen = LanriRo.PenFactory.CreatePen("BrushPen", System.Windows.Media.Color.FromArgb(255, 0, 0, 0), 20, 0.25, 0, 1023, 1023);
+                // A debug picture of the pen; where the path cannot be written, drawing goes on.
+                try
+                {
+                    System.IO.FileStream file = new System.IO.FileStream("F:\\test.png", System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                    PngBitmapEncoder encoder = new PngBitmapEncoder();
+                    encoder.Frames.Add(BitmapFrame.Create(DtCanvas.currPen.GetBmp(1023)));
+                    encoder.Save(file);
+                    file.Close();
+                }
+                catch
+                {
+                }
             }
 
             Point startPt = new Point();
