@@ -9,7 +9,7 @@ namespace UninStall
         static void Main(string[] args)
         {
             string dir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-            DeleteFolder(dir);
+            DeleteDataFiles(dir);
 
             string strSysDir = Environment.SystemDirectory;
 
@@ -38,7 +38,7 @@ namespace UninStall
         }
 
 
-        public static void DeleteFolder(string dir)
+        public static void DeleteDataFiles(string dir)
         {
             // ApplicationBase ends with a directory separator, so file names are appended directly
             // without adding one.
