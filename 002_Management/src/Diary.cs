@@ -1027,8 +1027,7 @@ namespace Management
             userKey.SetAttribute("RecordingFrameRate", RecordingFrameRate.ToString());
             root.AppendChild(userKey);
             doc.AppendChild(root);
-            string str = doc.InnerXml;
-            SaveString2File(str, this.directory + "\\" + DialyDescripitionFile);
+            SaveString2File(doc.InnerXml, this.directory + "\\" + DialyDescripitionFile);
         }
 
 		/// <summary>
@@ -1167,8 +1166,7 @@ namespace Management
                 }
 
                 d.Close();
-                str = JhEncrypt.Decrypt(str);
-                return str;
+                return JhEncrypt.Decrypt(str);
             }
         }
 
@@ -1207,8 +1205,7 @@ namespace Management
                     // The index order depends on the folder contents, so directory must already be
                     // set at this point.
                     this.ParseIndexStream(indexStream);
-                    Object a = userKey.GetAttribute("authority");
-                    string authorityStr = (string)a;
+                    string authorityStr = userKey.GetAttribute("authority");
                     this.Rank = Int32.Parse(userKey.GetAttribute("Rank"));
                     this.type = Int32.Parse(userKey.GetAttribute("type"));
                     this.displayName = userKey.GetAttribute("displayName");

@@ -180,7 +180,7 @@ namespace Management
                 }
 
                 String[] eachUsrLines = Content_Get.Split("\n".ToCharArray());
-                defaultWorkSpace = eachUsrLines[0].ToString();
+                defaultWorkSpace = eachUsrLines[0];
                 foreach (String eachUsr in eachUsrLines)
                 {
                     //字段以制表符分隔，旧文件以空格分隔
