@@ -1036,7 +1036,7 @@ namespace Management
 		/// </summary>
 		private void SaveString2File(string str,string filename)
         {
-			string str1 = JhEncrypt.Encrypt(str);
+			string encrypted = JhEncrypt.Encrypt(str);
 			try
 			{
 				FileInfo file = new FileInfo(filename);
@@ -1045,7 +1045,7 @@ namespace Management
 					file.Delete();
 				}
 				StreamWriter writer = file.CreateText();
-				writer.Write(str1);
+				writer.Write(encrypted);
 				writer.Close();
 			}
 			catch (Exception e)
@@ -1105,11 +1105,11 @@ namespace Management
         {
             if (System.IO.Directory.Exists(directory + "\\"))
             {
-                foreach (string dir in System.IO.Directory.GetFileSystemEntries(directory + "\\"))
+                foreach (string entry in System.IO.Directory.GetFileSystemEntries(directory + "\\"))
                 {
-                    if (System.IO.File.Exists(dir))
+                    if (System.IO.File.Exists(entry))
                     {
-                        FileInfo f = new FileInfo(dir);
+                        FileInfo f = new FileInfo(entry);
                         // The page number is the whole number before the first '_' or '.', as in
                         // "12.p", "12_lay0.p" and "12.pre".
                         if (f.Name.EndsWith(".p") || f.Name.EndsWith("lay1.p") || f.Name.EndsWith("lay0.p") || f.Name.EndsWith(".pre"))
@@ -1120,17 +1120,17 @@ namespace Management
                                 int id = Int32.Parse(strs[0]);
                                 if (!FrameList.Contains(id))
                                 {
-                                    System.IO.File.Delete(dir);
+                                    System.IO.File.Delete(entry);
                                 }
                             }
                             catch (Exception e)
                             {
-                                System.IO.File.Delete(dir);
+                                System.IO.File.Delete(entry);
                             }
                         }
                         if (f.Name.EndsWith(".tmp"))
                         {
-                            System.IO.File.Delete(dir);
+                            System.IO.File.Delete(entry);
                         }
 
                     }
@@ -1152,20 +1152,20 @@ namespace Management
             }
             else
             {
-                FileStream s = file.OpenRead();
-                StreamReader d = new StreamReader(s);
+                FileStream stream = file.OpenRead();
+                StreamReader reader = new StreamReader(stream);
                 string str = "";
-                string s1;
-                while ((s1 = d.ReadLine()) != null)
+                string line;
+                while ((line = reader.ReadLine()) != null)
                 {
-                    str += s1;
+                    str += line;
                 }
                 if (str.Equals(""))
                 {
                     return "";
                 }
 
-                d.Close();
+                reader.Close();
                 return JhEncrypt.Decrypt(str);
             }
         }
@@ -1461,11 +1461,11 @@ namespace Management
 
             public bool CheckFile()
             {
-                String frame = directory + "\\" + frameIdx + "_l0";
-                String frame1 = directory + "\\" + frameIdx + "_l1";
-				String frame2 = directory + "\\" + frameIdx + ".p";
-				String frame3 = directory + "\\" + frameIdx + ".pre";
-                return File.Exists(frame) && File.Exists(frame1) && File.Exists(frame2) && File.Exists(frame3);
+                String layer0File = directory + "\\" + frameIdx + "_l0";
+                String layer1File = directory + "\\" + frameIdx + "_l1";
+				String flatFile = directory + "\\" + frameIdx + ".p";
+				String previewFile = directory + "\\" + frameIdx + ".pre";
+                return File.Exists(layer0File) && File.Exists(layer1File) && File.Exists(flatFile) && File.Exists(previewFile);
             }
 
             private static void Clear(byte[] bitmap, Color color,int width,int height)
@@ -1626,8 +1626,8 @@ namespace Management
 
                     WriteableBitmap wBmp;
                     FileStream fStre = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    PngBitmapDecoder pBmpE = new PngBitmapDecoder(fStre, BitmapCreateOptions.None,BitmapCacheOption.Default);
-                    wBmp = new WriteableBitmap(pBmpE.Frames[0]);
+                    PngBitmapDecoder decoder = new PngBitmapDecoder(fStre, BitmapCreateOptions.None,BitmapCacheOption.Default);
+                    wBmp = new WriteableBitmap(decoder.Frames[0]);
                     fStre.Close();
                     width = (int)wBmp.Width;
                     height = (int)wBmp.Height;
@@ -1637,8 +1637,8 @@ namespace Management
 
 
                     fStre = new FileStream(filename1, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    pBmpE = new PngBitmapDecoder(fStre, BitmapCreateOptions.None, BitmapCacheOption.Default);
-                    wBmp = new WriteableBitmap(pBmpE.Frames[0]);
+                    decoder = new PngBitmapDecoder(fStre, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                    wBmp = new WriteableBitmap(decoder.Frames[0]);
                     fStre.Close();
                     paintLayerBmp2 = new byte[widthStep * height];
                     wBmp.CopyPixels(paintLayerBmp2, widthStep, 0);
@@ -1899,25 +1899,25 @@ namespace Management
 				{
                     byte[] bmp2 = new byte[this.width * 4 * this.height];
 					byte[] bmp1 = new byte[this.width * 4 * this.height];
-					byte[] tob = new byte[this.width * 4 * this.height];
+					byte[] blended = new byte[this.width * 4 * this.height];
 					try
 					{					
 						FileStream fStre = new FileStream(directory + "\\" + tmpIndex + "_l0", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-						PngBitmapDecoder pBmpE = new PngBitmapDecoder(fStre, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
-						WriteableBitmap writeBmp = new WriteableBitmap(pBmpE.Frames[0]);
+						PngBitmapDecoder decoder = new PngBitmapDecoder(fStre, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+						WriteableBitmap writeBmp = new WriteableBitmap(decoder.Frames[0]);
 						writeBmp.Freeze();
 						
 						writeBmp.CopyPixels(new Int32Rect(0, 0, width, height), bmp1, width * 4, 0);
 						fStre.Close();
 						fStre = new FileStream(directory + "\\" + tmpIndex + "_l1", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-						pBmpE = new PngBitmapDecoder(fStre, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
-						writeBmp = new WriteableBitmap(pBmpE.Frames[0]);
+						decoder = new PngBitmapDecoder(fStre, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+						writeBmp = new WriteableBitmap(decoder.Frames[0]);
 						writeBmp.Freeze();
 						
 						writeBmp.CopyPixels(new Int32Rect(0, 0, width, height), bmp2, width * 4, 0);
 						fStre.Close();
 
-						Diary.OneFrame.BlendBitmaps(bmp2, bmp1, tob, width, height);
+						Diary.OneFrame.BlendBitmaps(bmp2, bmp1, blended, width, height);
 						bmp1 = null;
 						bmp2 = null;
 						writeBmp = null;
@@ -1930,7 +1930,7 @@ namespace Management
 						bmp2 = null;
 						
 					}
-					return tob;
+					return blended;
                 }
                 else
                 {
