@@ -262,10 +262,10 @@ namespace Management
         {
             int tmpSStart = 0, tmpDStart = 0;
 
-            for (int __j = 0, __sj = rect.Y; __j < rect.Height; __j++, __sj++)
+            for (int packedRow = 0, imageRow = rect.Y; packedRow < rect.Height; packedRow++, imageRow++)
             {
-                tmpDStart = __j * DStride;
-                tmpSStart = __sj * SStride + rect.X * 4;
+                tmpDStart = packedRow * DStride;
+                tmpSStart = imageRow * SStride + rect.X * 4;
                 for (int i = 0; i < DStride; i++)
                 {
                     dst[tmpDStart + i] = source[tmpSStart + i];
@@ -280,10 +280,10 @@ namespace Management
         private void Draw2Data(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
             int tmpDStart = 0, tmpSStart = 0;
-            for (int __j = 0, __sj = rect.Y; __j < rect.Height; __j++, __sj++)
+            for (int packedRow = 0, imageRow = rect.Y; packedRow < rect.Height; packedRow++, imageRow++)
             {
-                tmpDStart = __sj * DStride + rect.X * 4;
-                tmpSStart = __j * SStride;
+                tmpDStart = imageRow * DStride + rect.X * 4;
+                tmpSStart = packedRow * SStride;
 
                 for (int i = 0; i < SStride; i++)
                 {
@@ -422,10 +422,10 @@ namespace Management
         {
             int tmpSStart = 0, tmpDStart = 0;
 
-            for (int __j = 0, __sj = rect.Y; __j < rect.Height; __j++, __sj++)
+            for (int packedRow = 0, imageRow = rect.Y; packedRow < rect.Height; packedRow++, imageRow++)
             {
-                tmpDStart = __j * DStride;
-                tmpSStart = __sj * SStride + rect.X * 4;
+                tmpDStart = packedRow * DStride;
+                tmpSStart = imageRow * SStride + rect.X * 4;
                 for (int i = 0; i < DStride; i++)
                 {
                     dst[tmpDStart + i] = source[tmpSStart + i];
@@ -436,10 +436,10 @@ namespace Management
         private void Draw2Data(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
             int tmpDStart = 0, tmpSStart = 0;
-            for (int __j = 0, __sj = rect.Y; __j < rect.Height; __j++, __sj++)
+            for (int packedRow = 0, imageRow = rect.Y; packedRow < rect.Height; packedRow++, imageRow++)
             {
-                tmpDStart = __sj * DStride + rect.X * 4;
-                tmpSStart = __j * SStride;
+                tmpDStart = imageRow * DStride + rect.X * 4;
+                tmpSStart = packedRow * SStride;
 
                 for (int i = 0; i < SStride; i++)
                 {
