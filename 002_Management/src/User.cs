@@ -69,15 +69,15 @@ namespace Management
             // workspace is joined by plain concatenation, so it must end with a path separator. If
             // the folder exists, digits are appended: when "Cat" is taken it tries "Cat0", then
             // "Cat1".
-            string tmp = this.workspace + DialyName;
-            while (Directory.Exists(tmp))
+            string diaryDirectory = this.workspace + DialyName;
+            while (Directory.Exists(diaryDirectory))
             {
-                tmp = this.workspace + DialyName + count.ToString();
+                diaryDirectory = this.workspace + DialyName + count.ToString();
                 count++;
             }
             // The Diary constructor takes height before width, the reverse of this method's
             // parameters.
-            Diary diary = new Diary(usrName, passWord, tmp, DialyName, authority, asFrontPage, height, width);
+            Diary diary = new Diary(usrName, passWord, diaryDirectory, DialyName, authority, asFrontPage, height, width);
             // Returns null if the diary fails to initialise or the manager rejects it.
             if (!diary.IsInitialize)
             {
@@ -96,13 +96,13 @@ namespace Management
             UserDialysManager dialyManager = UserDialysManager.GetInstance();
             int count = 0;
             // directory takes the place of workspace, so it too must end with a path separator.
-            string tmp = directory + DialyName;
-            while (Directory.Exists(tmp))
+            string diaryDirectory = directory + DialyName;
+            while (Directory.Exists(diaryDirectory))
             {
-                tmp = directory + DialyName + count.ToString();
+                diaryDirectory = directory + DialyName + count.ToString();
                 count++;
             }
-            Diary diary = new Diary(usrName,passWord,tmp,DialyName,authority,asFrontPage,height,width);
+            Diary diary = new Diary(usrName,passWord,diaryDirectory,DialyName,authority,asFrontPage,height,width);
             if (!diary.IsInitialize)
             {
                 return null;
