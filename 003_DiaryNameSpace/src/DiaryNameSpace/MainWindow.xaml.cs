@@ -254,7 +254,7 @@ namespace DiaryNameSpace
                     bg1 = FrameListView.diary.GetBlendData(GobalVariable.CurrentIndex - 1);
                     // The alpha is faded before compositing over white, so the earlier frame shows
                     // faintly under the current one.
-                    DownOpticy(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
+                    LowerOpacity(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     Diary.OneFrame.BlendBitmaps(lastFrame, bg1, bg1,
                         GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
 
@@ -303,7 +303,7 @@ namespace DiaryNameSpace
                         Diary.OneFrame.BlendBitmaps(bg2, bg1, bg1,
                             GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     }
-                    DownOpticy(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
+                    LowerOpacity(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     Diary.OneFrame.BlendBitmaps(lastFrame, bg1, bg1,
                        GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
 
@@ -358,7 +358,7 @@ namespace DiaryNameSpace
                         Diary.OneFrame.BlendBitmaps(bg3, bg1, bg1,
                             GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     }
-                    DownOpticy(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
+                    LowerOpacity(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     Diary.OneFrame.BlendBitmaps(lastFrame, bg1, bg1,
                         GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     currBitmap.WritePixels(new Int32Rect(0, 0, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height),
@@ -394,7 +394,7 @@ namespace DiaryNameSpace
         /// <param name="data">Bgra32格式的像素数据</param>
         /// <param name="width">图片宽度</param>
         /// <param name="height">图片高度</param>
-        private void DownOpticy(byte[] data, int width, int height)
+        private void LowerOpacity(byte[] data, int width, int height)
         {
             // The buffer is assumed to be tightly packed Bgra32 with no row padding, and at least
             // width*height*4 bytes long.
