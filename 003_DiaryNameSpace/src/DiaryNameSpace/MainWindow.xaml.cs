@@ -223,8 +223,8 @@ namespace DiaryNameSpace
             // Opaque white base in Bgra32 (4 bytes per pixel); a 100x50 diary gives 20000 bytes.
             // The faded earlier frames are composited over it, so the onion skin shows on white
             // instead of on transparency.
-            byte[] lastFrame = new byte[GobalVariable.EditingDiary.width * GobalVariable.EditingDiary.height * 4];
-            PaintTools.GraphicUtils.Clear(lastFrame, Color.FromArgb(255, 255, 255, 255),
+            byte[] whiteBackground = new byte[GobalVariable.EditingDiary.width * GobalVariable.EditingDiary.height * 4];
+            PaintTools.GraphicUtils.Clear(whiteBackground, Color.FromArgb(255, 255, 255, 255),
                 GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
 
             // Only the values 0 to 3 are handled; any other overlayCount leaves the background
@@ -255,7 +255,7 @@ namespace DiaryNameSpace
                     // The alpha is faded before compositing over white, so the earlier frame shows
                     // faintly under the current one.
                     LowerOpacity(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
-                    Diary.OneFrame.BlendBitmaps(lastFrame, bg1, bg1,
+                    Diary.OneFrame.BlendBitmaps(whiteBackground, bg1, bg1,
                         GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
 
                     currBitmap.WritePixels(new Int32Rect(0, 0, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height),
@@ -304,7 +304,7 @@ namespace DiaryNameSpace
                             GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     }
                     LowerOpacity(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
-                    Diary.OneFrame.BlendBitmaps(lastFrame, bg1, bg1,
+                    Diary.OneFrame.BlendBitmaps(whiteBackground, bg1, bg1,
                        GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
 
                     currBitmap.WritePixels(new Int32Rect(0, 0, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height),
@@ -359,7 +359,7 @@ namespace DiaryNameSpace
                             GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     }
                     LowerOpacity(bg1, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
-                    Diary.OneFrame.BlendBitmaps(lastFrame, bg1, bg1,
+                    Diary.OneFrame.BlendBitmaps(whiteBackground, bg1, bg1,
                         GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height);
                     currBitmap.WritePixels(new Int32Rect(0, 0, GobalVariable.EditingDiary.width, GobalVariable.EditingDiary.height),
                       bg1, GobalVariable.EditingDiary.width * 4, 0);
@@ -384,7 +384,7 @@ namespace DiaryNameSpace
             bg1 = null;
             bg2 = null;
             bg3 = null;
-            lastFrame = null;
+            whiteBackground = null;
             currBitmap = null;
         }
 
