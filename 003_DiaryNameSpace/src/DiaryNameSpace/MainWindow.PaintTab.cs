@@ -834,25 +834,25 @@ namespace DiaryNameSpace
 
             // The Tag holds the current speed level, 1 to 7. Convert.ToInt32 accepts either the
             // text set in markup or the integer written back below.
-            int lookupTable = Convert.ToInt32(sButton.Tag);
+            int speedLevel = Convert.ToInt32(sButton.Tag);
 
             // Cycles the level: 3 becomes 4, and 7 wraps to 1.
-            if (lookupTable != 7)
+            if (speedLevel != 7)
             {
-                lookupTable = lookupTable + 1;
+                speedLevel = speedLevel + 1;
             }
             else
             {
-                lookupTable = 1;
+                speedLevel = 1;
             }
-            sButton.Tag = lookupTable;
+            sButton.Tag = speedLevel;
 
             Grid grid1 = (Grid)sButton.Content;
             // The paths act as a gauge: each path whose Tag is at or below the level is filled
             // black, the rest white. At level 4, paths tagged 1 to 4 are black.
             foreach (System.Windows.Shapes.Path line in grid1.Children)
             {
-                if (Convert.ToInt32(line.Tag) <= lookupTable)
+                if (Convert.ToInt32(line.Tag) <= speedLevel)
                 {
                     line.Fill = Brushes.Black;
                 }
@@ -862,9 +862,7 @@ namespace DiaryNameSpace
                 }
             }
 
-            int newValue = Index2Speed(lookupTable);
-
-            playerForPaint.SetPlayParameters(newValue, PainterCanvas.currImageCtrl, this.txtSelectIndex);
+            playerForPaint.SetPlayParameters(Index2Speed(speedLevel), PainterCanvas.currImageCtrl, this.txtSelectIndex);
         }
 
         private void NewFrameBtn_Click(object sender, RoutedEventArgs e)
