@@ -482,7 +482,7 @@ namespace DiaryNameSpace
                 return;
             }
 
-            PrintDialog socket = new PrintDialog();
+            PrintDialog printDialog = new PrintDialog();
             int width = GobalVariable.EditingDiary.width; 
             int height = GobalVariable.EditingDiary.height; 
 
@@ -494,11 +494,11 @@ namespace DiaryNameSpace
             WriteableBitmap bitmap = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
             bitmap.WritePixels(new Int32Rect(0, 0, width, height), pixels, bitmap.BackBufferStride, 0);
 
-            if (socket.ShowDialog().Value)
+            if (printDialog.ShowDialog().Value)
             {
                 try
                 {
-                    socket.PrintVisual(getDrawingVisual(bitmap, socket.PrintableAreaWidth, socket.PrintableAreaHeight), "DRATELIX IMAGE PRINTOR");
+                    printDialog.PrintVisual(getDrawingVisual(bitmap, printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight), "DRATELIX IMAGE PRINTOR");
                 }
                 catch (Exception)
                 {
