@@ -43,9 +43,9 @@ namespace DiaryNameSpace
                         1023);                
 
             // Width and flow were passed as null, so the shortcut panel is refreshed from the
-            // values the new pen reports; the casts drop any fraction.
-            dsc.StrokeThiness = (int)DtCanvas.currPen.GetLastPenWid();
-            dsc.StrokeFlow = (int)DtCanvas.currPen.GetLastConc();
+            // values the new pen reports.
+            dsc.StrokeThiness = DtCanvas.currPen.GetLastPenWid();
+            dsc.StrokeFlow = DtCanvas.currPen.GetLastConc();
             this.paintCtrl.Turn2BrushMode();
             this.myDrawingShortcut.SelectBoard("StrokeBtn");
             this.paintCtrl.RenderCanvas.CurrentTool = null;
@@ -94,8 +94,8 @@ namespace DiaryNameSpace
                         1023,
                         1023);
 
-            dsc.StrokeThiness = (int)DtCanvas.currPen.GetLastPenWid();
-            dsc.StrokeFlow = (int)DtCanvas.currPen.GetLastConc();
+            dsc.StrokeThiness = DtCanvas.currPen.GetLastPenWid();
+            dsc.StrokeFlow = DtCanvas.currPen.GetLastConc();
             this.paintCtrl.Turn2BrushMode();
             this.myDrawingShortcut.SelectBoard("StrokeBtn");
             this.paintCtrl.RenderCanvas.CurrentTool = null;
@@ -116,8 +116,8 @@ namespace DiaryNameSpace
                         1023,
                         1023);
             
-            dsc.StrokeThiness = (int)DtCanvas.currPen.GetLastPenWid();
-            dsc.StrokeFlow = (int)DtCanvas.currPen.GetLastConc();
+            dsc.StrokeThiness = DtCanvas.currPen.GetLastPenWid();
+            dsc.StrokeFlow = DtCanvas.currPen.GetLastConc();
             this.paintCtrl.Turn2BrushMode();
             this.myDrawingShortcut.SelectBoard("StrokeBtn");
             this.paintCtrl.RenderCanvas.CurrentTool = null;
@@ -518,7 +518,7 @@ namespace DiaryNameSpace
             // area gives 0.9.
             sf.ScaleX = width / bitmap.Width;
             sf.ScaleY = height / bitmap.Height;
-            TransformedBitmap tb = new TransformedBitmap((BitmapSource)bitmap, sf);
+            TransformedBitmap tb = new TransformedBitmap(bitmap, sf);
             dc.DrawImage((tb), new Rect(0, 0, width, height));
             // The context must be closed before the visual is rendered or printed.
             dc.Close();
