@@ -598,12 +598,12 @@ namespace DiaryNameSpace
         /// </summary>
         private bool checkIsPlaying()
         {
-            bool b = this.playerForPaint.IsPlaying();
-            if (b)
+            bool isPlaying = this.playerForPaint.IsPlaying();
+            if (isPlaying)
             {
                 System.Windows.MessageBox.Show("对不起\n正在预览播放,无法进行其他操作!");
             }
-            return !b;
+            return !isPlaying;
         }
 
         /// <summary>
