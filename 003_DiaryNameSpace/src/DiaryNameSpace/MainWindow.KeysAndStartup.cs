@@ -997,7 +997,7 @@ namespace DiaryNameSpace
                 this.Quit.IsTabStop = false;
                 // Closes on mouse-button-down, before any Click, and also when a child control has
                 // already handled the event.
-                this.Quit.AddHandler(Button.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(Quit_PreviewKeyDown), true);
+                this.Quit.AddHandler(Button.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(Quit_PreviewMouseLeftButtonDown), true);
                 RecordTab.AddHandler(TabItem.PreviewMouseLeftButtonDownEvent,
                     new MouseButtonEventHandler(RecordTabItem_MouseDown));
                 VideoTab.AddHandler(TabItem.PreviewMouseLeftButtonDownEvent,
@@ -1010,7 +1010,7 @@ namespace DiaryNameSpace
             }
         }
 
-        private void Quit_PreviewKeyDown(object sender, MouseButtonEventArgs e)
+        private void Quit_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Close();
         }
