@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 
 using MSWindows = System.Windows;
 
-using DESC = System.Windows.Media.TextFormattingMode;
 using FileManage;
 using Management;
 
