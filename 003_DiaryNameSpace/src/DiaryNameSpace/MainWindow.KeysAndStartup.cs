@@ -878,7 +878,7 @@ namespace DiaryNameSpace
         private ZendeRex.CSilderPlayer playerForPaint = new ZendeRex.CSilderPlayer();
         private ZendeRex.CSilderPlayer playerForRecord = new ZendeRex.CSilderPlayer();
 
-        private System.Windows.Threading.DispatcherTimer tm = new System.Windows.Threading.DispatcherTimer();
+        private System.Windows.Threading.DispatcherTimer gcTimer = new System.Windows.Threading.DispatcherTimer();
 
         //音效测试
         private SoundPlayer player1 = new SoundPlayer();
@@ -973,10 +973,10 @@ namespace DiaryNameSpace
                 this.ListBoxClassify.AddHandler(ListBox.StylusButtonUpEvent,
                     new StylusButtonEventHandler(ListBoxClassify_StylusButtonUp), true);
 
-                tm.Tick += new EventHandler(tm_Tick);
+                gcTimer.Tick += new EventHandler(gcTimer_Tick);
                 // Forces a garbage collection every 10 seconds while the window exists.
-                tm.Interval = TimeSpan.FromSeconds(10);
-                tm.Start();
+                gcTimer.Interval = TimeSpan.FromSeconds(10);
+                gcTimer.Start();
 
 
                 this.Focusable = true;
@@ -1044,7 +1044,7 @@ namespace DiaryNameSpace
         /// <summary>
         /// Forces a full, blocking garbage collection on the UI thread.
         /// </summary>
-        private void tm_Tick(object sender, EventArgs e)
+        private void gcTimer_Tick(object sender, EventArgs e)
         {
             System.GC.Collect();
         }
