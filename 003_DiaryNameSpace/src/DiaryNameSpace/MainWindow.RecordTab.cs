@@ -350,12 +350,12 @@ namespace DiaryNameSpace
                         {
                             playerForRecord.Play();
 
-                            int speedIndex = Index2Speed(Convert.ToInt32(PlayEditingSpeedBtn.Tag));
+                            int speed = Index2Speed(Convert.ToInt32(PlayEditingSpeedBtn.Tag));
                             //使徒播放速度一致，需要调整音频速度
                             //播放速度
                             int gobalRecordFrameRate = GobalVariable.EditingDiary.RecordingFrameRate;
                             //音频播放频率
-                            int frequency = speedIndex * recordFrequency / gobalRecordFrameRate;
+                            int frequency = speed * recordFrequency / gobalRecordFrameRate;
 
                             if (checkboxBg.IsChecked.Value && File.Exists(strAbsBgWavFile))
                             {
@@ -423,8 +423,7 @@ namespace DiaryNameSpace
             // Processing happens on the calling thread. BeginInvoke only queues the redraw and
             // does not wait.
             _audioFrame.Process(ref data);
-            RenderTimeDomainDelegate rttd = new RenderTimeDomainDelegate(_audioFrame.RenderTimeDomain);
-            imageWave.Dispatcher.BeginInvoke(rttd, new object[] { imageWave });
+            imageWave.Dispatcher.BeginInvoke(new RenderTimeDomainDelegate(_audioFrame.RenderTimeDomain), new object[] { imageWave });
         }
 
 
@@ -565,13 +564,13 @@ namespace DiaryNameSpace
                 int startFrame = Convert.ToInt32(PlayNumericUpDown1.Value);
                 int endFrame = Convert.ToInt32(PlayNumericUpDown2.Value);
                 //该次录制时的速度
-                int speedIndex = Index2Speed(Convert.ToInt32(EditingSpeedBtn.Tag));
+                int speed = Index2Speed(Convert.ToInt32(EditingSpeedBtn.Tag));
                 //一帧长度（byte）
-                long frameCaptionLength = recordFrequency / speedIndex;
+                long bytesPerFrame = recordFrequency / speed;
                 //文件指针的偏移量（byte）
-                long pointerOffset = (startFrame - 1) * frameCaptionLength;
+                long pointerOffset = (startFrame - 1) * bytesPerFrame;
 
-                playerForRecord.SetPlayParameters(speedIndex, RecordPreviewsBox, tbCurrentFrame);
+                playerForRecord.SetPlayParameters(speed, RecordPreviewsBox, tbCurrentFrame);
                 playerForRecord.evtCurrentIndex += playerForRecord_evtCurrentIndex;
                 playerForRecord.Play(startFrame - 1, endFrame);
 
@@ -653,14 +652,14 @@ namespace DiaryNameSpace
 
                     turn2FgRecStateInRecord();
 
-                    int sepped = Index2Speed(Convert.ToInt32(EditingSpeedBtn.Tag));
+                    int speed = Index2Speed(Convert.ToInt32(EditingSpeedBtn.Tag));
 
                     // Before recording, the track must already span the whole diary at the current
                     // speed, so the take can be written into place at its offset.
                     if (!File.Exists(strAbsFgWavFile))
                     {
                         //文件不存在则新建并以无声初始化
-                        CreatWavFileByDiaryAndSpeed(GobalVariable.EditingDiary, strAbsFgWavFile, sepped);
+                        CreatWavFileByDiaryAndSpeed(GobalVariable.EditingDiary, strAbsFgWavFile, speed);
                     }
                     else
                     {
@@ -671,7 +670,7 @@ namespace DiaryNameSpace
                         //该场景的帧数
                         int frameCount = GobalVariable.EditingDiary.Length;
 
-                        int length = recordFrequency * frameCount / sepped;
+                        int length = recordFrequency * frameCount / speed;
                         //加上wav标志的44个字节
                         length += 44;
 
@@ -730,13 +729,13 @@ namespace DiaryNameSpace
                     int iStart = Convert.ToInt32(PlayNumericUpDown1.Value);
                     int iEnd = Convert.ToInt32(PlayNumericUpDown2.Value);
 
-                    int sepped = GobalVariable.EditingDiary.RecordingFrameRate;
-                    long frameCaptionLength = recordFrequency / sepped;
+                    int frameRate = GobalVariable.EditingDiary.RecordingFrameRate;
+                    long bytesPerFrame = recordFrequency / frameRate;
                     // The 44 skips the WAV header, so the take overwrites from the start frame's
                     // audio. The rate comes from the diary as set when the take began, not from
                     // the speed button now. With rate 10, recordFrequency 8000 and start frame 4:
                     // 44 + 3 * 800 = 2444.
-                    long pointerOffset = 44 + (iStart - 1) * frameCaptionLength;
+                    long pointerOffset = 44 + (iStart - 1) * bytesPerFrame;
 
                     //将temp.wav的文件替换掉前景原来的startFrame到endFrame的部分
                     MergeFile(strAbsFgWavFile, strAbsTemWavFile, pointerOffset);
@@ -863,8 +862,8 @@ namespace DiaryNameSpace
         {
             try
             {
-                int sepped = GobalVariable.EditingDiary.RecordingFrameRate;
-                long frameCaptionLength = recordFrequency / sepped;
+                int frameRate = GobalVariable.EditingDiary.RecordingFrameRate;
+                long bytesPerFrame = recordFrequency / frameRate;
 
                 int startFrame = Convert.ToInt32(PlayNumericUpDown1.Value);
                 int endFrame = Convert.ToInt32(PlayNumericUpDown2.Value);
@@ -889,8 +888,8 @@ namespace DiaryNameSpace
                 else
                 {
                     //将前景对应元素设为0x0080
-                    ClearFileData(strAbsFgWavFile, 44 + (startFrame - 1) * frameCaptionLength,
-                    (endFrame - startFrame + 1) * recordFrequency / sepped);
+                    ClearFileData(strAbsFgWavFile, 44 + (startFrame - 1) * bytesPerFrame,
+                    (endFrame - startFrame + 1) * recordFrequency / frameRate);
                 }
 
                 //更新状态
