@@ -334,17 +334,17 @@ namespace DiaryNameSpace
         {
             try
             {
-                var strTemp = new SoundRecord();
-                strTemp.CreateSoundFileHead(fileName);
-                strTemp = null;
+                var soundRecord = new SoundRecord();
+                soundRecord.CreateSoundFileHead(fileName);
+                soundRecord = null;
 
                 //extend the size of wave file  
-                int scale = globalDiary.Length;
+                int frameCount = globalDiary.Length;
 
                 // One second is recordFrequency bytes of padding per FrameRate frames. 20 frames
                 // at 5 fps gives 11025*20/5 = 44100. The product is int and overflows once Length
                 // passes about 194,000.
-                int lExtendedSize = recordFrequency*scale/FrameRate;
+                int lExtendedSize = recordFrequency*frameCount/FrameRate;
 
                 var fsTarget = new FileStream(fileName, System.IO.FileMode.Open);
                 var bwTarget = new BinaryWriter(fsTarget);
