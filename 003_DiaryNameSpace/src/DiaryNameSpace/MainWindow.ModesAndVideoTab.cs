@@ -598,12 +598,12 @@ namespace DiaryNameSpace
 
             // The index is captured before CutOneFrame changes the list, so the undo entry refers
             // to the frame's original position.
-            int insertIndex = FrameListViewInCamera.FrameList.SelectedIndex;
+            int cutIndex = FrameListViewInCamera.FrameList.SelectedIndex;
             int newIndex = GobalVariable.EditingDiary.CutOneFrame(FrameListViewInCamera.FrameList.SelectedIndex);
 
-            if (insertIndex != -1)
+            if (cutIndex != -1)
             {
-                GobalVariable.undoredo.SaveDeleteCutHistory(GobalVariable.EditingDiary, insertIndex, GobalVariable.EditingDiary.cutFrameBorad);
+                GobalVariable.undoredo.SaveDeleteCutHistory(GobalVariable.EditingDiary, cutIndex, GobalVariable.EditingDiary.cutFrameBorad);
             }
             FrameListViewInCamera.FrameList.SelectedIndex = newIndex;
         }
@@ -647,7 +647,7 @@ namespace DiaryNameSpace
             }
             FrameListViewInCamera.NewFrame();
 
-            Management.Diary.OneFrame one = FrameListViewInCamera.diary.GetOneFrame(FrameListViewInCamera.FrameList.SelectedIndex);
+            Management.Diary.OneFrame frame = FrameListViewInCamera.diary.GetOneFrame(FrameListViewInCamera.FrameList.SelectedIndex);
             DrawingVisual drawingVisual = new DrawingVisual();
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             // The grabbed picture is stretched to the diary's width and height, whatever the
@@ -660,7 +660,7 @@ namespace DiaryNameSpace
             // before copying into the frame's paint layer, which must hold at least stride *
             // height bytes.
             WriteableBitmap bitmap = new WriteableBitmap(new FormatConvertedBitmap(bmp, PixelFormats.Bgra32, null, 0));
-            bitmap.CopyPixels(one.paintLayerBmp2, bitmap.BackBufferStride, 0); 
+            bitmap.CopyPixels(frame.paintLayerBmp2, bitmap.BackBufferStride, 0); 
 
 
             // Refreshes the thumbnail of the frame just filled.
@@ -677,15 +677,15 @@ namespace DiaryNameSpace
         {
             if ((FrameListViewInCamera.FrameList.SelectedIndex >= 0) && (FrameListViewInCamera.diary.Length > FrameListViewInCamera.FrameList.SelectedIndex))
             {
-                int insertIndex = FrameListViewInCamera.FrameList.SelectedIndex;
+                int selectedIndex = FrameListViewInCamera.FrameList.SelectedIndex;
                 FrameListViewInCamera.diary.RemoveFrameAt(FrameListViewInCamera.FrameList.SelectedIndex);
-                GobalVariable.undoredo.SaveDeleteCutHistory(GobalVariable.EditingDiary, insertIndex, GobalVariable.EditingDiary.cutFrameBorad);
+                GobalVariable.undoredo.SaveDeleteCutHistory(GobalVariable.EditingDiary, selectedIndex, GobalVariable.EditingDiary.cutFrameBorad);
                 FrameListViewInCamera.InvalidatePreview();
                 // Clamps the selection after removal. With 3 frames, deleting index 2 leaves 2
                 // items and selects 1. Deleting the only frame gives -1, which clears the
                 // selection.
-                insertIndex = ((insertIndex > FrameListViewInCamera.FrameList.Items.Count - 1) ? FrameListViewInCamera.FrameList.Items.Count - 1 : insertIndex);
-                FrameListViewInCamera.FrameList.SelectedIndex = insertIndex;
+                selectedIndex = ((selectedIndex > FrameListViewInCamera.FrameList.Items.Count - 1) ? FrameListViewInCamera.FrameList.Items.Count - 1 : selectedIndex);
+                FrameListViewInCamera.FrameList.SelectedIndex = selectedIndex;
             }
 
         }
@@ -994,13 +994,13 @@ namespace DiaryNameSpace
                 BitmapSource src;
                 // GetHbitmap copies the pixels into a GDI bitmap. DeleteObject frees that GDI
                 // handle once WPF has made its own BitmapSource from it.
-                IntPtr ip = img.GetHbitmap();
+                IntPtr hBitmap = img.GetHbitmap();
                 // The array stays pinned until GetHbitmap has copied the pixels img points at.
                 handle.Free();
                 src = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                      ip, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                      hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-                DeleteObject(ip);
+                DeleteObject(hBitmap);
                 
                 srcBitmap = new System.Windows.Media.Imaging.WriteableBitmap(new System.Windows.Media.Imaging.FormatConvertedBitmap(src, PixelFormats.Bgra32, null, 0));
                 currBitmap = PaintTools.GraphicUtils.Stucki(srcBitmap, cameraColor, camLumiTh, camSharpFactor);
