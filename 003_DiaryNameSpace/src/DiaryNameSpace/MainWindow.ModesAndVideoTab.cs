@@ -541,7 +541,7 @@ namespace DiaryNameSpace
         private void lumiSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // Fred鲜艳设0，dull暗淡为255
-            double fred=(double)(this.lumiSlider.Value / 100) * 255;
+            double fred=(this.lumiSlider.Value / 100) * 255;
             camLumiTh = 255 - fred;
             UpdateVideoBitmap();
         }
@@ -550,7 +550,7 @@ namespace DiaryNameSpace
         {
             // Example: Value 50 gives 512 + 42 = 554; Value 0 gives 42. The cast truncates any
             // fraction.
-            double sharpFactor = (double)(this.sharpSlider.Value / 100) * 1024 + 42;
+            double sharpFactor = (this.sharpSlider.Value / 100) * 1024 + 42;
             this.camSharpFactor = (int)sharpFactor;
             UpdateVideoBitmap();
         }
@@ -1057,7 +1057,7 @@ namespace DiaryNameSpace
                 if (hr < 0)
                     Marshal.ThrowExceptionForHR(hr);
 
-                hr = videoWin.put_WindowStyle(0x42000000); // WS_CHILD | WS_CLIPCHILDREN
+                hr = videoWin.put_WindowStyle(WS_CHILD | WS_CLIPCHILDREN); // WS_CHILD | WS_CLIPCHILDREN
                 if (hr < 0)
                     Marshal.ThrowExceptionForHR(hr);
 
