@@ -250,7 +250,7 @@ namespace DiaryNameSpace
             }
         }
 
-        private bool MergeFile(string strTargeFile, string strSrcFile, long lBeginPosInTargetFile)
+        private bool OverwriteFileData(string strTargeFile, string strSrcFile, long lBeginPosInTargetFile)
         {
             try
             {

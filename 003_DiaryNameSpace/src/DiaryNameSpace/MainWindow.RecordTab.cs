@@ -738,7 +738,7 @@ namespace DiaryNameSpace
                     long pointerOffset = 44 + (iStart - 1) * bytesPerFrame;
 
                     //将temp.wav的文件替换掉前景原来的startFrame到endFrame的部分
-                    MergeFile(strAbsFgWavFile, strAbsTemWavFile, pointerOffset);
+                    OverwriteFileData(strAbsFgWavFile, strAbsTemWavFile, pointerOffset);
 
                     //更新状态
                     UpdateMode(GobalVariable.EditingDiary);
@@ -841,7 +841,7 @@ namespace DiaryNameSpace
                     long offset = 44 + (firstFrame - 1) * bytesPerFrame;
 
                     //用本次录音覆盖背景文件中对应的区段
-                    MergeFile(strAbsBgWavFile, strAbsTemWavFile, offset);
+                    OverwriteFileData(strAbsBgWavFile, strAbsTemWavFile, offset);
 
                     UpdateMode(GobalVariable.EditingDiary);
 
