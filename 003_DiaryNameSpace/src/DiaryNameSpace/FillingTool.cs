@@ -29,7 +29,7 @@ namespace DiaryNameSpace
         /// <summary>
         /// 图块容差
         /// </summary>
-        const int step = 2;
+        const int tolerance = 2;
         DtCanvas canvas;
         /// <summary>
         /// Only passed to the undo history; the fill itself always works on
@@ -96,8 +96,8 @@ namespace DiaryNameSpace
                 WriteableBitmap wb = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, null);
                 wb.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
                 wb.Freeze();
-                PainterCanvas.currImageCtrl.Source = (ImageSource)wb;
-                PainterCanvas.currPreviewImage.Source = (ImageSource)wb;
+                PainterCanvas.currImageCtrl.Source = wb;
+                PainterCanvas.currPreviewImage.Source = wb;
                 // Must stay ahead of CopyPixelData, while the two buffers still differ over this
                 // rectangle; after the copy they match there.
                 GobalVariable.undoredo.SavePaintHistory(GobalVariable.EditingDiary, GobalVariable.CurrentIndex, PainterCanvas.currBackBufData, PainterCanvas.currLayerData, new Int32Rect((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height), layer);
@@ -315,7 +315,7 @@ namespace DiaryNameSpace
         /// </summary>
         private void SoomthEage(int i,int j, byte[] data)
         {
-            int a = 0;
+            int sumA = 0;
             int sumB = 0;
             int sumG = 0;
             int sumR = 0;
@@ -325,13 +325,13 @@ namespace DiaryNameSpace
                 sumB += PainterCanvas.currLayerData[(j + yOf[x]) * PainterCanvas.currWidth * 4 + (i + xOf[x]) * 4];
                 sumG += PainterCanvas.currLayerData[(j + yOf[x]) * PainterCanvas.currWidth * 4 + (i + xOf[x]) * 4 + 1];
                 sumR += PainterCanvas.currLayerData[(j + yOf[x]) * PainterCanvas.currWidth * 4 + (i + xOf[x]) * 4 + 2];
-                a += PainterCanvas.currLayerData[(j + yOf[x]) * PainterCanvas.currWidth * 4 + (i + xOf[x]) * 4 + 3];
+                sumA += PainterCanvas.currLayerData[(j + yOf[x]) * PainterCanvas.currWidth * 4 + (i + xOf[x]) * 4 + 3];
             }
 
             PainterCanvas.currLayerData[j * PainterCanvas.currWidth * 4 + i * 4] = (byte)(sumB / 9);
             PainterCanvas.currLayerData[j * PainterCanvas.currWidth * 4 + i * 4 + 1] = (byte)(sumG / 9);
             PainterCanvas.currLayerData[j * PainterCanvas.currWidth * 4 + i * 4 + 2] = (byte)(sumR / 9);
-            PainterCanvas.currLayerData[j * PainterCanvas.currWidth * 4 + i * 4 + 3] = (byte)(a / 9);
+            PainterCanvas.currLayerData[j * PainterCanvas.currWidth * 4 + i * 4 + 3] = (byte)(sumA / 9);
         }
         private bool IsEage(int X,int Y,int[] FillMark)
         {
@@ -408,14 +408,14 @@ namespace DiaryNameSpace
             }
         }
         /// <summary>
-        /// The Euclidean distance over B,G,R,A must be below step*4 = 8. Differences of 5 in two
+        /// The Euclidean distance over B,G,R,A must be below tolerance*4 = 8. Differences of 5 in two
         /// channels give about 7.07 and match; 6 in two channels give about 8.49 and do not. The
         /// squared sum peaks at 4*255*255 = 260100, which fits an int.
         /// </summary>
         private bool IsNear(int b1, int g1, int r1, int a1, int b2, int g2, int r2, int a2)
         {
             double dis = Math.Sqrt((b1 - b2) * (b1 - b2) + (g1 - g2) * (g1 - g2) + (r1 - r2) * (r1 - r2) + (a1 - a2) * (a1 - a2));
-            if (dis < step*4)
+            if (dis < tolerance*4)
             {
                 return true;
             }
