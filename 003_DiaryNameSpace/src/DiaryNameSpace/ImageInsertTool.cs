@@ -915,7 +915,7 @@ namespace DiaryNameSpace
 
                 // The layer pixel lies beginW columns left of the source pixel, because X was
                 // clamped to 0. With rect.X = -3, source column 3 lands on layer column 0. Pixels
-                // with zero source alpha are skipped. This leaves the layer untouched and keeps d3
+                // with zero source alpha are skipped. This leaves the layer untouched and keeps outAlpha
                 // above zero for the division below.
                 for (int p = beginW; p < endW; p++)//每列循环
                 {
@@ -923,23 +923,23 @@ namespace DiaryNameSpace
                     if (source[FromOffset + 4 * p + 3] != 0)
                     {
                         // Source-over alpha: the result alpha is a_d + a_s - a_d*a_s. With a layer
-                        // alpha of 255 and a source alpha of 128, d1 is 1 and d3 stays 1.
-                        double d1 = (dst[ToOffset + 4 * p - beginW * 4 + 3]) / 255.0;
-                        double d2 = (source[FromOffset + 4 * p + 3]) / 255.0;
-                        double d3 = d1 + d2 - d1 * d2;
+                        // alpha of 255 and a source alpha of 128, dstAlpha is 1 and outAlpha stays 1.
+                        double dstAlpha = (dst[ToOffset + 4 * p - beginW * 4 + 3]) / 255.0;
+                        double srcAlpha = (source[FromOffset + 4 * p + 3]) / 255.0;
+                        double outAlpha = dstAlpha + srcAlpha - dstAlpha * srcAlpha;
 
                         // This is the source's share of the result color. Over an opaque layer
                         // pixel it equals the source alpha, so 128 gives about half of each color.
                         // Over a fully transparent layer pixel it is 1, and the source color is
                         // copied as is.
-                        double d4 = d2 / d3;
-                        double d5 = 1 - d4;
+                        double srcShare = srcAlpha / outAlpha;
+                        double dstShare = 1 - srcShare;
 
 
-                        dst[ToOffset + 4 * p - beginW * 4] = (byte)((dst[ToOffset + 4 * p - beginW * 4]) * d5 + d4 * (source[FromOffset + p * 4]));               //B
-                        dst[ToOffset + 4 * p - beginW * 4 + 1] = (byte)((dst[ToOffset + 4 * p - beginW * 4 + 1]) * d5 + d4 * (source[FromOffset + p * 4 + 1]));       //G
-                        dst[ToOffset + 4 * p - beginW * 4 + 2] = (byte)((dst[ToOffset + 4 * p - beginW * 4 + 2]) * d5 + d4 * (source[FromOffset + p * 4 + 2]));        //R
-                        dst[ToOffset + 4 * p - beginW * 4 + 3] = (byte)(d3 * 255);
+                        dst[ToOffset + 4 * p - beginW * 4] = (byte)((dst[ToOffset + 4 * p - beginW * 4]) * dstShare + srcShare * (source[FromOffset + p * 4]));               //B
+                        dst[ToOffset + 4 * p - beginW * 4 + 1] = (byte)((dst[ToOffset + 4 * p - beginW * 4 + 1]) * dstShare + srcShare * (source[FromOffset + p * 4 + 1]));       //G
+                        dst[ToOffset + 4 * p - beginW * 4 + 2] = (byte)((dst[ToOffset + 4 * p - beginW * 4 + 2]) * dstShare + srcShare * (source[FromOffset + p * 4 + 2]));        //R
+                        dst[ToOffset + 4 * p - beginW * 4 + 3] = (byte)(outAlpha * 255);
                     }
                 }
             }
