@@ -376,7 +376,7 @@ namespace DiaryNameSpace
         /// </summary>
         private void BlendRect2Bitmap(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
-            int buf1, buf2;
+            int dstOffset, srcOffset;
             int dstY = rect.Y, dstX = rect.X;
             dstX = dstX > 0 ? dstX : 0;
             dstX = dstX < PainterCanvas.currWidth ? dstX : PainterCanvas.currWidth;
@@ -403,25 +403,25 @@ namespace DiaryNameSpace
             int i, j;
             for (i = startY, j = dstY; i < endY; ++i, ++j)
             {
-                buf1 = j * DStride + dstX * 4;
-                buf2 = i * SStride;
+                dstOffset = j * DStride + dstX * 4;
+                srcOffset = i * SStride;
                 for (int k = startX; k < endX; ++k)
                 {
                     // Fully transparent source pixels leave dst untouched; otherwise outA is at
                     // least srcAlpha, so the division never sees zero.
-                    if (source[buf2 + 4 * k + 3] != 0)
+                    if (source[srcOffset + 4 * k + 3] != 0)
                     {
-                        double dstAlpha = dst[buf1 + 4 * k - startX * 4 + 3] / 255.0;
-                        double srcAlpha = source[buf2 + 4 * k + 3] / 255.0;
+                        double dstAlpha = dst[dstOffset + 4 * k - startX * 4 + 3] / 255.0;
+                        double srcAlpha = source[srcOffset + 4 * k + 3] / 255.0;
                         // Example: dst alpha 1.0 and source alpha 0.5 give outA 1.0, and each
                         // color channel takes half from each side.
                         double outA = dstAlpha + srcAlpha - dstAlpha * srcAlpha;
-                        double dstPercent = srcAlpha / outA;
-                        double srcPercent = 1.0 - dstPercent;
-                        dst[buf1 + 4 * k - startX * 4] = (byte)(dst[buf1 + 4 * k - startX * 4] * srcPercent + dstPercent * source[buf2 + k * 4]);
-                        dst[buf1 + 4 * k - startX * 4 + 1] = (byte)(dst[buf1 + 4 * k - startX * 4 + 1] * srcPercent + dstPercent * source[buf2 + k * 4 + 1]);
-                        dst[buf1 + 4 * k - startX * 4 + 2] = (byte)(dst[buf1 + 4 * k - startX * 4 + 2] * srcPercent + dstPercent * source[buf2 + k * 4 + 2]);
-                        dst[buf1 + 4 * k - startX * 4 + 3] = (byte)(outA * 255.0);
+                        double srcPercent = srcAlpha / outA;
+                        double dstPercent = 1.0 - srcPercent;
+                        dst[dstOffset + 4 * k - startX * 4] = (byte)(dst[dstOffset + 4 * k - startX * 4] * dstPercent + srcPercent * source[srcOffset + k * 4]);
+                        dst[dstOffset + 4 * k - startX * 4 + 1] = (byte)(dst[dstOffset + 4 * k - startX * 4 + 1] * dstPercent + srcPercent * source[srcOffset + k * 4 + 1]);
+                        dst[dstOffset + 4 * k - startX * 4 + 2] = (byte)(dst[dstOffset + 4 * k - startX * 4 + 2] * dstPercent + srcPercent * source[srcOffset + k * 4 + 2]);
+                        dst[dstOffset + 4 * k - startX * 4 + 3] = (byte)(outA * 255.0);
                     }
                 }
             }
@@ -432,7 +432,7 @@ namespace DiaryNameSpace
         /// </summary>
         private void DrawRect2Bitmap(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
-            int buf1, buf2;
+            int dstOffset, srcOffset;
             int dstY = rect.Y, dstX = rect.X;
             dstX = dstX > 0 ? dstX : 0;
             dstX = dstX < PainterCanvas.currWidth ? dstX : PainterCanvas.currWidth;
@@ -459,11 +459,11 @@ namespace DiaryNameSpace
             int i, j;
             for (i = startY, j = dstY; i < endY; ++i, ++j)
             {
-                buf1 = j * DStride + dstX * 4;
-                buf2 = i * SStride;
+                dstOffset = j * DStride + dstX * 4;
+                srcOffset = i * SStride;
                 for (int k = startX * 4; k < endX * 4; ++k)
                 {
-                    dst[buf1 + k - startX * 4] = source[buf2 + k];
+                    dst[dstOffset + k - startX * 4] = source[srcOffset + k];
                 }
             }
         }
@@ -474,14 +474,14 @@ namespace DiaryNameSpace
         /// </summary>
         private void Copy(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
-            int buf1, buf2;
+            int dstOffset, srcOffset;
             for (int i = 0, y = rect.Y; i < rect.Height; ++i, ++y)
             {
-                buf1 = i * DStride;
-                buf2 = y * SStride + rect.X * 4;
+                dstOffset = i * DStride;
+                srcOffset = y * SStride + rect.X * 4;
                 for (int j = 0; j < DStride; ++j)
                 {
-                    dst[buf1 + j] = source[buf2 + j];
+                    dst[dstOffset + j] = source[srcOffset + j];
                 }
             }
         }
