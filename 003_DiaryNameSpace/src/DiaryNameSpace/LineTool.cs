@@ -279,24 +279,24 @@ namespace DiaryNameSpace
 
             // For Bgra32 this is PixelWidth*4.
             int stride = afterwriteableBitmap.PixelWidth * afterwriteableBitmap.Format.BitsPerPixel / 8;
-            int cbStride = stride * afterwriteableBitmap.PixelHeight;
-            byte[] pixelsCanvasBmap = new byte[cbStride];
+            int bufferSize = stride * afterwriteableBitmap.PixelHeight;
+            byte[] pixelsCanvasBmap = new byte[bufferSize];
             //画完线后的数据copy到画纸中
             afterwriteableBitmap.CopyPixels(pixelsCanvasBmap, stride, 0);
             // Overwrites the whole rectangle; pixels away from the line are the copied originals
             // after the round trip.
-            DrawText2Data(PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, new Int32Rect(
+            DrawLine2Data(PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, new Int32Rect(
                 destRect.X, destRect.Y, destRect.Width, destRect.Height), pixelsCanvasBmap, stride);
 
             // One full-size frozen bitmap is shared by the main image and the preview image.
-            WriteableBitmap change1 = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96, 96, PixelFormats.Bgra32, null);
+            WriteableBitmap layerBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96, 96, PixelFormats.Bgra32, null);
             //将源缓冲复制到写入图像
-            change1.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
-            change1.Freeze();
+            layerBitmap.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
+            layerBitmap.Freeze();
 
             //设置图像
-            PainterCanvas.currImageCtrl.Source = change1;
-            PainterCanvas.currPreviewImage.Source = change1;
+            PainterCanvas.currImageCtrl.Source = layerBitmap;
+            PainterCanvas.currPreviewImage.Source = layerBitmap;
 
             //保存图像修改记录
             GobalVariable.undoredo.SavePaintHistory(GobalVariable.EditingDiary, GobalVariable.CurrentIndex, PainterCanvas.currBackBufData, PainterCanvas.currLayerData, destRect, layer);
@@ -356,7 +356,7 @@ namespace DiaryNameSpace
         }
 
         //目标区域被绘图工具所修改，所以线段直接绘制在目标data上
-        private void DrawText2Data(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
+        private void DrawLine2Data(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
             // The reverse of Copy: rect.Width*4 bytes per row are written into dst at rect's
             // position.
