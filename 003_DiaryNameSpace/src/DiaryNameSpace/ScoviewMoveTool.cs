@@ -17,8 +17,8 @@ namespace DiaryNameSpace
         private bool isDrag = false;
         private Point basePoint;
         private bool first = true;
-        private double vo;
-        private double ho;
+        private double startVerticalOffset;
+        private double startHorizontalOffset;
 
         public ScoviewMoveTool(DtCanvas canvas, ScrollViewer veiwer)
         {
@@ -41,8 +41,8 @@ namespace DiaryNameSpace
                 isDrag = true;
                 first = true;
                 // These offsets are the baseline for panning when there is no render transform.
-                vo = this.viewer.VerticalOffset;
-                ho = this.viewer.HorizontalOffset;
+                startVerticalOffset = this.viewer.VerticalOffset;
+                startHorizontalOffset = this.viewer.HorizontalOffset;
                 this.canvas.Cursor = OnMoveSelectedCurosr;
                 // The guard keeps the handler attached once, even if OnDown repeats without an
                 // OnUp.
@@ -73,12 +73,12 @@ namespace DiaryNameSpace
                 pt.Y = (int)pt.Y;
                 double distanceX = pt.X - basePoint.X;
                 double distanceY = pt.Y - basePoint.Y;
-                // Unscaled panning uses the total drag from the press. With ho = 200 and a drag 30
+                // Unscaled panning uses the total drag from the press. With startHorizontalOffset = 200 and a drag 30
                 // px to the right, the offset becomes 170.
                 if (canvas.RenderTransform == null)
                 {
-                    viewer.ScrollToHorizontalOffset(ho - distanceX);
-                    viewer.ScrollToVerticalOffset(vo - distanceY);
+                    viewer.ScrollToHorizontalOffset(startHorizontalOffset - distanceX);
+                    viewer.ScrollToVerticalOffset(startVerticalOffset - distanceY);
                     return;
                 }
                 // Any RenderTransform other than a ScaleTransform throws here.
