@@ -72,8 +72,7 @@ namespace LanriRo
         /// </summary>
         public override int GetActualPenWid(int pressure)
         {
-            int actualPenSize = penWidth;
-            return actualPenSize;
+            return penWidth;
         }
 
         /// <summary>
@@ -243,7 +242,7 @@ namespace LanriRo
             // Cached variant centred on mid with no sub-pixel offset. The size depends only on the
             // width.
             double coe = (double)pressure / maxPressure;        // 按照线性关系设定压力-颜色的关系
-            int actualPenSize = (int)(penWidth);
+            int actualPenSize = penWidth;
             double maxInkRadii = penWidth / 2.0;
             double inkRadiiSq = maxInkRadii * maxInkRadii;
 	        actualPenSize += ((actualPenSize % 2 == 0) ? 1 : 0);
