@@ -164,7 +164,7 @@ namespace LanriRo
             // Keeps very low pressures from producing an empty stamp.
             if (inkR < 1) { inkR = 1; }
 
-            double tempWid;
+            double dist;
             uint[,] inkMat = new uint[inkWid, inkWid];
             uint inkColor = this.penColor.B;
             inkColor |= ((uint)this.penColor.G) << 8;
@@ -178,8 +178,8 @@ namespace LanriRo
                 {
                     // A pixel is filled when its distance from the centre is within inkR, giving a
                     // hard edge with no partial alpha.
-                    tempWid = inkR - Math.Sqrt(Math.Pow((i - inkMid), 2.0) + Math.Pow((j - inkMid), 2.0));
-                    if (tempWid >= 0)
+                    dist = inkR - Math.Sqrt(Math.Pow((i - inkMid), 2.0) + Math.Pow((j - inkMid), 2.0));
+                    if (dist >= 0)
                     {
                         inkMat[i, j] = inkColor;
                     }

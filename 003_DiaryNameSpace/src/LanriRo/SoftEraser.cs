@@ -157,7 +157,7 @@ namespace LanriRo
             double inkRadii = penWidth * coe / 2;
 
             double distToCenter;
-            double rgbOffset;
+            double fade;
             uint[,] ink = new uint[actualPenSize, actualPenSize];
             // halfSize includes the centre row and column. For size 5 it is 3: rows 0..2 are
             // computed, and rows 3..4 mirror rows 1..0.
@@ -174,8 +174,8 @@ namespace LanriRo
                     }
                     else if (distToCenter >= 0)
                     {
-                        rgbOffset = distToCenter / smoothSize;
-                        ink[i, j] = (uint)Math.Round(maxPressure - pressure * rgbOffset);
+                        fade = distToCenter / smoothSize;
+                        ink[i, j] = (uint)Math.Round(maxPressure - pressure * fade);
                     }
                     else
                     {
