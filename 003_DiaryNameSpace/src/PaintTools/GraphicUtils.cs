@@ -480,8 +480,8 @@ namespace PaintTools
             double v1, v2, ret;
             for (int i = 0; i < NDTabLen; i++)
             {
-                v1 = (double)rand.NextDouble();
-                v2 = (double)rand.NextDouble();
+                v1 = rand.NextDouble();
+                v2 = rand.NextDouble();
                 // Guards Log(0); a zero draw gives a sample of exactly 0.
                 if (v1 > 0)
                     ret = Math.Sqrt(-2 * Math.Log(v1)) * Math.Sin((2 * Math.PI) * v2);
@@ -507,8 +507,8 @@ namespace PaintTools
 
             double v1, v2;
             double x, y;
-            v1 = (double)rand.NextDouble();
-            v2 = (double)rand.NextDouble();
+            v1 = rand.NextDouble();
+            v2 = rand.NextDouble();
             if (v1 > 0)
                 y = Math.Sqrt(-2 * Math.Log(v1)) * Math.Sin((2 * Math.PI) * v2);
             else
@@ -531,7 +531,7 @@ namespace PaintTools
             double dSum = 0;
             for (int i = 0; i < max_i; i++)
                 dSum += rand.NextDouble();
-            return (u + d * (dSum - max_i / 2.0) / (double)Math.Sqrt(max_i / 12.0));
+            return (u + d * (dSum - max_i / 2.0) / Math.Sqrt(max_i / 12.0));
         }
 
         /// <summary>
