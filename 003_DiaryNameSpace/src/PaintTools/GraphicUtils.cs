@@ -735,41 +735,41 @@ namespace PaintTools
                 int i = (int)Math.Truncate(h);
                 double f = h - i;
 
-                double aa = v * (1 - s);
-                double bb = v * (1 - (s * f));
-                double cc = v * (1 - (s * (1 - f)));
+                double low = v * (1 - s);
+                double falling = v * (1 - (s * f));
+                double rising = v * (1 - (s * (1 - f)));
 
                 switch (i)
                 {
                     case 0:
                         r = v;
-                        g = cc;
-                        b = aa;
+                        g = rising;
+                        b = low;
                         break;
                     case 1:
-                        r = bb;
+                        r = falling;
                         g = v;
-                        b = aa;
+                        b = low;
                         break;
                     case 2:
-                        r = aa;
+                        r = low;
                         g = v;
-                        b = cc;
+                        b = rising;
                         break;
                     case 3:
-                        r = aa;
-                        g = bb;
+                        r = low;
+                        g = falling;
                         b = v;
                         break;
                     case 4:
-                        r = cc;
-                        g = aa;
+                        r = rising;
+                        g = low;
                         b = v;
                         break;
                     default:
                         r = v;
-                        g = aa;
-                        b = bb;
+                        g = low;
+                        b = falling;
                         break;
                 }
             }
