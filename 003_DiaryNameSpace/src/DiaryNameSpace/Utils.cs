@@ -714,8 +714,8 @@ namespace DiaryNameSpace
                 Y = 0;
                 for (I = 0; I < (n - 1) * (SM + 1) + 1; I++)
                 {
-                    J = (int)I / (SM + 1);
-                    K = (int)I % (SM + 1);
+                    J = I / (SM + 1);
+                    K = I % (SM + 1);
                     if (K != 0)
                     {
                         X1 = L[J] + (L[J + 1] - L[J]) / (SM + 1) * K;
