@@ -168,8 +168,8 @@ namespace DiaryNameSpace
             int w = (int)(n * scaleX);
             dem_out = new uint[h, w];
             double[] array_x = new double[4];
-            double[] bb = new double[4];
-            float dx = 0; float dd = 0;
+            double[] rowValues = new double[4];
+            float dx = 0; float dy = 0;
             float y_per = 0; float x_per = 0;
             int ix = 0; //整数部分
             int iy = 0;
@@ -181,13 +181,13 @@ namespace DiaryNameSpace
                     x_per = cols / scaleX;
                     ix = (int)y_per;
                     iy = (int)x_per;
-                    dd = y_per - ix;//坐标的小数部分
+                    dy = y_per - ix;//坐标的小数部分
                     dx = x_per - iy;//坐标的小数部分
                     // Only pixels well inside the source read the 4x4 window directly; all others
                     // take the guarded path below.
                     if (ix > 1 && ix < m - 3 && iy > 1 && iy < n - 3)
                     {
-                        dem_out[rows, cols] = (uint)cubic_interp(dd, cubic_interp(dx, dem_in[ix - 1, iy - 1], dem_in[ix - 1, iy], dem_in[ix - 1, iy + 1], dem_in[ix - 1, iy + 2]),
+                        dem_out[rows, cols] = (uint)cubic_interp(dy, cubic_interp(dx, dem_in[ix - 1, iy - 1], dem_in[ix - 1, iy], dem_in[ix - 1, iy + 1], dem_in[ix - 1, iy + 2]),
                                                               cubic_interp(dx, dem_in[ix, iy - 1], dem_in[ix, iy], dem_in[ix, iy + 1], dem_in[ix, iy + 2]),
                                                               cubic_interp(dx, dem_in[ix + 1, iy - 1], dem_in[ix + 1, iy], dem_in[ix + 1, iy + 1], dem_in[ix + 1, iy + 2]),
                                                               cubic_interp(dx, dem_in[ix + 2, iy - 1], dem_in[ix + 2, iy], dem_in[ix + 2, iy + 1], dem_in[ix + 2, iy + 2]));
@@ -200,28 +200,28 @@ namespace DiaryNameSpace
                         array_x[1] = (ix < 1) ? 0 : (double)dem_in[ix - 1, iy];
                         array_x[2] = (ix < 1 || iy > n - 2) ? 0 : (double)dem_in[ix - 1, iy + 1];
                         array_x[3] = (ix < 1 || iy > n - 3) ? 0 : (double)dem_in[ix - 1, iy + 2];
-                        bb[0] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
+                        rowValues[0] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
 
                         array_x[0] = (iy < 1) ? 0 : (double)dem_in[ix, iy - 1];
                         array_x[1] = dem_in[ix, iy];
                         array_x[2] = (iy > n - 2) ? 0 : (double)dem_in[ix, iy + 1];
                         array_x[3] = (iy > n - 3) ? 0 : (double)dem_in[ix, iy + 2];
-                        bb[1] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
+                        rowValues[1] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
 
                         array_x[0] = (ix > m - 2 || iy < 1) ? 0 : (double)dem_in[ix + 1, iy - 1];
                         array_x[1] = (ix > m - 2) ? 0 : (double)dem_in[ix + 1, iy];
                         array_x[2] = (ix > m - 2 || iy > n - 2) ? 0 : (double)dem_in[ix + 1, iy + 1];
                         array_x[3] = (ix > m - 2 || iy > n - 3) ? 0 : (double)dem_in[ix + 1, iy + 2];
-                        bb[2] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
+                        rowValues[2] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
 
                         array_x[0] = (ix > m - 3 || iy < 1) ? 0 : (double)dem_in[ix + 2, iy - 1];
                         array_x[1] = (ix > m - 3) ? 0 : (double)dem_in[ix + 2, iy];
                         array_x[2] = (ix > m - 3 || iy > n - 2) ? 0 : (double)dem_in[ix + 2, iy + 1];
                         array_x[3] = (ix > m - 3 || iy > n - 3) ? 0 : (double)dem_in[ix + 2, iy + 2];
-                        bb[3] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
+                        rowValues[3] = cubic_interp(dx, array_x[0], array_x[1], array_x[2], array_x[3]);
                         // Four cubic passes along each row use dx, then one pass across those
-                        // results uses dd.
-                        dem_out[rows, cols] = (uint)cubic_interp(dd, bb[0], bb[1], bb[2], bb[3]);
+                        // results uses dy.
+                        dem_out[rows, cols] = (uint)cubic_interp(dy, rowValues[0], rowValues[1], rowValues[2], rowValues[3]);
                     }
 
 
