@@ -583,7 +583,7 @@ namespace DiaryNameSpace
         /// <param name="C"></param>
         /// <param name="G"></param>
         /// <param name="LOGI"></param>
-        private void ZG(ref List<double> A, ref List<double> B, ref List<double> C, ref List<double> G, ref int LOGI)
+        private void SolveTridiagonal(ref List<double> A, ref List<double> B, ref List<double> C, ref List<double> G, ref int LOGI)
         {
             // Tridiagonal solve with no row swaps. A is the sub-diagonal, B the diagonal, C the
             // super-diagonal, and G the right-hand side, which is overwritten with the solution.
@@ -650,7 +650,7 @@ namespace DiaryNameSpace
                     A[0] = 0;
                     C[N - 1] = 0;
                 }
-                ZG(ref A, ref B, ref C, ref G, ref LOGI);//解线性方程组
+                SolveTridiagonal(ref A, ref B, ref C, ref G, ref LOGI);//解线性方程组
             }
             // At XI == X[I-1], dx equals Hi and dx1 is 0, so the terms reduce to Y[I-1]. The
             // spline therefore passes through every knot. If XI lies outside X[0]..X[N-1], YI
@@ -683,7 +683,7 @@ namespace DiaryNameSpace
         private void SPLine(List<Point> pList, ref List<Point> pDestList, int SM, int Continue)
         {
             List<double> B, C, X, YI, A, G, L;
-            double Y, j, X1;
+            double Y, coord, X1;
             int J, K, I, LOGI;
             int n = pList.Count;
 
@@ -720,11 +720,11 @@ namespace DiaryNameSpace
                     {
                         X1 = L[J] + (L[J + 1] - L[J]) / (SM + 1) * K;
                         SPLine4(ref L, ref YI, ref X1, ref Y, ref B, ref C, ref A, ref G, ref LOGI, 3);
-                        j = Y;
+                        coord = Y;
                     }
                     else
-                        j = YI[J];
-                    pDestList.Add(new Point(0, j));
+                        coord = YI[J];
+                    pDestList.Add(new Point(0, coord));
                 }
                 // LOGI goes back to 0 so SPLine4 rebuilds G from the X values. G was built from
                 // the Y values in the first pass.
@@ -738,11 +738,11 @@ namespace DiaryNameSpace
                     {
                         X1 = L[J] + (L[J + 1] - L[J]) / (SM + 1) * K;
                         SPLine4(ref L, ref X, ref X1, ref Y, ref B, ref C, ref A, ref G, ref LOGI, 3);
-                        j = Y;
+                        coord = Y;
                     }
                     else
-                        j = X[J];
-                    pDestList[I] = new Point(j, pDestList[I].Y);
+                        coord = X[J];
+                    pDestList[I] = new Point(coord, pDestList[I].Y);
                 }
 
             }//if
