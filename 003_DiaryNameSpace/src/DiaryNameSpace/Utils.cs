@@ -764,7 +764,7 @@ namespace DiaryNameSpace
             ps.Add(pts);
             pss.Add(pressure);
             Point[] p, pnew;
-            int[] pNew;
+            int[] pres;
             double dis = 2.0f;
             bool isFirst = false;
             // Segments are kept on a stack together with their pressures. A segment emits only its
@@ -773,14 +773,14 @@ namespace DiaryNameSpace
             while (ps.Count != 0 && ptCurve.Count < 200)
             {
                 p = ps[ps.Count - 1];
-                pNew = pss[pss.Count - 1];
+                pres = pss[pss.Count - 1];
                 ps.RemoveAt(ps.Count - 1);
                 pss.RemoveAt(pss.Count - 1);
                 if (Math.Abs((p[2].X - p[0].X)) < dis
                    && Math.Abs((p[2].Y) - p[0].Y) < dis)
                 {
                     ptCurve.Add(p[0]);
-                    curvePres.Add(pNew[0]);
+                    curvePres.Add(pres[0]);
                     continue;
                 }
                 pnew = new Point[3];
@@ -794,9 +794,9 @@ namespace DiaryNameSpace
                 pnew[0].Y = (double)(int)(p[0].Y * 0.25 + 0.5 * p[1].Y + p[2].Y * 0.25);
                 pnew[1].Y = (double)(int)(p[1].Y * 0.5 + p[2].Y * 0.5);
                 pnew[2].Y = (double)(int)p[2].Y;
-                pressureNew[0] = (int)(pNew[0] * 0.25 + 0.5 * pNew[1] + pNew[2] * 0.25);
-                pressureNew[1] = (int)(pNew[1] * 0.5 + pNew[2] * 0.5);
-                pressureNew[2] = pNew[2];
+                pressureNew[0] = (int)(pres[0] * 0.25 + 0.5 * pres[1] + pres[2] * 0.25);
+                pressureNew[1] = (int)(pres[1] * 0.5 + pres[2] * 0.5);
+                pressureNew[2] = pres[2];
                 ps.Add(pnew);
                 pss.Add(pressureNew);
                 if (!isFirst)
@@ -809,9 +809,9 @@ namespace DiaryNameSpace
                     pold[1].Y = (p[0].Y * 0.5 + p[1].Y * 0.5);
                     pold[2].Y = (p[0].Y * 0.25 + 0.5 * p[1].Y + p[2].Y * 0.25);
                     int[] pressureOld = new int[3];
-                    pressureOld[0] = pNew[0];
-                    pressureOld[1] = (int)(pNew[0] * 0.5 + pNew[1] * 0.5);
-                    pressureOld[2] = (int)(pNew[0] * 0.25 + 0.5 * pNew[1] + pNew[2] * 0.25);
+                    pressureOld[0] = pres[0];
+                    pressureOld[1] = (int)(pres[0] * 0.5 + pres[1] * 0.5);
+                    pressureOld[2] = (int)(pres[0] * 0.25 + 0.5 * pres[1] + pres[2] * 0.25);
                     // The left half is pushed last, so it is popped first, which keeps the output
                     // running from p0 toward p2.
                     ps.Add(pold);
