@@ -129,9 +129,7 @@ namespace DSoundRecord
                         State = PlayerStates.Playing;
                         return true;
                     case PlayerStates.Paused:
-                        bool bRet = false;
-                        bRet = Resume(playFlags);
-                        return bRet;
+                        return Resume(playFlags);
 
                 }
             }
