@@ -22,7 +22,7 @@ namespace DSoundRecord
         private string filename = string.Empty;
         private DevicesCollection devList;
         public Microsoft.DirectX.DirectSound.Device dSound;
-        private BufferDescription d;
+        private BufferDescription bufferDesc;
         public SecondaryBuffer sound;
         private bool init;
         public string Filename
@@ -75,9 +75,9 @@ namespace DSoundRecord
                 HwndSource source = PresentationSource.FromVisual(mainWindow) as HwndSource;
                 IntPtr windowHandler = source.Handle;
                 dSound.SetCooperativeLevel(windowHandler, CooperativeLevel.Priority);
-                d = new BufferDescription();
+                bufferDesc = new BufferDescription();
                 // GlobalFocus keeps the buffer audible while another application has focus.
-                d.Flags = BufferDescriptionFlags.ControlEffects | BufferDescriptionFlags.ControlFrequency |
+                bufferDesc.Flags = BufferDescriptionFlags.ControlEffects | BufferDescriptionFlags.ControlFrequency |
                 BufferDescriptionFlags.ControlPan | BufferDescriptionFlags.ControlVolume |
                 BufferDescriptionFlags.GlobalFocus;
                 return true;
@@ -102,7 +102,7 @@ namespace DSoundRecord
                 if ((State == PlayerStates.NULL) || (State == PlayerStates.Stopped) ||
                     (State == PlayerStates.Playing && !sound.Status.Playing))
                 {
-                    sound = new SecondaryBuffer(Filename, d, dSound);
+                    sound = new SecondaryBuffer(Filename, bufferDesc, dSound);
                     return true;
                 }
             }
