@@ -51,11 +51,11 @@ namespace DSoundRecord
                 ag = System.Drawing.Graphics.FromImage(_canvasTimeDomain);
                 p = new System.Drawing.Pen(System.Drawing.Color.Black);//画笔
 
-                int toox = _canvasTimeDomain.Width;
-                int tooy = _canvasTimeDomain.Height;
+                int width = _canvasTimeDomain.Width;
+                int height = _canvasTimeDomain.Height;
 
                 int x0 = 0, y0 = 0;     //起点
-                int x1 = toox, y1 = tooy;   //终点
+                int x1 = width, y1 = height;   //终点
 
                 // Each sample byte 0..255 maps to a pixel row, and row 0 is the top edge. With a
                 // height of 128, yUnit is 0.5, so a sample of 200 lands on row 100.
@@ -90,15 +90,15 @@ namespace DSoundRecord
 
                 // The picture is copied into a BitmapSource and this GDI handle is deleted
                 // straight after. Without the delete, every render leaks one handle.
-                IntPtr new_object = _canvasTimeDomain.GetHbitmap();//创建Bitmap
+                IntPtr hBitmap = _canvasTimeDomain.GetHbitmap();//创建Bitmap
 
                 BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap
-                     (new_object,
+                     (hBitmap,
                      System.IntPtr.Zero,
                      System.Windows.Int32Rect.Empty, 
                      System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());//转换bitmap
 
-                DeleteObject(new_object);//释放Windows GDI 对象
+                DeleteObject(hBitmap);//释放Windows GDI 对象
                 // A frozen source is read-only and can be used from other threads.
                 bitmapSource.Freeze();//不再监听
 
