@@ -75,7 +75,7 @@ namespace ZendeRex
         private int EndIndex;
         private Diary diary;
 
-        private bool IsPlayParameterPlayer;
+        private bool IsPlayParameterCorrect;
         private int PlayInterval;
         private Image image;
         private TextBlock info;
@@ -135,7 +135,7 @@ namespace ZendeRex
         /// </summary>
         public bool SetPlayParameters(int FramePerSecond, Image image, TextBlock info)
         {
-            IsPlayParameterPlayer = false;
+            IsPlayParameterCorrect = false;
             // The flag stays false on every early return, so a rejected rate or a null image
             // leaves the player unable to start.
             if (FramePerSecond <= 0 || FramePerSecond > 50)
@@ -150,7 +150,7 @@ namespace ZendeRex
             }
             this.image = image;
             this.info = info;
-            IsPlayParameterPlayer = true;
+            IsPlayParameterCorrect = true;
             return true;
         }
 
@@ -167,7 +167,7 @@ namespace ZendeRex
         /// </summary>
         public bool Play()
         {
-            if (IsPlayParameterPlayer)
+            if (IsPlayParameterCorrect)
             {
                 return Play(0);
             }
@@ -187,7 +187,7 @@ namespace ZendeRex
             // EndIndex is exclusive and covers the whole diary.
             EndIndex = diary.Length;
 
-            if (IsSettingSourceCorrect == false || IsPlayParameterPlayer == false)
+            if (IsSettingSourceCorrect == false || IsPlayParameterCorrect == false)
             {
                 return false;
             }
@@ -243,7 +243,7 @@ namespace ZendeRex
             BeginIndex = 0;
             EndIndex = endIndex;
 
-            if (IsSettingSourceCorrect == false || IsPlayParameterPlayer == false)
+            if (IsSettingSourceCorrect == false || IsPlayParameterCorrect == false)
             {
                 return false;
             }
