@@ -40,13 +40,13 @@ namespace FileManage
             }
             int total = list.Count;
             int current = 0;
-            foreach (Image It in list)
+            foreach (Image frame in list)
             {
                 if (CancelFlag)
                 {
                     break;
                 }
-                e.AddFrame(It);
+                e.AddFrame(frame);
                 current++;
                 if (onExportProgress != null)
                 {
