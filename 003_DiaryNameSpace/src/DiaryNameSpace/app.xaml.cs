@@ -19,10 +19,10 @@ namespace DiaryNameSpace
 
         private void App_Startup(object sender, StartupEventArgs e)
         {
-            bool ret;
-            this.mutex = new System.Threading.Mutex(true, @"WpfMuerterrrterterttex", out ret);
-            // ret is false when another process already created this named mutex.
-            if (!ret)
+            bool createdNew;
+            this.mutex = new System.Threading.Mutex(true, @"WpfMuerterrrterterttex", out createdNew);
+            // createdNew is false when another process already created this named mutex.
+            if (!createdNew)
             {
                 System.Windows.MessageBox.Show(@"程序已经在运行!");
                 System.Environment.Exit(0);
