@@ -43,8 +43,8 @@ namespace DiaryNameSpace
                 case 0:
                     // Show the main window before closing this one, so the application never has
                     // zero open windows, which under the default shutdown mode would exit.
-                    MainWindow hisStroke = new MainWindow();
-                    hisStroke.Show();
+                    MainWindow mainWindow = new MainWindow();
+                    mainWindow.Show();
                     this.Close();
                     break;
                 case 1:
@@ -60,8 +60,8 @@ namespace DiaryNameSpace
 
         private void SignUpBtn_Click(object sender, RoutedEventArgs e)
         {
-            UserRegisterPage wallPageWindow = new UserRegisterPage();
-            wallPageWindow.Show();
+            UserRegisterPage registerPage = new UserRegisterPage();
+            registerPage.Show();
             //关闭自己
             this.Close();
         }
@@ -69,8 +69,8 @@ namespace DiaryNameSpace
         private void GuestLoginBtn_Click(object sender, RoutedEventArgs e)
         {
             usersManament.UserLoginAsGuest();
-            MainWindow hisStroke = new MainWindow();
-            hisStroke.Show();
+            MainWindow mainWindow = new MainWindow();
+            mainWindow.Show();
             //关闭自己
             this.Close();
         }

@@ -39,7 +39,7 @@ namespace DiaryNameSpace
 
         void updateProgressBar()
         {
-            Action<int> ac = new Action<int>(
+            Action<int> setBarValue = new Action<int>(
                 (int value) =>
                 {
                     this.theProgressBar.Value = value;
@@ -47,7 +47,7 @@ namespace DiaryNameSpace
             );
             // The value is posted to the dispatcher because StartLogo sets it from a worker
             // thread.
-            this.Dispatcher.BeginInvoke(ac, new object[] { this.Value });
+            this.Dispatcher.BeginInvoke(setBarValue, new object[] { this.Value });
         }
 
         public Waitting()
@@ -120,8 +120,8 @@ namespace DiaryNameSpace
             this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(
                 () =>
                 {
-                    Login l = new Login();
-                    l.Show();
+                    Login login = new Login();
+                    login.Show();
                     this.Close();
                 }
             ));
