@@ -20,15 +20,15 @@ namespace DiaryNameSpace {
         }
 
         private void MonthTextBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            int i;
+            int daysInMonth;
             // Both casts rely on the year and month lists holding boxed ints, as InitialData adds
             // them.
-            i = DateTime.DaysInMonth((int)YearTextBox.SelectedItem, (int)MonthTextBox.SelectedItem);
+            daysInMonth = DateTime.DaysInMonth((int)YearTextBox.SelectedItem, (int)MonthTextBox.SelectedItem);
             // Adds or removes days at the end until the count equals the month's length, so the
             // items stay 1..n in order. For example, going from a 31-day month to a 28-day
             // February removes 29, 30 and 31.
-            while (i != DayTextBox.Items.Count) {
-                if (i > DayTextBox.Items.Count) {
+            while (daysInMonth != DayTextBox.Items.Count) {
+                if (daysInMonth > DayTextBox.Items.Count) {
                     DayTextBox.Items.Add(DayTextBox.Items.Count + 1);
                 } else {
                     DayTextBox.Items.RemoveAt(DayTextBox.Items.Count - 1);
@@ -37,10 +37,10 @@ namespace DiaryNameSpace {
         }
 
         private void YearTextBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            int i;
-            i = DateTime.DaysInMonth((int)YearTextBox.SelectedItem, (int)MonthTextBox.SelectedItem);
-            while (i != DayTextBox.Items.Count) {
-                if (i > DayTextBox.Items.Count) {
+            int daysInMonth;
+            daysInMonth = DateTime.DaysInMonth((int)YearTextBox.SelectedItem, (int)MonthTextBox.SelectedItem);
+            while (daysInMonth != DayTextBox.Items.Count) {
+                if (daysInMonth > DayTextBox.Items.Count) {
                     DayTextBox.Items.Add(DayTextBox.Items.Count + 1);
                 } else {
                     DayTextBox.Items.RemoveAt(DayTextBox.Items.Count - 1);
@@ -83,14 +83,14 @@ namespace DiaryNameSpace {
         private void RegisterButton_Click(object sender, RoutedEventArgs e) {
             string userName;
             string password;
-            string password1;
+            string passwordConfirm;
             string sex;
             userName = UserNameTextBox.Text;
             password = passwordBox.Password;
-            password1 = passwordConfirmBox.Password;
+            passwordConfirm = passwordConfirmBox.Password;
             sex = SexComBox.Text;
 
-            if (userName.Equals("") || password.Equals("") || password1.Equals("") || sex.Equals("")) {
+            if (userName.Equals("") || password.Equals("") || passwordConfirm.Equals("") || sex.Equals("")) {
                 MessageBox.Show("信息不完整");
                 return;
             }
@@ -102,28 +102,28 @@ namespace DiaryNameSpace {
 
             // Each entry is a single character, and any occurrence anywhere in the name rejects
             // it.
-            foreach (string i in invalidString) {
-                if (userName.Contains(i)) {
+            foreach (string invalidChar in invalidString) {
+                if (userName.Contains(invalidChar)) {
                     MessageBox.Show("用户名包含非法字符！");
                     return;
                 }
             }
 
-            if (!password.Equals(password1)) {
+            if (!password.Equals(passwordConfirm)) {
                 MessageBox.Show("两次输入密码不一致");
                 return;
             }
 
             try {
-                int i;
+                int year;
                 // A non-numeric entry or an impossible date throws here and ends in the date
                 // message below.
-                i = int.Parse(YearTextBox.Text);
-                int j;
-                j = int.Parse(MonthTextBox.Text);
-                int k;
-                k = int.Parse(DayTextBox.Text);
-                DateTime dayOfBirth = new DateTime(i, j, k);
+                year = int.Parse(YearTextBox.Text);
+                int month;
+                month = int.Parse(MonthTextBox.Text);
+                int day;
+                day = int.Parse(DayTextBox.Text);
+                DateTime dayOfBirth = new DateTime(year, month, day);
 
                 // Only code 0 opens login with the new name. Codes other than 0, 4 and 5 return
                 // with no message and keep this window open.
