@@ -15,7 +15,7 @@ namespace DiaryNameSpace
         public static readonly DependencyProperty StrokeProperty;
         public static readonly DependencyProperty RankProperty;
 
-        private static int t_total = 5;//表示达到最高分5分
+        private static int maxRank = 5;//表示达到最高分5分
         private const int DefaultRank = 0;
 
         static StarTabControl()
@@ -71,13 +71,13 @@ namespace DiaryNameSpace
 
 
         /// <summary>
-        /// Only 0 to t_total passes. SetValue throws for any other value, so the stars' Tags must
+        /// Only 0 to maxRank passes. SetValue throws for any other value, so the stars' Tags must
         /// stay in this range.
         /// </summary>
         static bool ValidateRankValue(object obj)
         {
-            int t = (int)obj;
-            if ( t >= 0 && t<= t_total)
+            int rank = (int)obj;
+            if ( rank >= 0 && rank<= maxRank)
             {
                 return true;
             }
@@ -142,8 +142,8 @@ namespace DiaryNameSpace
                 return;
             }
 
-            // Five is the top score and equals t_total.
-            Rank = 5;
+            // Five is the top score and equals maxRank.
+            Rank = maxRank;
         }
     }
 }
