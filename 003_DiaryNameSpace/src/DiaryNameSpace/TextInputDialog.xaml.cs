@@ -23,7 +23,7 @@ namespace DiaryNameSpace
         /// Ticks every half second from the constructor until OnClosed stops it; each tick re-sends
         /// the current text to callback.
         /// </summary>
-        DispatcherTimer tm = new DispatcherTimer();//赋值
+        DispatcherTimer blinkTimer = new DispatcherTimer();//赋值
         bool showCursor = false;//是否倍显示
         /// <summary>
         /// The style fields are static, so a new dialog opens with the family, size, bold, italic
@@ -67,14 +67,14 @@ namespace DiaryNameSpace
             // while selectFamily keeps its old name.
             TextFamiliy.SelectedIndex=FontFamilyList.IndexOf(selectFamily);
             ColorSelect.Background = new SolidColorBrush(textColor);
-            tm.Tick += new EventHandler(tm_Tick);
-            tm.Interval = TimeSpan.FromSeconds(0.5);
-            tm.Start();
+            blinkTimer.Tick += new EventHandler(blinkTimer_Tick);
+            blinkTimer.Interval = TimeSpan.FromSeconds(0.5);
+            blinkTimer.Start();
         }      
         #endregion
         #region 事件函数
 
-        void tm_Tick(object sender, EventArgs e)//闪烁
+        void blinkTimer_Tick(object sender, EventArgs e)//闪烁
         {
             if (callback != null)
             {
@@ -118,7 +118,7 @@ namespace DiaryNameSpace
         {
             // Stop the timer first so no tick reaches callback after closeCallback has received
             // the final text.
-            tm.Stop();
+            blinkTimer.Stop();
             if (closeCallback != null)
             {
                 closeCallback.Invoke(TheTextInput.Text.ToString(), selectFamily, selectedSize, BoldChecked, XietiChecked, textColor, 0);
