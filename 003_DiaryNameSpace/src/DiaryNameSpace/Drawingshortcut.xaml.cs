@@ -213,7 +213,7 @@ namespace DiaryNameSpace
         /// <summary>
         /// 当前是否正在由代码更新滑块
         /// </summary>
-        bool isColorDirty = false;
+        bool isUpdatingSliders = false;
         /// <summary>
         /// 根据选定的颜色更新滑块
         /// </summary>
@@ -222,12 +222,12 @@ namespace DiaryNameSpace
             // The flag makes Slider_ValueChanged ignore these four assignments. Without it, each
             // assignment would rebuild selectedColor from partly updated sliders and raise
             // SelectedColorChanged up to four times.
-            isColorDirty = true;
+            isUpdatingSliders = true;
             SliderA.Value = SelectedColor.A;
             SliderR.Value = SelectedColor.R;
             SliderG.Value = SelectedColor.G;
             SliderB.Value = SelectedColor.B;
-            isColorDirty = false;
+            isUpdatingSliders = false;
         }
         /// <summary>
         /// 颜色值是否已通过滑块改变
@@ -240,7 +240,7 @@ namespace DiaryNameSpace
         {
             try
             {
-                if (!isColorDirty)
+                if (!isUpdatingSliders)
                 {
                     // Setting Value="255" on SliderA in XAML raises ValueChanged during
                     // InitializeComponent. At that point the later sliders can still be null, so
