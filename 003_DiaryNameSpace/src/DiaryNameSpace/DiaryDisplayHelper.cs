@@ -21,31 +21,31 @@ namespace DiaryNameSpace
             for (int i = 0; i < days; i++)
             {
                 List<Management.Diary> list = user.GetDiarysByDay(new DateTime(Date.Year, Date.Month, i + 1));
-                DiaryIntro temp;
+                DiaryIntro intro;
                 if (list.Count != 0)
                 {
-                    Management.Diary dy = list[0];
+                    Management.Diary latest = list[0];
                     foreach (Management.Diary item in list)
                     {
                         // Strictly greater keeps the earlier-listed diary when revision times tie,
                         // and the latest-revised diary supplies the preview.
-                        if (item.lastRevisedTime > dy.lastRevisedTime)
-                            dy = item;
+                        if (item.lastRevisedTime > latest.lastRevisedTime)
+                            latest = item;
                     }
                     // The diary being edited uses the editor's preview name instead of its saved
                     // preview image.
-                    if (dy == GobalVariable.EditingDiary)
-                        temp = new DiaryIntro(list.Count, (i + 1).ToString("D2"),
+                    if (latest == GobalVariable.EditingDiary)
+                        intro = new DiaryIntro(list.Count, (i + 1).ToString("D2"),
                         MainWindow.EditingPreviewName, new DateTime(Date.Year, Date.Month, i + 1));
                     else
-                        temp = new DiaryIntro(list.Count, (i + 1).ToString("D2"),
-                        dy.GetDiaryPreviewImage(), new DateTime(Date.Year, Date.Month, i + 1));
+                        intro = new DiaryIntro(list.Count, (i + 1).ToString("D2"),
+                        latest.GetDiaryPreviewImage(), new DateTime(Date.Year, Date.Month, i + 1));
                 }
                 else
                 {
-                    temp = new DiaryIntro((i + 1).ToString("D2"), new DateTime(Date.Year, Date.Month, i + 1));
+                    intro = new DiaryIntro((i + 1).ToString("D2"), new DateTime(Date.Year, Date.Month, i + 1));
                 }
-                ret.Add(temp);
+                ret.Add(intro);
             }
             return ret;
         }
