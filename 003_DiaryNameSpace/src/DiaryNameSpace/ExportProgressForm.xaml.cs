@@ -84,7 +84,7 @@ namespace DiaryNameSpace
             string sDiaryDirectory = GobalVariable.EditingDiary.directory;
             // Frame delay in milliseconds, truncated below; a rate of 12 gives 83 and the capped
             // rate of 18 gives 55.
-            double j = 1000 / m_NumRate;
+            double frameDelay = 1000 / m_NumRate;
 
             GobalVariable.EditingDiary.ClearCache();
             List<int> imglist = GobalVariable.EditingDiary.GetFrameListState();
@@ -99,7 +99,7 @@ namespace DiaryNameSpace
 
             m_FileMng = new CFileManage();
             m_FileMng.onExportProgress += new CFileManage.dExportProgress(fileMng_onExportProgress);
-            m_FileMng.ExportToGif(imageList, m_OutputPath, (int)j, m_bRepeat);  
+            m_FileMng.ExportToGif(imageList, m_OutputPath, (int)frameDelay, m_bRepeat);  
         }
 
         public void ExportToUgfFile(string OutputPath)
