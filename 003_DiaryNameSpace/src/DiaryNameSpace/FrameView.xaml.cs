@@ -194,14 +194,14 @@ namespace DiaryNameSpace
                 //选中的索引
                 int currSelectedIdx = FrameList.SelectedIndex;
                 //改变索引指向的帧信息将原先索引指向的镜头插入
-                int newSelectedIdx = diary.AddNewFrame(currSelectedIdx);
+                int insertedAfterIdx = diary.AddNewFrame(currSelectedIdx);
                 // The new frame is taken to sit right after the index AddNewFrame returns; e.g. a
                 // return of 2 puts it at 3.
-                FrameList.ScrollIntoView(FrameList.Items[newSelectedIdx + 1]);
+                FrameList.ScrollIntoView(FrameList.Items[insertedAfterIdx + 1]);
 
-                GobalVariable.undoredo.SaveNewPasteHistory(diary, newSelectedIdx + 1);
+                GobalVariable.undoredo.SaveNewPasteHistory(diary, insertedAfterIdx + 1);
 
-                FrameList.SelectedIndex = newSelectedIdx + 1;
+                FrameList.SelectedIndex = insertedAfterIdx + 1;
 
                 //通知插入了新帧
                 if (InsertNewFrameHandler != null)
@@ -229,10 +229,10 @@ namespace DiaryNameSpace
             newItem.Header = "在末尾插入新画纸";
             newItem.Click += new RoutedEventHandler(HandleNewCanvas);
             contextMenu.Items.Add(newItem);
-            MenuItem dnewItem = new MenuItem();
-            dnewItem.Header = "在此处插入新画纸";
-            dnewItem.Click += new RoutedEventHandler(HandleInsertNewCanvas);
-            contextMenu.Items.Add(dnewItem);
+            MenuItem insertItem = new MenuItem();
+            insertItem.Header = "在此处插入新画纸";
+            insertItem.Click += new RoutedEventHandler(HandleInsertNewCanvas);
+            contextMenu.Items.Add(insertItem);
             MenuItem deleteItem = new MenuItem();
             deleteItem.Header = "删除该画纸";
             deleteItem.Click += new RoutedEventHandler(HandleDeleteCanvas);

@@ -136,12 +136,12 @@ namespace DiaryNameSpace
             else
             {
                 int selectedIdx = FrameList.SelectedIndex;
-                int tmp = diary.AddNewFrame (selectedIdx);
+                int insertedAfterIdx = diary.AddNewFrame (selectedIdx);
                 // AddNewFrame returns the index after which the page went in, so the new page sits
-                // at tmp + 1.
-                FrameList.ScrollIntoView (FrameList.Items [tmp + 1]);
-                GobalVariable.undoredo.SaveNewPasteHistory (diary, tmp + 1);
-                FrameList.SelectedIndex = tmp + 1;
+                // at insertedAfterIdx + 1.
+                FrameList.ScrollIntoView (FrameList.Items [insertedAfterIdx + 1]);
+                GobalVariable.undoredo.SaveNewPasteHistory (diary, insertedAfterIdx + 1);
+                FrameList.SelectedIndex = insertedAfterIdx + 1;
                 if (insertNewFrame != null)
                 {
                     // Listeners get the zero-based index of the inserted page.
@@ -198,20 +198,20 @@ namespace DiaryNameSpace
         private void FrameListLoaded(object sender, RoutedEventArgs e)
         {
             ContextMenu menu = new ContextMenu ();
-            MenuItem item0 = new MenuItem ();
-            item0.Header = "在末尾插入新画纸";
-            item0.Click += new RoutedEventHandler (this.HandleNewCanvas);
-            menu.Items.Add (item0);
+            MenuItem newItem = new MenuItem ();
+            newItem.Header = "在末尾插入新画纸";
+            newItem.Click += new RoutedEventHandler (this.HandleNewCanvas);
+            menu.Items.Add (newItem);
 
-            MenuItem item1 = new MenuItem ();
-            item1.Header = "在此处插入新画纸";
-            item1.Click += new RoutedEventHandler (this.HandleInsertNewCanvas);
-            menu.Items.Add (item1);
+            MenuItem insertItem = new MenuItem ();
+            insertItem.Header = "在此处插入新画纸";
+            insertItem.Click += new RoutedEventHandler (this.HandleInsertNewCanvas);
+            menu.Items.Add (insertItem);
             
-            MenuItem item2 = new MenuItem ();
-            item2.Header = "删除该画纸";
-            item2.Click += new RoutedEventHandler (this.HandleDeleteCanvas);
-            menu.Items.Add (item2);
+            MenuItem deleteItem = new MenuItem ();
+            deleteItem.Header = "删除该画纸";
+            deleteItem.Click += new RoutedEventHandler (this.HandleDeleteCanvas);
+            menu.Items.Add (deleteItem);
 
             ((ScrollContentPresenter)sender).ContextMenu = menu;
         }
