@@ -52,12 +52,12 @@ namespace DiaryNameSpace
                 if (dep is ListBoxItem)
                 {
                     // The ListBoxItem's DataContext is the DiaryInfo bound from the list.
-                    Diary our_Diary = DiaryDisplayHelper.GetSameDiary(((ListBoxItem)dep).DataContext as DiaryInfo);
+                    Diary clickedDiary = DiaryDisplayHelper.GetSameDiary(((ListBoxItem)dep).DataContext as DiaryInfo);
                     if (GobalVariable.EditingDiary != null)
                     {
                         // The diary already being edited only switches tabs and refreshes, without
                         // InitSpeedBtn.
-                        if (GobalVariable.EditingDiary.equals(our_Diary))
+                        if (GobalVariable.EditingDiary.equals(clickedDiary))
                         {
                             this.Close();
                             if (this.Owner != null)
@@ -68,11 +68,11 @@ namespace DiaryNameSpace
                             return;
                         }
                         else
-                            GobalVariable.EditingDiary = our_Diary;
+                            GobalVariable.EditingDiary = clickedDiary;
                     }
                     else
                     {
-                        GobalVariable.EditingDiary = our_Diary;
+                        GobalVariable.EditingDiary = clickedDiary;
                     }
                     this.Close();
                     // Without an owner, the double-click only changes GobalVariable.EditingDiary.
