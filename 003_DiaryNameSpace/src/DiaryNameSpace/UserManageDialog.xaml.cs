@@ -235,18 +235,18 @@ namespace DiaryNameSpace
 
                 if (MessageBoxResult.Yes == dr)
                 {
-                    User tmpUser = listBoxUser.SelectedItem as User;
+                    User selectedUser = listBoxUser.SelectedItem as User;
                     // The logged-in user is matched by name, not by object identity.
-                    if (tmpUser.UsrName.Equals(UsersManager.GetInstance().GetCurrentUser().UsrName))
+                    if (selectedUser.UsrName.Equals(UsersManager.GetInstance().GetCurrentUser().UsrName))
                     {
                         MessageBox.Show(this, "该用户正在登陆无法删除", " 提示", MessageBoxButton.OK);
                         return;
                     }
-                    if (tmpUser.UsrName.Equals("Admin")) {
+                    if (selectedUser.UsrName.Equals("Admin")) {
                         MessageBox.Show(this, "管理员账户无法删除", "提示", MessageBoxButton.OK);
                         return;
                     }
-                    UsersManager.GetInstance().RemoveUsr(tmpUser);
+                    UsersManager.GetInstance().RemoveUsr(selectedUser);
                     UsersManager.GetInstance().SaveUserData();
                     // Reloads the list from the manager and returns the dialog to view mode.
                     UserManageDialog_Loaded(null,null);
