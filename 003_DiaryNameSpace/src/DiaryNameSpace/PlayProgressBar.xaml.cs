@@ -78,8 +78,7 @@ namespace DiaryNameSpace
             PlayProgressBar pb = (PlayProgressBar)element;
             // Value always stays inside Minimum..Maximum; Max is applied last, so Minimum wins if
             // it is above Maximum.
-            currValue = Math.Max(pb.Minimum, Math.Min(pb.Maximum, currValue));
-            return currValue;
+            return Math.Max(pb.Minimum, Math.Min(pb.Maximum, currValue));
         }
 
         /// <summary>
@@ -187,11 +186,9 @@ namespace DiaryNameSpace
         /// <returns></returns>
         private static object CoerceExMinimum(DependencyObject element, object value)
         {
-            decimal minvalue = (decimal)value;
-            PlayProgressBar pb = (PlayProgressBar)element;
             // ExMinimum is stored as given; the dependent properties adapt to it through
             // OnExMinimumChanged.
-            return minvalue;
+            return (decimal)value;
         }
 
         /// <summary>
