@@ -134,13 +134,13 @@ namespace DiaryNameSpace
         /// Bounds are exclusive, so the 95–100 and 45–50 bands and points exactly on a radius do
         /// nothing.
         /// </summary>
-        private static int radius1 = 125;
-        private static int radius2 = 100;
-        private static int radius3 = 95;
-        private static int radius4 = 50;
-        private static int radius5 = 45;
-        private static int radius6 = 25;
-        private Point CenterPoint = new Point(0, radius1);
+        private static int colorRingOuterRadius = 125;
+        private static int colorRingInnerRadius = 100;
+        private static int alphaRingOuterRadius = 95;
+        private static int alphaRingInnerRadius = 50;
+        private static int innerColorRingOuterRadius = 45;
+        private static int innerColorRingInnerRadius = 25;
+        private Point CenterPoint = new Point(0, colorRingOuterRadius);
 
         private MagicButton theFileMagicButton = null;
         private MagicButton thePenMagicButton = null;
@@ -246,7 +246,7 @@ namespace DiaryNameSpace
             Y = (int)(Mouse.GetPosition(CanvColor)).Y;
 
             distance = Math.Sqrt(Math.Pow(Y - CenterPoint.Y, 2) + Math.Pow(X - CenterPoint.X, 2));
-            if (((distance > radius2) && (distance < radius1)) || ((distance > radius6) && (distance < radius5)))
+            if (((distance > colorRingInnerRadius) && (distance < colorRingOuterRadius)) || ((distance > innerColorRingInnerRadius) && (distance < innerColorRingOuterRadius)))
             {
                 this.mouseDownWhere = downWhere.ColorArea;
                 // Capture keeps move and up events arriving while the drag leaves the canvas, so
@@ -255,7 +255,7 @@ namespace DiaryNameSpace
                 GetColor(X, Y);
                 this.RaiseEvent(new RoutedEventArgs(DrawingControl.ColorSelectLeftClickEvent));
             }
-            else if ((distance > radius4) && (distance < radius3))
+            else if ((distance > alphaRingInnerRadius) && (distance < alphaRingOuterRadius))
             {
                 this.mouseDownWhere = downWhere.AlphaArea;
                 this.CanvColor.CaptureMouse();
@@ -286,7 +286,7 @@ namespace DiaryNameSpace
             Y = (int)(Mouse.GetPosition(CanvColor)).Y;
 
             distance = Math.Sqrt(Math.Pow(Y - CenterPoint.Y, 2) + Math.Pow(X - CenterPoint.X, 2));
-            if (((distance > radius2) && (distance < radius1)) || ((distance > radius6) && (distance < radius5)))
+            if (((distance > colorRingInnerRadius) && (distance < colorRingOuterRadius)) || ((distance > innerColorRingInnerRadius) && (distance < innerColorRingOuterRadius)))
             {
                 // Dragging into the other ring does nothing; only the ring the drag started in
                 // updates.
@@ -295,7 +295,7 @@ namespace DiaryNameSpace
                     GetColor(X, Y);
                 }
             }
-            else if ((distance > radius4) && (distance < radius3))
+            else if ((distance > alphaRingInnerRadius) && (distance < alphaRingOuterRadius))
             {
                 if (this.mouseDownWhere == downWhere.AlphaArea)
                 {
@@ -328,7 +328,7 @@ namespace DiaryNameSpace
             Y = (int)(Mouse.GetPosition(CanvColor)).Y;
 
             distance = Math.Sqrt(Math.Pow(Y - CenterPoint.Y, 2) + Math.Pow(X - CenterPoint.X, 2));
-            if ((distance > radius2) && (distance < radius1))
+            if ((distance > colorRingInnerRadius) && (distance < colorRingOuterRadius))
             {
                 this.RaiseEvent(new RoutedEventArgs(DrawingControl.ColorSelectRightClickEvent));
             }
