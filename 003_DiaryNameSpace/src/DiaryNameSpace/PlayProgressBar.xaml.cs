@@ -852,10 +852,10 @@ namespace DiaryNameSpace
             double movePoint = Mouse.GetPosition(this.UserControl).X;
 
             double movelen = 0;
-            // If the pointer has not moved, dealValue stays 0 and mydirection keeps its last
+            // If the pointer has not moved, movedUnits stays 0 and mydirection keeps its last
             // value, so the property below is set to the value it already has and no change event
             // fires.
-            decimal dealValue = 0;
+            decimal movedUnits = 0;
 
             //下面这段if 语句类似于与一个初始化方向的过程
             if (movePoint > theMousePoint)
@@ -868,7 +868,7 @@ namespace DiaryNameSpace
                 // remain.
                 movelen = Math.Round((movePoint - theMousePoint) / this.MoveUnit);
                 theMousePoint += movelen * this.MoveUnit;
-                dealValue = (decimal)(movelen);
+                movedUnits = (decimal)(movelen);
 
             }
             else if (movePoint < theMousePoint)
@@ -876,7 +876,7 @@ namespace DiaryNameSpace
                 mydirection = Direction.Down;
                 movelen = Math.Round((theMousePoint - movePoint) / this.MoveUnit);
                 theMousePoint -= movelen * this.MoveUnit;
-                dealValue = (decimal)movelen;
+                movedUnits = (decimal)movelen;
             }
 
 
@@ -888,33 +888,33 @@ namespace DiaryNameSpace
                 // ends at Maximum.
                 if (mydirection == Direction.Up && this.Minimum < this.Maximum)
                 {
-                    this.Minimum += dealValue;
+                    this.Minimum += movedUnits;
                 }
                 else if (mydirection == Direction.Down && this.Minimum > this.ExMinimum)
                 {
-                    this.Minimum -= dealValue;
+                    this.Minimum -= movedUnits;
                 }
             }
             else if (thumb == this.Thumb2)
             {
                 if (mydirection == Direction.Up && this.Value < this.Maximum)
                 {
-                    this.Value += dealValue;
+                    this.Value += movedUnits;
                 }
                 else if (mydirection == Direction.Down && this.Value > this.Minimum)
                 {
-                    this.Value -= dealValue;
+                    this.Value -= movedUnits;
                 }
             }
             else if (thumb == this.Thumb3)
             {
                 if (mydirection == Direction.Up && this.Maximum < this.ExMaximum)
                 {
-                    this.Maximum += dealValue;
+                    this.Maximum += movedUnits;
                 }
                 else if (mydirection == Direction.Down && this.Maximum > this.Minimum)
                 {
-                    this.Maximum -= dealValue;
+                    this.Maximum -= movedUnits;
                 }
             }
         }
