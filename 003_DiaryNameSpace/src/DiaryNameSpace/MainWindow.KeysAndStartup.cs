@@ -102,7 +102,7 @@ namespace DiaryNameSpace
                 case Key.O:
                     // Ctrl+O and Ctrl+N are not gated on myDrawingShortcut, only on playback being
                     // stopped.
-                    if (bCtrl && checkIsPlaying())
+                    if (bCtrl && checkNotPlaying())
                     {
                         e.Handled = true;
                         // Most actions clear RenderCanvas before the command runs. New shortcuts
@@ -113,7 +113,7 @@ namespace DiaryNameSpace
                     break;
 
                 case Key.N:
-                    if (bCtrl && checkIsPlaying())
+                    if (bCtrl && checkNotPlaying())
                     {
                         e.Handled = true;
                         paintCtrl.RenderCanvas.Clear();
@@ -124,7 +124,7 @@ namespace DiaryNameSpace
                 case Key.S:
                     if (bCtrl && bShift)
                     {
-                        if (checkIsPlaying() && myDrawingShortcut.IsEnabled)
+                        if (checkNotPlaying() && myDrawingShortcut.IsEnabled)
                         {
                             e.Handled = true;
                             paintCtrl.RenderCanvas.Clear();
@@ -133,7 +133,7 @@ namespace DiaryNameSpace
                             System.GC.Collect();
                         }
                     }
-                    else if (bCtrl && checkIsPlaying() && myDrawingShortcut.IsEnabled)
+                    else if (bCtrl && checkNotPlaying() && myDrawingShortcut.IsEnabled)
                     {
                         e.Handled = true;
                         paintCtrl.RenderCanvas.Clear();
@@ -596,7 +596,7 @@ namespace DiaryNameSpace
         /// runs before myDrawingShortcut.IsEnabled, so the box appears even when that panel is
         /// disabled.
         /// </summary>
-        private bool checkIsPlaying()
+        private bool checkNotPlaying()
         {
             bool isPlaying = this.playerForPaint.IsPlaying();
             if (isPlaying)
@@ -672,7 +672,7 @@ namespace DiaryNameSpace
                 case Key.S:
                     if (bCtrl && bShift)
                     {
-                        if (checkIsPlaying() && myDrawingShortcut.IsEnabled)
+                        if (checkNotPlaying() && myDrawingShortcut.IsEnabled)
                         {
                             e.Handled = true;
                             paintCtrl.RenderCanvas.Clear();
@@ -681,7 +681,7 @@ namespace DiaryNameSpace
                             System.GC.Collect();
                         }
                     }
-                    else if (bCtrl && checkIsPlaying() && myDrawingShortcut.IsEnabled)
+                    else if (bCtrl && checkNotPlaying() && myDrawingShortcut.IsEnabled)
                     {
                         e.Handled = true;
                         paintCtrl.RenderCanvas.Clear();
@@ -794,7 +794,7 @@ namespace DiaryNameSpace
                 case Key.S:
                     if (bCtrl && bShift)
                     {
-                        if (checkIsPlaying() && myDrawingShortcut.IsEnabled)
+                        if (checkNotPlaying() && myDrawingShortcut.IsEnabled)
                         {
                             e.Handled = true;
                             paintCtrl.RenderCanvas.Clear();
@@ -803,7 +803,7 @@ namespace DiaryNameSpace
                             System.GC.Collect();
                         }
                     }
-                    else if (bCtrl && checkIsPlaying() && myDrawingShortcut.IsEnabled)
+                    else if (bCtrl && checkNotPlaying() && myDrawingShortcut.IsEnabled)
                     {
                         e.Handled = true;
                         paintCtrl.RenderCanvas.Clear();
@@ -935,7 +935,7 @@ namespace DiaryNameSpace
             {
                 GobalVariable.owner = this;
                 // Records the tab selected in the XAML as the starting tab.
-                currentIndex = theTabControl.SelectedIndex;
+                currentTabIndex = theTabControl.SelectedIndex;
                 // Insert code required on object creation below this point.
                 this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
 

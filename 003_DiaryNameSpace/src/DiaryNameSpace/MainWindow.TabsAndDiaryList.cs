@@ -93,9 +93,9 @@ namespace DiaryNameSpace
             if (GobalVariable.EditingDiary == null)
             {
                 MessageBox.Show(this, "请创建或打开日记", "提示");
-                // Restoring currentIndex cancels the tab switch; the tab just clicked is never
+                // Restoring currentTabIndex cancels the tab switch; the tab just clicked is never
                 // kept without an open diary.
-                theTabControl.SelectedIndex = currentIndex;
+                theTabControl.SelectedIndex = currentTabIndex;
                 return;
             }
         }
@@ -104,7 +104,7 @@ namespace DiaryNameSpace
             if (GobalVariable.EditingDiary == null)
             {
                 MessageBox.Show(this, "请创建或打开日记!", "提示");
-                theTabControl.SelectedIndex = currentIndex;
+                theTabControl.SelectedIndex = currentTabIndex;
                 return;
             }
             // The checks run in order: an open diary, permission to revise, and no recording yet.
@@ -112,13 +112,13 @@ namespace DiaryNameSpace
             if (!GobalVariable.CanBeRevisedByUser(GobalVariable.EditingDiary))
             {
                 MessageBox.Show(this, "您无权限修改日记，不能打开摄像。", "提示");
-                theTabControl.SelectedIndex = currentIndex;
+                theTabControl.SelectedIndex = currentTabIndex;
                 return;
             }
             if (GobalVariable.IsRecordExist(GobalVariable.EditingDiary))
             {
                 MessageBox.Show(this, "您已录音，不能打开摄像。", "提示");
-                theTabControl.SelectedIndex = currentIndex;
+                theTabControl.SelectedIndex = currentTabIndex;
                 return;
             }
         }
@@ -129,8 +129,8 @@ namespace DiaryNameSpace
         private void TipControl_CancelButtonClick(object sender, RoutedEventArgs e)
         {
             // Cancelling returns to the tab that was active before and gives it focus.
-            theTabControl.SelectedIndex = currentIndex;
-            (theTabControl.Items[currentIndex] as TabItem).Focus();
+            theTabControl.SelectedIndex = currentTabIndex;
+            (theTabControl.Items[currentTabIndex] as TabItem).Focus();
         }
 
         private void UpdateCurrentDiaryPreview()
@@ -288,7 +288,7 @@ namespace DiaryNameSpace
                         break;
                     case 5:
                         {
-                            // Returning here also skips the currentIndex update below, so a later
+                            // Returning here also skips the currentTabIndex update below, so a later
                             // revert goes back to the tab before this one.
                             if (null == GobalVariable.EditingDiary)
                             {
@@ -307,11 +307,11 @@ namespace DiaryNameSpace
                     default:
                         break;
                 }
-                // Tab 7 is never stored. Handlers that restore currentIndex therefore go back to
+                // Tab 7 is never stored. Handlers that restore currentTabIndex therefore go back to
                 // the last tab other than 7.
                 if (theTabControl.SelectedIndex != 7)
                 {
-                    currentIndex = theTabControl.SelectedIndex;
+                    currentTabIndex = theTabControl.SelectedIndex;
                 }
             }
         }
@@ -409,7 +409,7 @@ namespace DiaryNameSpace
         }
         private void theDatePicker_AddDiary(object sender, RoutedEventArgs e)
         {
-            if (checkIsPlaying())
+            if (checkNotPlaying())
             {
                 this.paintCtrl.RenderCanvas.Clear();
                 OnFileNewBtnClick();
@@ -842,7 +842,7 @@ namespace DiaryNameSpace
                 if (null != GobalVariable.EditingDiary)
                 {
                     e.Cancel = true;
-                    this.theTabControl.SelectedIndex = currentIndex;
+                    this.theTabControl.SelectedIndex = currentTabIndex;
                     return;
                 }
             }

@@ -56,9 +56,9 @@ namespace DiaryNameSpace
         private bool IsCanvasFullSreen = false;        //画布全屏显示
         private const int recordFrequency = 11025;    //录音界面的播放和编辑面板界面，所使用的录音采样频率为11025
         /// <summary>
-        /// 当前选择的帧
+        /// 当前选择的选项卡
         /// </summary>
-        private int currentIndex = -1;
+        private int currentTabIndex = -1;
 
         /// <summary>
         /// 背景图材质
