@@ -198,7 +198,7 @@ namespace DiaryNameSpace
                 int length = PainterCanvas.currWidth * 4 * PainterCanvas.currHeight;
                 for (int index = 0; index < length; ++index)
                     PainterCanvas.currLayerData[index] = lastResult[index];
-                WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, (BitmapPalette)null);
+                WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, null);
                 writeableBitmap.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
                 writeableBitmap.Freeze();
                 PainterCanvas.currImageCtrl.Source = (ImageSource)writeableBitmap;
@@ -231,7 +231,7 @@ namespace DiaryNameSpace
             int length = PainterCanvas.currWidth * 4 * PainterCanvas.currHeight;
             for (int index = 0; index < length; ++index)
                 PainterCanvas.currLayerData[index] = PainterCanvas.currBackBufData[index];
-            WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, (BitmapPalette)null);
+            WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, null);
             writeableBitmap.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
             writeableBitmap.Freeze();
             PainterCanvas.currImageCtrl.Source = (ImageSource)writeableBitmap;
@@ -314,7 +314,7 @@ namespace DiaryNameSpace
             canvas.Strokes.Add(lastStroke);
             Stroke stroke = (Stroke)new PologonStroke(stylusPointCollection, canvas.DefaultDrawingAttributes);
             MostUp.Strokes.Add(stroke);
-            WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, (BitmapPalette)null);
+            WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, null);
             writeableBitmap.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
             writeableBitmap.Freeze();
             PainterCanvas.currImageCtrl.Source = (ImageSource)writeableBitmap;
@@ -331,7 +331,7 @@ namespace DiaryNameSpace
             ps.Clear();
             MostUp.Strokes.Clear();
             canvas.Strokes.Clear();
-            lastStroke = (Stroke)null;
+            lastStroke = null;
             pt = new Point((int)pt.X, (int)pt.Y);
             ps.Add(pt);
             basePointDown = true;
@@ -344,7 +344,7 @@ namespace DiaryNameSpace
             if (pt.X > 0.0 && pt.Y > 0.0 && (pt.X < PainterCanvas.currWidth && pt.Y < PainterCanvas.currHeight))
                 canvas.Cursor = OnSelectPoint;
             else
-                canvas.Cursor = (Cursor)Cursors.Arrow;
+                canvas.Cursor = Cursors.Arrow;
         }
 
         private void OnSelectUp(Point pt)
@@ -411,7 +411,7 @@ namespace DiaryNameSpace
                     {
                         MostUp.Strokes.Clear();
                         canvas.Strokes.Clear();
-                        lastStroke = (Stroke)null;
+                        lastStroke = null;
                         mMode = PologonTool.SelectMode.SelectBasePoint;
                         basePointDown = false;
                         return;
@@ -423,7 +423,7 @@ namespace DiaryNameSpace
                     ps.Clear();
                     canvas.Strokes.Clear();
                     MostUp.Strokes.Clear();
-                    lastStroke = (Stroke)null;
+                    lastStroke = null;
                     mMode = PologonTool.SelectMode.SelectBasePoint;
                 }
             }
@@ -434,7 +434,7 @@ namespace DiaryNameSpace
             if (pt.X > 0.0 && pt.Y > 0.0 && (pt.X < PainterCanvas.currWidth && pt.Y < PainterCanvas.currHeight))
                 canvas.Cursor = OnSelectPoint;
             else
-                canvas.Cursor = (Cursor)Cursors.Arrow;
+                canvas.Cursor = Cursors.Arrow;
             if (!basePointDown)
                 return;
             if (lastStroke != null)
@@ -463,7 +463,7 @@ namespace DiaryNameSpace
                 basePointDown = false;
                 mMode = PologonTool.SelectMode.SelectBasePoint;
                 MostUp.Strokes.Clear();
-                lastResult = (byte[])null;
+                lastResult = null;
             }
             else
             {
@@ -496,7 +496,7 @@ namespace DiaryNameSpace
                     }
                 }
             }
-            WriteableBitmap writeableBitmap = new WriteableBitmap((int)Orignalrect.Width, (int)Orignalrect.Height, 96.0, 96.0, PixelFormats.Bgra32, (BitmapPalette)null);
+            WriteableBitmap writeableBitmap = new WriteableBitmap((int)Orignalrect.Width, (int)Orignalrect.Height, 96.0, 96.0, PixelFormats.Bgra32, null);
             writeableBitmap.WritePixels(new Int32Rect(0, 0, (int)Orignalrect.Width, (int)Orignalrect.Height), (Array)copiedRect, num1, 0);
             writeableBitmap.Freeze();
             return writeableBitmap;
@@ -747,7 +747,7 @@ namespace DiaryNameSpace
             canvas.Strokes.Add(lastStroke);
             Stroke stroke = (Stroke)new PologonStroke(stylusPointCollection, canvas.DefaultDrawingAttributes);
             MostUp.Strokes.Add(stroke);
-            WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, (BitmapPalette)null);
+            WriteableBitmap writeableBitmap = new WriteableBitmap(PainterCanvas.currWidth, PainterCanvas.currHeight, 96.0, 96.0, PixelFormats.Bgra32, null);
             writeableBitmap.WritePixels(new Int32Rect(0, 0, PainterCanvas.currWidth, PainterCanvas.currHeight), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4, 0);
             writeableBitmap.Freeze();
             PainterCanvas.currImageCtrl.Source = (ImageSource)writeableBitmap;
@@ -796,10 +796,10 @@ namespace DiaryNameSpace
                 if (Mask[num3, num4] == 1)
                     canvas.Cursor = OnSelectCursor;
                 else
-                    canvas.Cursor = (Cursor)Cursors.Arrow;
+                    canvas.Cursor = Cursors.Arrow;
             }
             else
-                canvas.Cursor = (Cursor)Cursors.Arrow;
+                canvas.Cursor = Cursors.Arrow;
             if (!isDrag || lastStroke == null)
                 return;
             canvas.Cursor = OnMoveSelectedCurosr;
@@ -860,7 +860,7 @@ namespace DiaryNameSpace
             }
             else
                 Cancel();
-            canvas.Cursor = (Cursor)Cursors.Arrow;
+            canvas.Cursor = Cursors.Arrow;
         }
 
         /// <summary>
@@ -1050,7 +1050,7 @@ namespace DiaryNameSpace
         {
             byte[] dst = new byte[(int)rect.Width * 4 * (int)rect.Height];
             Copy(dst, (int)rect.Width * 4, new Int32Rect((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4);
-            PologonTool.copyBitmap = new WriteableBitmap((int)rect.Width, (int)rect.Height, 96.0, 96.0, PixelFormats.Bgra32, (BitmapPalette)null);
+            PologonTool.copyBitmap = new WriteableBitmap((int)rect.Width, (int)rect.Height, 96.0, 96.0, PixelFormats.Bgra32, null);
             PologonTool.copyBitmap.WritePixels(new Int32Rect(0, 0, (int)rect.Width, (int)rect.Height), (Array)dst, (int)rect.Width * 4, 0);
             PologonTool.copyBitmap.Freeze();
         }
