@@ -481,23 +481,23 @@ namespace DiaryNameSpace
         {
             copiedRect = new byte[(int)Orignalrect.Width * 4 * (int)Orignalrect.Height];
             Copy(copiedRect, (int)Orignalrect.Width * 4, new Int32Rect((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height), PainterCanvas.currLayerData, PainterCanvas.currWidth * 4);
-            int num1 = (int)Orignalrect.Width * 4;
+            int copiedStride = (int)Orignalrect.Width * 4;
             for (int index1 = 0; index1 < (int)rect.Width; ++index1)
             {
                 for (int index2 = 0; index2 < (int)rect.Height; ++index2)
                 {
                     if (Mask[index1, index2] == 0)
                     {
-                        int num2 = index2 * num1 + index1 * 4;
-                        copiedRect[num2] = (byte)0;
-                        copiedRect[num2 + 1] = (byte)0;
-                        copiedRect[num2 + 2] = (byte)0;
-                        copiedRect[num2 + 3] = (byte)0;
+                        int offset = index2 * copiedStride + index1 * 4;
+                        copiedRect[offset] = (byte)0;
+                        copiedRect[offset + 1] = (byte)0;
+                        copiedRect[offset + 2] = (byte)0;
+                        copiedRect[offset + 3] = (byte)0;
                     }
                 }
             }
             WriteableBitmap writeableBitmap = new WriteableBitmap((int)Orignalrect.Width, (int)Orignalrect.Height, 96.0, 96.0, PixelFormats.Bgra32, null);
-            writeableBitmap.WritePixels(new Int32Rect(0, 0, (int)Orignalrect.Width, (int)Orignalrect.Height), (Array)copiedRect, num1, 0);
+            writeableBitmap.WritePixels(new Int32Rect(0, 0, (int)Orignalrect.Width, (int)Orignalrect.Height), (Array)copiedRect, copiedStride, 0);
             writeableBitmap.Freeze();
             return writeableBitmap;
         }
@@ -506,31 +506,31 @@ namespace DiaryNameSpace
         //mask 1有内容 0无内容
         private int[,] GetMask(Rect bound, StylusPointCollection spc)
         {
-            double val1 = 0.0;
-            double val2 = 0.0;
+            double sumX = 0.0;
+            double sumY = 0.0;
             int[,] mask = new int[(int)bound.Width, (int)bound.Height];
             // flag marks visited pixels so each one is classified and pushed at most once, which
             // also makes the loop end.
             flag = new int[(int)bound.Width, (int)bound.Height];
             //选取中心点作为起始点进行填充
             Stack<Point> pointStack = new Stack<Point>();
-            int num = 0;
+            int pointCount = 0;
             foreach (StylusPoint stylusPoint in spc)
             {
                 if (bound.Contains(stylusPoint.ToPoint()))
                 {
-                    val1 += stylusPoint.X;
-                    val2 += stylusPoint.Y;
-                    ++num;
+                    sumX += stylusPoint.X;
+                    sumY += stylusPoint.Y;
+                    ++pointCount;
                 }
             }
             // Example: a closed triangle (10,10),(30,10),(10,30),(10,10) sums to 60 and 60 over 4
             // points, giving the seed (15,15). The repeated closing point is counted twice.
-            double val1_1 = val1 / (double)num;
-            double val2_1 = val2 / (double)num;
-            mask[(int)(val1_1 - bound.X), (int)(val2_1 - bound.Y)] = 1;
-            flag[(int)(val1_1 - bound.X), (int)(val2_1 - bound.Y)] = 1;
-            pointStack.Push(new Point(val1_1, val2_1));
+            double seedX = sumX / (double)pointCount;
+            double seedY = sumY / (double)pointCount;
+            mask[(int)(seedX - bound.X), (int)(seedY - bound.Y)] = 1;
+            flag[(int)(seedX - bound.X), (int)(seedY - bound.Y)] = 1;
+            pointStack.Push(new Point(seedX, seedY));
             while (pointStack.Count != 0)
             {
                 Point point = pointStack.Pop();
@@ -665,64 +665,64 @@ namespace DiaryNameSpace
         /// </summary>
         private int[,] Filter(int[,] mark, int width, int height)
         {
-            int[,] numArray = new int[width, height];
+            int[,] filtered = new int[width, height];
             for (int index1 = 0; index1 < width; ++index1)
             {
                 for (int index2 = 0; index2 < height; ++index2)
-                    numArray[index1, index2] = mark[index1, index2];
+                    filtered[index1, index2] = mark[index1, index2];
             }
             for (int index1 = 0; index1 < width; ++index1)
             {
                 for (int index2 = 0; index2 < height; ++index2)
                 {
                     if (this.IsSinglePoint(mark, index1, index2, width, height))
-                        numArray[index1, index2] = 0;
+                        filtered[index1, index2] = 0;
                     else
-                        numArray[index1, index2] = mark[index1, index2];
+                        filtered[index1, index2] = mark[index1, index2];
                 }
             }
-            return numArray;
+            return filtered;
         }
 
         private bool IsSinglePoint(int[,] mark, int i, int j, int width, int height)
         {
             if (mark[i, j] == 0)
                 return false;
-            int num1 = 0;
-            int num2 = 0;
+            int emptyCount = 0;
+            int cellCount = 0;
             // The window runs from i-3 to i+2 and j-3 to j+2, clipped at the edges: 36 cells
             // inside the array. A selected pixel is cleared when more than half, 19 or more of 36,
             // are 0.
-            int num3 = i - 3 > 0 ? i - 3 : 0;
-            int num4 = i + 3 < width ? i + 3 : width;
-            int num5 = j - 3 > 0 ? j - 3 : 0;
-            int num6 = j + 3 < height ? j + 3 : height;
-            for (int index1 = num3; index1 < num4; ++index1)
+            int xStart = i - 3 > 0 ? i - 3 : 0;
+            int xEnd = i + 3 < width ? i + 3 : width;
+            int yStart = j - 3 > 0 ? j - 3 : 0;
+            int yEnd = j + 3 < height ? j + 3 : height;
+            for (int index1 = xStart; index1 < xEnd; ++index1)
             {
-                for (int index2 = num5; index2 < num6; ++index2)
+                for (int index2 = yStart; index2 < yEnd; ++index2)
                 {
                     if (mark[index1, index2] == 0)
-                        ++num1;
-                    ++num2;
+                        ++emptyCount;
+                    ++cellCount;
                 }
             }
-            return (double)num1 / (double)num2 > 0.5;
+            return (double)emptyCount / (double)cellCount > 0.5;
         }
 
         private bool IsSinglePoint2(int[,] mark, int i, int j)
         {
             if (mark[i, j] == 1)
                 return false;
-            int num = 0;
+            int count = 0;
             for (int index1 = i - 3; index1 < i + 3; ++index1)
             {
                 for (int index2 = j - 3; index2 < j + 3; ++index2)
                 {
                     if (mark[index1, index2] == 1)
-                        ++num;
+                        ++count;
                 }
             }
-            return num > 7;
+            return count > 7;
         }
 
         public void Turn2MoveImageMode()
@@ -761,15 +761,15 @@ namespace DiaryNameSpace
         {
             if (MoveRect2.Contains(pt))
             {
-                int num1 = (int)pt.X - (int)MoveRect2.X;
-                int num2 = (int)pt.Y - (int)MoveRect2.Y;
+                int offsetX = (int)pt.X - (int)MoveRect2.X;
+                int offsetY = (int)pt.Y - (int)MoveRect2.Y;
                 // Rect.Contains includes the right and bottom edges, so the offset can equal the
                 // image size; it is clamped to the last column or row before indexing Mask.
-                int num3 = num1 < (int)selectImage.Width ? num1 : (int)selectImage.Width - 1;
-                int num4 = num2 < (int)selectImage.Height ? num2 : (int)selectImage.Height - 1;
+                int maskX = offsetX < (int)selectImage.Width ? offsetX : (int)selectImage.Width - 1;
+                int maskY = offsetY < (int)selectImage.Height ? offsetY : (int)selectImage.Height - 1;
                 // Only a press on a selected pixel starts a drag; a press on an unselected part of
                 // the bounds or outside commits the selection.
-                if (Mask[num3, num4] == 1)
+                if (Mask[maskX, maskY] == 1)
                 {
                     moveBase = pt;
                     isDrag = true;
@@ -789,11 +789,11 @@ namespace DiaryNameSpace
         {
             if (MoveRect2.Contains(pt))
             {
-                int num1 = (int)pt.X - (int)MoveRect2.X;
-                int num2 = (int)pt.Y - (int)MoveRect2.Y;
-                int num3 = num1 < (int)selectImage.Width ? num1 : (int)selectImage.Width - 1;
-                int num4 = num2 < (int)selectImage.Height ? num2 : (int)selectImage.Height - 1;
-                if (Mask[num3, num4] == 1)
+                int offsetX = (int)pt.X - (int)MoveRect2.X;
+                int offsetY = (int)pt.Y - (int)MoveRect2.Y;
+                int maskX = offsetX < (int)selectImage.Width ? offsetX : (int)selectImage.Width - 1;
+                int maskY = offsetY < (int)selectImage.Height ? offsetY : (int)selectImage.Height - 1;
+                if (Mask[maskX, maskY] == 1)
                     canvas.Cursor = OnSelectCursor;
                 else
                     canvas.Cursor = Cursors.Arrow;
@@ -807,16 +807,15 @@ namespace DiaryNameSpace
             // The offset is measured from the press point and applied to MoveRect1 and MovePoint1,
             // the position at drag start, so it never builds up. Example: press at (100,50),
             // pointer at (130,45), MoveRect1 at (80,40) gives MoveRect2 at (110,35).
-            double newX = pt.X - moveBase.X;
-            double newY = pt.Y - moveBase.Y;
-            MoveRect2 = new Rect(MoveRect1.Left + newX, MoveRect1.Top + newY, MoveRect1.Width, MoveRect1.Height);
+            double moveX = pt.X - moveBase.X;
+            double moveY = pt.Y - moveBase.Y;
+            MoveRect2 = new Rect(MoveRect1.Left + moveX, MoveRect1.Top + moveY, MoveRect1.Width, MoveRect1.Height);
             for (int index = 0; index < MovePoint2.Count; ++index)
             {
-                Point movePoint1_1 = MovePoint1[index];
-                double val1 = movePoint1_1.X + newX;
-                double val2 = MovePoint1[index].Y + newY;
+                double movePointX = MovePoint1[index].X + moveX;
+                double movePointY = MovePoint1[index].Y + moveY;
                 MovePoint2.RemoveAt(index);
-                MovePoint2.Insert(index, new Point(val1, val2));
+                MovePoint2.Insert(index, new Point(movePointX, movePointY));
             }
             StylusPointCollection stylusPointCollection = new StylusPointCollection();
             foreach (Point p in MovePoint2)
@@ -847,13 +846,13 @@ namespace DiaryNameSpace
         {
             if (MoveRect2.Contains(pt))
             {
-                int num1 = (int)pt.X - (int)MoveRect2.X;
-                int num2 = (int)pt.Y - (int)MoveRect2.Y;
-                int num3 = num1 < (int)selectImage.Width ? num1 : (int)selectImage.Width - 1;
-                int num4 = num2 < (int)selectImage.Height ? num2 : (int)selectImage.Height - 1;
+                int offsetX = (int)pt.X - (int)MoveRect2.X;
+                int offsetY = (int)pt.Y - (int)MoveRect2.Y;
+                int maskX = offsetX < (int)selectImage.Width ? offsetX : (int)selectImage.Width - 1;
+                int maskY = offsetY < (int)selectImage.Height ? offsetY : (int)selectImage.Height - 1;
                 // Right-clicking a selected pixel after a move commits; every other right-click
                 // restores the layer through Cancel.
-                if (Mask[num3, num4] == 1 && IsRectMoved)
+                if (Mask[maskX, maskY] == 1 && IsRectMoved)
                     Clear();
                 else
                     Cancel();
@@ -1068,15 +1067,15 @@ namespace DiaryNameSpace
         {
             for (int y = (int)rect.Y; y < (int)rect.Bottom; ++y)
             {
-                int num1 = y * DStride + (int)rect.X * 4;
+                int rowStart = y * DStride + (int)rect.X * 4;
                 for (int index = 0; index < (int)rect.Width; ++index)
                 {
                     if (Mask[index, y - (int)rect.Y] == 1)
                     {
-                        dst[num1 + index * 4] = 0;
-                        dst[num1 + index * 4 + 1] = 0;
-                        dst[num1 + index * 4 + 2] = 0;
-                        dst[num1 + index * 4 + 3] = 0;
+                        dst[rowStart + index * 4] = 0;
+                        dst[rowStart + index * 4 + 1] = 0;
+                        dst[rowStart + index * 4 + 2] = 0;
+                        dst[rowStart + index * 4 + 3] = 0;
                     }
                 }
             }
