@@ -349,9 +349,6 @@ namespace DiaryNameSpace
             ptList.Add(new StylusPoint((int)pt.X, (int)pt.Y, 0.5f));
             if (ptList.Count > 1)
             {
-                StylusPointCollection t = new StylusPointCollection();
-                t.Add(ptList[ptList.Count - 2]);
-                t.Add(ptList[ptList.Count - 1]);
                 ptListCurve.Add(GetLineCurve(ptList[ptList.Count - 2], ptList[ptList.Count - 1]));
             }
             
@@ -431,9 +428,9 @@ namespace DiaryNameSpace
             Mask = ((LockSetStroke)lastStroke).getMark();
             selectImage = getMaskBitmap(Orignalrect);
             Tool.SelectRectBitmap = selectImage.Clone();
-            Stroke ss = new LockSetImageStroke(ptList.Clone(), canvas.DefaultDrawingAttributes);
-            ((LockSetImageStroke)ss).rect = MoveRect2;
-            canvas.Strokes.Add(ss);
+            Stroke imageStroke = new LockSetImageStroke(ptList.Clone(), canvas.DefaultDrawingAttributes);
+            ((LockSetImageStroke)imageStroke).rect = MoveRect2;
+            canvas.Strokes.Add(imageStroke);
             mostTopCanvas.Strokes.Add(lastStroke);
 
             // prepare clear background 
@@ -519,8 +516,7 @@ namespace DiaryNameSpace
                 this.MovePoint2.Clear();                
                 for (int i = 0; i < MovePoint1.Count; i++)
                 {
-                    StylusPoint pointMove1 = MovePoint1[i];
-                    double movePointX = pointMove1.X + moveX;
+                    double movePointX = MovePoint1[i].X + moveX;
                     double movePointY = MovePoint1[i].Y + moveY;
                     this.MovePoint2.Add(new StylusPoint(movePointX, movePointY, 0.5f));                
                 }
@@ -533,9 +529,8 @@ namespace DiaryNameSpace
                 canvas.Strokes.Add(lastStroke);
 
 
-                Stroke ss = new LockSetStrokeOnTop(this.MovePoint2.Clone(), canvas.DefaultDrawingAttributes);                
               
-                mostTopCanvas.Strokes.Add(ss);
+                mostTopCanvas.Strokes.Add(new LockSetStrokeOnTop(this.MovePoint2.Clone(), canvas.DefaultDrawingAttributes));
             }
         }
 
