@@ -660,45 +660,45 @@ namespace DiaryNameSpace
             tmpX = tmpX < PainterCanvas.currWidth ? tmpX : PainterCanvas.currWidth;
             tmpY = tmpY > 0 ? tmpY : 0;
             tmpY = tmpY < PainterCanvas.currHeight ? tmpY : PainterCanvas.currHeight;
-            int xUppder = 0;
-            int xDowner = rect.Height;
+            int startY = 0;
+            int endY = rect.Height;
             // Rows above the canvas are skipped in the source while the destination starts at row
-            // 0. Example: rect.Y -3 gives xUppder 3, so source row 3 lands on canvas row 0.
+            // 0. Example: rect.Y -3 gives startY 3, so source row 3 lands on canvas row 0.
             if (rect.Y < 0)
             {
-                xUppder = -rect.Y; //0 < xUppper < rect.Y - 1, destinate beyond, source before
+                startY = -rect.Y; //0 < startY < rect.Y - 1, destinate beyond, source before
             }
-            else if (xDowner + rect.Y > PainterCanvas.currHeight)
+            else if (endY + rect.Y > PainterCanvas.currHeight)
             {
                 // PainterCanvas.currHeight - rect.Y > 0
-                xDowner = PainterCanvas.currHeight - rect.Y; ////destinate before, source beyond
+                endY = PainterCanvas.currHeight - rect.Y; ////destinate before, source beyond
             }
 
-            int yUppder = 0;
-            int yDowner = rect.Width;
-            // Columns left of the canvas are skipped the same way. The "- 4 * yUppder" below
-            // shifts them back so source column yUppder lands on canvas column tmpX, which is 0.
+            int startX = 0;
+            int endX = rect.Width;
+            // Columns left of the canvas are skipped the same way. The "- 4 * startX" below
+            // shifts them back so source column startX lands on canvas column tmpX, which is 0.
             if (rect.X < 0)
             {
-                yUppder = -rect.X;
+                startX = -rect.X;
             }
-            else if (yDowner + rect.X > PainterCanvas.currWidth)
+            else if (endX + rect.X > PainterCanvas.currWidth)
             {
-                yDowner = PainterCanvas.currWidth - rect.X;
+                endX = PainterCanvas.currWidth - rect.X;
             }
 
-            for (int y = xUppder, tmpYPos = tmpY; y < xDowner; y++, tmpYPos++)
+            for (int y = startY, tmpYPos = tmpY; y < endY; y++, tmpYPos++)
             {
                 dp = tmpYPos * DStride + tmpX * 4;
                 sp = y * SStride;
                 
-                for (int x = yUppder; x < yDowner; x++)
+                for (int x = startX; x < endX; x++)
                 {
                     // Fully transparent source pixels leave the destination untouched, so the
                     // zeroed area outside the lasso never erases what lies under the moved rect.
                     if (source[sp + 4 * x + 3] != 0)
                     {
-                        double dst_alpha = dst[dp + 4 * x - (4 * yUppder) + 3] / 255.0;
+                        double dst_alpha = dst[dp + 4 * x - (4 * startX) + 3] / 255.0;
                         double src_alpha = source[sp + 4 * x + 3] / 255.0;
                         double result_alpha = dst_alpha + src_alpha - dst_alpha * src_alpha;
                         // result_alpha cannot be zero here because src_alpha is above zero, so
@@ -706,10 +706,10 @@ namespace DiaryNameSpace
                         double src_coeff = src_alpha / result_alpha;
                         double dst_coeff = 1.0 - src_coeff;
 
-                        dst[dp + 4 * x - (4 * yUppder) + 3] = (byte)(result_alpha * 255);
-                        dst[dp + 4 * x - (4 * yUppder) + 0] = (byte)(dst[dp + 4 * x - (4 * yUppder) + 0] * dst_coeff + src_coeff * source[sp + x * 4 + 0]);
-                        dst[dp + 4 * x - (4 * yUppder) + 1] = (byte)(dst[dp + 4 * x - (4 * yUppder) + 1] * dst_coeff + src_coeff * source[sp + x * 4 + 1]);
-                        dst[dp + 4 * x - (4 * yUppder) + 2] = (byte)(dst[dp + 4 * x - (4 * yUppder) + 2] * dst_coeff + src_coeff * source[sp + x * 4 + 2]);                        
+                        dst[dp + 4 * x - (4 * startX) + 3] = (byte)(result_alpha * 255);
+                        dst[dp + 4 * x - (4 * startX) + 0] = (byte)(dst[dp + 4 * x - (4 * startX) + 0] * dst_coeff + src_coeff * source[sp + x * 4 + 0]);
+                        dst[dp + 4 * x - (4 * startX) + 1] = (byte)(dst[dp + 4 * x - (4 * startX) + 1] * dst_coeff + src_coeff * source[sp + x * 4 + 1]);
+                        dst[dp + 4 * x - (4 * startX) + 2] = (byte)(dst[dp + 4 * x - (4 * startX) + 2] * dst_coeff + src_coeff * source[sp + x * 4 + 2]);                        
                     }
                 }
             }
@@ -729,37 +729,37 @@ namespace DiaryNameSpace
             tmpX = tmpX < PainterCanvas.currWidth ? tmpX : PainterCanvas.currWidth;
             tmpY = tmpY > 0 ? tmpY : 0;
             tmpY = tmpY < PainterCanvas.currHeight ? tmpY : PainterCanvas.currHeight;
-            int xUppder = 0;
-            int xDowner = rect.Height;
+            int startY = 0;
+            int endY = rect.Height;
             if (rect.Y < 0)
             {
-                xUppder = -rect.Y; //0 < xUppper < rect.Y - 1, destinate beyond, source before
+                startY = -rect.Y; //0 < startY < rect.Y - 1, destinate beyond, source before
             }
-            else if (xDowner + rect.Y > PainterCanvas.currHeight)
+            else if (endY + rect.Y > PainterCanvas.currHeight)
             {
                 // PainterCanvas.currHeight - rect.Y > 0
-                xDowner = PainterCanvas.currHeight - rect.Y; ////destinate before, source beyond
+                endY = PainterCanvas.currHeight - rect.Y; ////destinate before, source beyond
             }
 
-            int yUppder = 0;
-            int yDowner = rect.Width;
+            int startX = 0;
+            int endX = rect.Width;
             if (rect.X < 0)
             {
-                yUppder = -rect.X;
+                startX = -rect.X;
             }
-            else if (yDowner + rect.X > PainterCanvas.currWidth)
+            else if (endX + rect.X > PainterCanvas.currWidth)
             {
-                yDowner = PainterCanvas.currWidth - rect.X;
+                endX = PainterCanvas.currWidth - rect.X;
             }
 
-            for (int y = xUppder, tmpYPos = tmpY; y < xDowner; y++, tmpYPos++)
+            for (int y = startY, tmpYPos = tmpY; y < endY; y++, tmpYPos++)
             {
                 dp = tmpYPos * DStride + tmpX * 4;
                 sp = y * SStride;
 
-                for (int x = yUppder*4; x < yDowner*4; x++)
+                for (int x = startX*4; x < endX*4; x++)
                 {
-                    dst[dp + x - (4 * yUppder)] = source[sp + x];
+                    dst[dp + x - (4 * startX)] = source[sp + x];
                 }
             }
         }
