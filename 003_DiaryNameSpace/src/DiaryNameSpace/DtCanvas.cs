@@ -23,8 +23,7 @@ namespace DiaryNameSpace
         {
             // The renderer shares DefaultDrawingAttributes. UseCustomCursor lets the Cursor set in
             // Turn2DrawingMode show instead of InkCanvas's own.
-            System.Windows.Input.StylusPlugIns.DynamicRenderer rdr = new MilkDynamicRenderer { DrawingAttributes = this.DefaultDrawingAttributes };
-            DynamicRenderer = rdr;
+            DynamicRenderer = new MilkDynamicRenderer { DrawingAttributes = this.DefaultDrawingAttributes };
             UseCustomCursor = true;
         }
         /// <summary>
