@@ -331,11 +331,10 @@ namespace DiaryNameSpace
         /// alpha becomes 255. For R=0 and A=128 this gives 0 + (127/255)*255 = 127. A=255 leaves
         /// the colour unchanged, and A=0 gives pure white.
         /// </summary>
-        private Color Apter2NoOpticyColor(Color color)
+        private Color FlattenOnWhite(Color color)
         {
             double alpha = (double)color.A / 255;
-            Color retColor = new Color() { A = 255, B = (byte)((double)color.B * alpha + (1 - alpha) * 255), G = (byte)((double)color.G * alpha + (1 - alpha) * 255), R = (byte)((double)color.R * alpha + (1 - alpha) * 255) };
-            return retColor;
+            return new Color() { A = 255, B = (byte)((double)color.B * alpha + (1 - alpha) * 255), G = (byte)((double)color.G * alpha + (1 - alpha) * 255), R = (byte)((double)color.R * alpha + (1 - alpha) * 255) };
         }
 
         /// <summary>
@@ -366,7 +365,7 @@ namespace DiaryNameSpace
                     brushName = "Pencil";
                 }
             }
-            DtCanvas.currPen = PenFactory.CreatePen(brushName, Apter2NoOpticyColor(brushColor), brushWid, con, minPresBound, maxPresBound, maxPres);
+            DtCanvas.currPen = PenFactory.CreatePen(brushName, FlattenOnWhite(brushColor), brushWid, con, minPresBound, maxPresBound, maxPres);
             // Only pigment pens update the stroke demo image, using the ink bitmap returned by the
             // pen.
             if (DtCanvas.currPen.GetBlendType() == BlendType.Pigment)
