@@ -126,7 +126,6 @@ namespace DiaryNameSpace
             }
             else
             {
-                Brush b = new SolidColorBrush(Colors.Blue);
                
                 for (int i = 1; i < bps.Count; i++)
                 {

@@ -25,8 +25,6 @@ namespace DiaryNameSpace
         protected override void DrawCore(DrawingContext drawingContext,
           DrawingAttributes drawingAttributes)
         {
-            Pen pen = new Pen(Brushes.Orange, 3);
-            pen.DashStyle = DashStyles.DashDotDot;
             if (PologonTool.selectImage != null)
             {
                 drawingContext.DrawImage(PologonTool.selectImage, rect);
