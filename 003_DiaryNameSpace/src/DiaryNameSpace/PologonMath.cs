@@ -37,9 +37,9 @@ namespace DiaryNameSpace
         /// </summary>
         public static double distancW(StylusPoint p1, StylusPoint p2)
         {
-            double num = Math.Abs(p1.X - p2.X);
-            double num2 = Math.Abs(p1.Y - p2.Y);
-            return ((0.5 * Math.Max(num, num2)) + (0.5 * Math.Min(num, num2)));
+            double dx = Math.Abs(p1.X - p2.X);
+            double dy = Math.Abs(p1.Y - p2.Y);
+            return ((0.5 * Math.Max(dx, dy)) + (0.5 * Math.Min(dx, dy)));
         }
 
         public static StylusPoint GetAverage(StylusPoint p1, StylusPoint p2)
@@ -173,16 +173,16 @@ namespace DiaryNameSpace
             {
                 return true;
             }
-            double num = p2.X - p1.X;
-            double num2 = p2.Y - p1.Y;
-            double num3 = p.X - p1.X;
-            double num4 = p.Y - p1.Y;
-            double num5 = (num*num4) - (num2*num3);
-            if (num5 > ((5E-08*num)*num3))
+            double dx = p2.X - p1.X;
+            double dy = p2.Y - p1.Y;
+            double px = p.X - p1.X;
+            double py = p.Y - p1.Y;
+            double cross = (dx*py) - (dy*px);
+            if (cross > ((5E-08*dx)*px))
             {
                 return false;
             }
-            if (((num3*(num3 - num)) < 0.0) || ((num4*(num4 - num2)) < 0.0))
+            if (((px*(px - dx)) < 0.0) || ((py*(py - dy)) < 0.0))
             {
                 return true;
             }
@@ -200,8 +200,8 @@ namespace DiaryNameSpace
         {
             // Signed shoelace area whose sign gives the orientation: (0,0),(1,0),(0,1) gives 0.5,
             // and the reverse order gives -0.5.
-            double num = (((p1.X * p2.Y) + (p2.X * p3.Y)) + (p3.X * p1.Y)) - (((p1.X * p3.Y) + (p2.X * p1.Y)) + (p3.X * p2.Y));
-            return (num/2.0);
+            double twiceArea = (((p1.X * p2.Y) + (p2.X * p3.Y)) + (p3.X * p1.Y)) - (((p1.X * p3.Y) + (p2.X * p1.Y)) + (p3.X * p2.Y));
+            return (twiceArea/2.0);
         }
 
         public class Triangle
@@ -222,13 +222,13 @@ namespace DiaryNameSpace
 
             private bool SameSide(Point A, Point B, Point C, Point P)
             {
-                Vector point = B - A;
-                Vector v = C - A;
-                Vector point3 = P - A;
-                double num = (point.X*v.Y) - (point.Y*v.X);
-                double num2 = (point.X*point3.Y) - (point.Y*point3.X);
+                Vector ab = B - A;
+                Vector ac = C - A;
+                Vector ap = P - A;
+                double abCrossAc = (ab.X*ac.Y) - (ab.Y*ac.X);
+                double abCrossAp = (ab.X*ap.Y) - (ab.Y*ap.X);
                 // Using >= 0 means points on an edge count as inside.
-                return ((num*num2) >= 0.0);
+                return ((abCrossAc*abCrossAp) >= 0.0);
             }
         }
     }
