@@ -90,7 +90,7 @@ namespace DiaryNameSpace
             }
         }
         //半透明颜色
-        private Color Apter2NoOpticyColor(Color color)
+        private Color FlattenOnWhite(Color color)
         {
             // Blends the colour over opaque white. Example: R=0, A=128 gives (1-128/255)*255 =
             // 127. A=255 returns the channels unchanged, and A=0 gives white.
