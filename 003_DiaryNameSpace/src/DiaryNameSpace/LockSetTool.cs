@@ -654,12 +654,12 @@ namespace DiaryNameSpace
         {
             int dp;
             int sp;
-            int tmpY = rect.Y;
-            int tmpX = rect.X;
-            tmpX = tmpX > 0 ? tmpX : 0;
-            tmpX = tmpX < PainterCanvas.currWidth ? tmpX : PainterCanvas.currWidth;
-            tmpY = tmpY > 0 ? tmpY : 0;
-            tmpY = tmpY < PainterCanvas.currHeight ? tmpY : PainterCanvas.currHeight;
+            int dstY = rect.Y;
+            int dstX = rect.X;
+            dstX = dstX > 0 ? dstX : 0;
+            dstX = dstX < PainterCanvas.currWidth ? dstX : PainterCanvas.currWidth;
+            dstY = dstY > 0 ? dstY : 0;
+            dstY = dstY < PainterCanvas.currHeight ? dstY : PainterCanvas.currHeight;
             int startY = 0;
             int endY = rect.Height;
             // Rows above the canvas are skipped in the source while the destination starts at row
@@ -677,7 +677,7 @@ namespace DiaryNameSpace
             int startX = 0;
             int endX = rect.Width;
             // Columns left of the canvas are skipped the same way. The "- 4 * startX" below
-            // shifts them back so source column startX lands on canvas column tmpX, which is 0.
+            // shifts them back so source column startX lands on canvas column dstX, which is 0.
             if (rect.X < 0)
             {
                 startX = -rect.X;
@@ -687,9 +687,9 @@ namespace DiaryNameSpace
                 endX = PainterCanvas.currWidth - rect.X;
             }
 
-            for (int y = startY, tmpYPos = tmpY; y < endY; y++, tmpYPos++)
+            for (int y = startY, dstRow = dstY; y < endY; y++, dstRow++)
             {
-                dp = tmpYPos * DStride + tmpX * 4;
+                dp = dstRow * DStride + dstX * 4;
                 sp = y * SStride;
                 
                 for (int x = startX; x < endX; x++)
@@ -723,12 +723,12 @@ namespace DiaryNameSpace
         {
             int dp;
             int sp;
-            int tmpY = rect.Y;
-            int tmpX = rect.X;
-            tmpX = tmpX > 0 ? tmpX : 0;
-            tmpX = tmpX < PainterCanvas.currWidth ? tmpX : PainterCanvas.currWidth;
-            tmpY = tmpY > 0 ? tmpY : 0;
-            tmpY = tmpY < PainterCanvas.currHeight ? tmpY : PainterCanvas.currHeight;
+            int dstY = rect.Y;
+            int dstX = rect.X;
+            dstX = dstX > 0 ? dstX : 0;
+            dstX = dstX < PainterCanvas.currWidth ? dstX : PainterCanvas.currWidth;
+            dstY = dstY > 0 ? dstY : 0;
+            dstY = dstY < PainterCanvas.currHeight ? dstY : PainterCanvas.currHeight;
             int startY = 0;
             int endY = rect.Height;
             if (rect.Y < 0)
@@ -752,9 +752,9 @@ namespace DiaryNameSpace
                 endX = PainterCanvas.currWidth - rect.X;
             }
 
-            for (int y = startY, tmpYPos = tmpY; y < endY; y++, tmpYPos++)
+            for (int y = startY, dstRow = dstY; y < endY; y++, dstRow++)
             {
-                dp = tmpYPos * DStride + tmpX * 4;
+                dp = dstRow * DStride + dstX * 4;
                 sp = y * SStride;
 
                 for (int x = startX*4; x < endX*4; x++)
@@ -772,10 +772,10 @@ namespace DiaryNameSpace
         {
             int dp;
             int sp;
-            for (int y = 0, tmpY = rect.Y; y < rect.Height; y++, tmpY++)
+            for (int y = 0, srcRow = rect.Y; y < rect.Height; y++, srcRow++)
             {
                 dp = y * DStride;
-                sp = tmpY * SStride + rect.X * 4;
+                sp = srcRow * SStride + rect.X * 4;
 
                 for (int x = 0; x < DStride; x++)
                 {

@@ -923,105 +923,101 @@ namespace DiaryNameSpace
         //将rect与mask图片合并为新的图片
         private void BlendRect2Bitmap(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
-            int num1 = rect.Y;
-            int x1 = rect.X;
-            int num2 = x1 > 0 ? x1 : 0;
-            int x2 = num2 < PainterCanvas.currWidth ? num2 : PainterCanvas.currWidth;
-            int num3 = num1 > 0 ? num1 : 0;
-            int num4 = num3 < PainterCanvas.currHeight ? num3 : PainterCanvas.currHeight;
-            int num5 = 0;
+            int rectY = rect.Y;
+            int rectX = rect.X;
+            int nonNegativeX = rectX > 0 ? rectX : 0;
+            int dstX = nonNegativeX < PainterCanvas.currWidth ? nonNegativeX : PainterCanvas.currWidth;
+            int nonNegativeY = rectY > 0 ? rectY : 0;
+            int dstY = nonNegativeY < PainterCanvas.currHeight ? nonNegativeY : PainterCanvas.currHeight;
+            int startY = 0;
             int height = rect.Height;
             // A negative origin skips the hidden source rows or columns; a rect running past the
             // far edge is cut to fit. Example: rect.X = -5 makes source column 5 land on
             // destination column 0.
             if (rect.Y < 0)
             {
-                num5 = -rect.Y;
+                startY = -rect.Y;
             }
             else if (height + rect.Y > PainterCanvas.currHeight)
             {
                 height = PainterCanvas.currHeight - rect.Y;
             }
-            int num6 = 0;
+            int startX = 0;
             int width = rect.Width;
             if (rect.X < 0)
             {
-                num6 = -rect.X;
+                startX = -rect.X;
             }
             else if (width + rect.X > PainterCanvas.currWidth)
             {
                 width = PainterCanvas.currWidth - rect.X;
             }
-            int index1 = num5;
-            int index2 = x2;
-            int index3 = num6;
-            int index4 = num4;
-            while (index1 < height)
+            int srcRow = startY;
+            int dstRow = dstY;
+            while (srcRow < height)
             {
-                int num7 = index4 * DStride + index2 * 4;
-                int num8 = index1 * SStride;
-                for (int index5 = index3; index5 < width; ++index5)
+                int dstOffset = dstRow * DStride + dstX * 4;
+                int srcOffset = srcRow * SStride;
+                for (int k = startX; k < width; ++k)
                 {
                     // Fully transparent source pixels are skipped. This leaves the destination as
                     // it is and avoids a zero outA when both alphas are 0.
-                    if (source[num8 + 4 * index5 + 3] != (byte)0)
+                    if (source[srcOffset + 4 * k + 3] != (byte)0)
                     {
-                        double num9 = (double)dst[num7 + 4 * index5 - index3 * 4 + 3] / (double)byte.MaxValue;
-                        double num10 = (double)source[num8 + 4 * index5 + 3] / (double)byte.MaxValue;
-                        double num11 = num9 + num10 - num9 * num10;
-                        double val1 = num10 / num11;
-                        double num12 = 1.0 - val1;
-                        dst[num7 + 4 * index5 - index3 * 4] = (byte)((double)dst[num7 + 4 * index5 - index3 * 4] * num12 + val1 * (double)source[num8 + index5 * 4]);
-                        dst[num7 + 4 * index5 - index3 * 4 + 1] = (byte)((double)dst[num7 + 4 * index5 - index3 * 4 + 1] * num12 + val1 * (double)source[num8 + index5 * 4 + 1]);
-                        dst[num7 + 4 * index5 - index3 * 4 + 2] = (byte)((double)dst[num7 + 4 * index5 - index3 * 4 + 2] * num12 + val1 * (double)source[num8 + index5 * 4 + 2]);
-                        dst[num7 + 4 * index5 - index3 * 4 + 3] = (byte)(num11 * (double)byte.MaxValue);
+                        double dstAlpha = (double)dst[dstOffset + 4 * k - startX * 4 + 3] / (double)byte.MaxValue;
+                        double srcAlpha = (double)source[srcOffset + 4 * k + 3] / (double)byte.MaxValue;
+                        double outA = dstAlpha + srcAlpha - dstAlpha * srcAlpha;
+                        double srcPercent = srcAlpha / outA;
+                        double dstPercent = 1.0 - srcPercent;
+                        dst[dstOffset + 4 * k - startX * 4] = (byte)((double)dst[dstOffset + 4 * k - startX * 4] * dstPercent + srcPercent * (double)source[srcOffset + k * 4]);
+                        dst[dstOffset + 4 * k - startX * 4 + 1] = (byte)((double)dst[dstOffset + 4 * k - startX * 4 + 1] * dstPercent + srcPercent * (double)source[srcOffset + k * 4 + 1]);
+                        dst[dstOffset + 4 * k - startX * 4 + 2] = (byte)((double)dst[dstOffset + 4 * k - startX * 4 + 2] * dstPercent + srcPercent * (double)source[srcOffset + k * 4 + 2]);
+                        dst[dstOffset + 4 * k - startX * 4 + 3] = (byte)(outA * (double)byte.MaxValue);
                     }
                 }
-                ++index1;
-                ++index4;
+                ++srcRow;
+                ++dstRow;
             }
         }
 
         private void DrawRect2Bitmap(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
-            int num1 = rect.Y;
-            int x1 = rect.X;
-            int num2 = x1 > 0 ? x1 : 0;
-            int x2 = num2 < PainterCanvas.currWidth ? num2 : PainterCanvas.currWidth;
-            int num3 = num1 > 0 ? num1 : 0;
-            int num4 = num3 < PainterCanvas.currHeight ? num3 : PainterCanvas.currHeight;
-            int num5 = 0;
+            int rectY = rect.Y;
+            int rectX = rect.X;
+            int nonNegativeX = rectX > 0 ? rectX : 0;
+            int dstX = nonNegativeX < PainterCanvas.currWidth ? nonNegativeX : PainterCanvas.currWidth;
+            int nonNegativeY = rectY > 0 ? rectY : 0;
+            int dstY = nonNegativeY < PainterCanvas.currHeight ? nonNegativeY : PainterCanvas.currHeight;
+            int startY = 0;
             int height = rect.Height;
             if (rect.Y < 0)
             {
-                num5 = -rect.Y;
+                startY = -rect.Y;
             }
             else if (height + rect.Y > PainterCanvas.currHeight)
             {
                 height = PainterCanvas.currHeight - rect.Y;
             }
-            int num6 = 0;
+            int startX = 0;
             int width = rect.Width;
             if (rect.X < 0)
             {
-                num6 = -rect.X;
+                startX = -rect.X;
             }
             else if (width + rect.X > PainterCanvas.currWidth)
             {
                 width = PainterCanvas.currWidth - rect.X;
             }
-            int index1 = num5;
-            int index2 = x2;
-            int index3 = num6;
-            int index4 = num4;
-            while (index1 < height)
+            int srcRow = startY;
+            int dstRow = dstY;
+            while (srcRow < height)
             {
-                int num7 = index4 * DStride + index2 * 4;
-                int num8 = index1 * SStride;
-                for (int index5 = index3 * 4; index5 < width * 4; ++index5)
-                    dst[num7 + index5 - index3 * 4] = source[num8 + index5];
-                ++index1;
-                ++index4;
+                int dstOffset = dstRow * DStride + dstX * 4;
+                int srcOffset = srcRow * SStride;
+                for (int k = startX * 4; k < width * 4; ++k)
+                    dst[dstOffset + k - startX * 4] = source[srcOffset + k];
+                ++srcRow;
+                ++dstRow;
             }
         }
 
@@ -1032,16 +1028,16 @@ namespace DiaryNameSpace
         /// </summary>
         private void Copy(byte[] dst, int DStride, Int32Rect rect, byte[] source, int SStride)
         {
-            int index1 = 0;
-            int num1 = rect.Y;
-            while (index1 < rect.Height)
+            int row = 0;
+            int srcRow = rect.Y;
+            while (row < rect.Height)
             {
-                int index2 = index1 * DStride;
-                int index3 = num1 * SStride + rect.X * 4;
-                for (int index4 = 0; index4 < DStride; ++index4)
-                    dst[index2 + index4] = source[index3 + index4];
-                ++index1;
-                ++num1;
+                int dstOffset = row * DStride;
+                int srcOffset = srcRow * SStride + rect.X * 4;
+                for (int k = 0; k < DStride; ++k)
+                    dst[dstOffset + k] = source[srcOffset + k];
+                ++row;
+                ++srcRow;
             }
         }
 
@@ -1087,25 +1083,25 @@ namespace DiaryNameSpace
         /// </summary>
         private Rect GetPointsRect(List<Point> spc)
         {
-            double x1 = 10000.0;
-            double y1 = 10000.0;
-            double x2 = 0.0;
-            double y2 = 0.0;
+            double minX = 10000.0;
+            double minY = 10000.0;
+            double maxX = 0.0;
+            double maxY = 0.0;
             foreach (Point point in spc)
             {
-                x1 = Math.Min(point.X, x1);
-                y1 = Math.Min(point.Y, y1);
-                x2 = Math.Max(point.X, x2);
-                y2 = Math.Max(point.Y, y2);
+                minX = Math.Min(point.X, minX);
+                minY = Math.Min(point.Y, minY);
+                maxX = Math.Max(point.X, maxX);
+                maxY = Math.Max(point.Y, maxY);
             }
             // Example on an 800x600 canvas: points spanning x 20..120 and y 30..90 give X 16, Y
             // 26, width 108 (120-16+4) and height 72 (90-26+8).
-            double x3 = x1 - 4.0 > 0.0 ? x1 - 4.0 : 0.0;
-            double y3 = y1 - 4.0 > 0.0 ? y1 - 4.0 : 0.0;
+            double left = minX - 4.0 > 0.0 ? minX - 4.0 : 0.0;
+            double top = minY - 4.0 > 0.0 ? minY - 4.0 : 0.0;
             // Clamping to the canvas edge keeps Copy and ClearRect inside the layer's rows.
-            double width = x2 - x3 + 8.0 < (double)PainterCanvas.currWidth - x3 ? x2 - x3 + 4.0 : (double)PainterCanvas.currWidth - x3;
-            double height = y2 - y3 + 8.0 < (double)PainterCanvas.currHeight - y3 ? y2 - y3 + 8.0 : (double)PainterCanvas.currHeight - y3;
-            return new Rect(x3, y3, width, height);
+            double width = maxX - left + 8.0 < (double)PainterCanvas.currWidth - left ? maxX - left + 4.0 : (double)PainterCanvas.currWidth - left;
+            double height = maxY - top + 8.0 < (double)PainterCanvas.currHeight - top ? maxY - top + 8.0 : (double)PainterCanvas.currHeight - top;
+            return new Rect(left, top, width, height);
         }
 
         /// <summary>
